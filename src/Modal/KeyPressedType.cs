@@ -1,0 +1,13 @@
+namespace Modal
+{
+    /// <summary>
+    /// Special keys a modal dialog reacts to.
+    /// </summary>
+    public enum KeyPressedType
+    {
+        Enter,
+        Back,
+        Space,
+        InterrogationPoint,
+    }
+}

@@ -1,0 +1,74 @@
+using System.Net;
+using Newtonsoft.Json.Linq;
+using Tools;
+
+namespace Platforms.Ios
+{
+    public class IosSecurityTool : SecurityTool
+    {
+        protected override string CheckSystemValues(JObject data)
+        {
+            return CheckStringDataValue(data, "id_appareil", PlatformDependant.Get().UniqueId);
+        }
+
+        /// <summary>
+        /// Returns null on success with url set, or a French error message with url null.
+        /// activationKey must not be null.
+        /// </summary>
+        public override string GetActivationKeyUrl(string activationKey, out string url, string lastName = null,
+            string firstName = null, string email = null)
+        {
+            url = null;
+
+            var osType = PlatformDependant.Get().OsType;
+            var deviceName = PlatformDependant.Get().DeviceName;
+            var deviceModel = PlatformDependant.Get().DeviceModel;
+            var deviceType = PlatformDependant.Get().DeviceType;
+            var deviceUniqueId = PlatformDependant.Get().UniqueId;
+
+            // Checked in this order, and the first empty value is reported.
+            if (string.IsNullOrEmpty(osType))
+            {
+                return "Le type de système d'exploitation n'a pas pu être déterminé.";
+            }
+
+            if (string.IsNullOrEmpty(deviceName))
+            {
+                return "Le nom de l'appareil n'a pas pu être déterminé.";
+            }
+
+            if (string.IsNullOrEmpty(deviceModel))
+            {
+                return "Le modèle de l'appareil n'a pas pu être déterminé.";
+            }
+
+            if (string.IsNullOrEmpty(deviceUniqueId))
+            {
+                return "L'ID unique de l'appareil n'a pas pu être déterminé.";
+            }
+
+            // Name and e-mail are sent only when all three are non-empty.
+            var personalInfoData = "";
+            if (!string.IsNullOrEmpty(lastName) && !string.IsNullOrEmpty(firstName) && !string.IsNullOrEmpty(email))
+            {
+                personalInfoData =
+                    $"&nom={WebUtility.UrlEncode(lastName)}&prenom={WebUtility.UrlEncode(firstName)}&email={WebUtility.UrlEncode(email)}";
+            }
+
+            // PAS de android
+            url =
+                $"{UrlApiDuplitopActivateKey}?action=activer&cle={WebUtility.UrlEncode(activationKey.ToUpper())}&mhn={WebUtility.UrlEncode(deviceName)}&model={WebUtility.UrlEncode(deviceModel)}&device_type={WebUtility.UrlEncode(deviceType)}&id_appareil={WebUtility.UrlEncode(deviceUniqueId)}{personalInfoData}&{ConnectionTool.GetGlobalApiParams}";
+            return null;
+        }
+
+        /// <summary>
+        /// Unlike Android and macOS, the extension request also sends the device name.
+        /// </summary>
+        protected override string GetExtensionKeyUrl(string licenseOrClubCode, string jti)
+        {
+            var deviceName = PlatformDependant.Get().DeviceName;
+            return
+                $"{UrlApiDuplitopActivateKey}?action=prolonger&code={WebUtility.UrlEncode(licenseOrClubCode)}&jti={WebUtility.UrlEncode(jti)}&mhn={WebUtility.UrlEncode(deviceName)}&{ConnectionTool.GetGlobalApiParams}";
+        }
+    }
+}

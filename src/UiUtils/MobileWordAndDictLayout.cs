@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace UiUtils
+{
+    public class MobileWordAndDictLayout : MonoBehaviour
+    {
+        public MobileWordInfoButton mobileWordInfoButton;
+    }
+}
