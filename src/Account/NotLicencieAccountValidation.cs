@@ -49,8 +49,8 @@ namespace Account
             Country country, string email, string password, string confirmedPassword)
         {
             // IsDefined also rejects integers cast to the enum that match no member.
-            if (civility == Civility.NULL || !Enum.IsDefined(typeof(Civility), civility)) return "La civilité doit être spécifiée";
-            if (country == Country.NULL || !Enum.IsDefined(typeof(Country), country)) return "Le pays doit être spécifié";
+            if (civility == Civility.EMPTY || !Enum.IsDefined(typeof(Civility), civility)) return "La civilité doit être spécifiée";
+            if (country == Country.EMPTY || !Enum.IsDefined(typeof(Country), country)) return "Le pays doit être spécifié";
             if (string.IsNullOrWhiteSpace(lastName)) return "Le nom doit être spécifié";
             if (string.IsNullOrWhiteSpace(firstName)) return "Le prénom doit être spécifié";
             string emailError = ValidateEmail(email);

@@ -5,7 +5,6 @@ using System;
 using Tools;
 using Newtonsoft.Json;
 using Dawg;
-using Solver;
 
 namespace Board
 {

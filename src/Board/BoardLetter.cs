@@ -1,4 +1,3 @@
-using Guesser;
 using Newtonsoft.Json;
 using System;
 using Tools;

@@ -34,7 +34,7 @@ namespace Board
 
         public enum PreviouslySelectedSquareState
         {
-            FIRST_ROUND, UPDATE, IDLE
+            FIRST_ROUND, UPDATE, IDLE, CLEARED, RESET
         }
 
         public enum UpdateWordType
@@ -496,7 +496,7 @@ namespace Board
 
         private void TrySendSpecCurrentWord()
         {
-            UiManager.CommonUiManager.CurrentClient.TrySendSpecCurrentWord(OnlineWord.BuildFromWord(CurrentWord), CurrentSquare);
+            Managers.UiManager.CommonUiManager.CurrentClient.TrySendSpecCurrentWord(OnlineWord.BuildFromWord(CurrentWord), CurrentSquare);
         }
 
         /// <summary>

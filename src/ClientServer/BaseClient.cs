@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Board;
-using Connection.Tools;
 using Game;
 using Managers.UiManager;
 using Modal;
@@ -409,6 +408,229 @@ namespace ClientServer
 
         #region Handle Online Message Received
 
+        protected override void MessageReceived(Socket srcSocket, Message message)
+        {
+            switch (message.MessageType)
+            {
+                case MessageType.KEEP_ALIVE:
+                    KeepAliveMessageReceived(message);
+                    break;
+                case MessageType.NOT_WHITELISTED_PLAYER when message.Payload is NotWhitelistedPlayerPayload payload:
+                    NotWhitelistedPlayerMessageReceivedUiUpdate(payload.ErrorMessage);
+                    break;
+                case MessageType.ALREADY_CONNECTED_PLAYER when message.Payload is PlayerIdPayload payload:
+                    AlreadyConnectedPlayerMessageReceivedUiUpdate(payload.PlayerId);
+                    break;
+                case MessageType.PLAYER_CONNECTION_KO when message.Payload is PlayerIdPayload payload:
+                    PlayerConnectionKoMessageReceivedUiUpdate(payload.PlayerId);
+                    break;
+                case MessageType.WRONG_ONLINE_MODE_VERSION when message.Payload is WrongVersionPayload payload:
+                    WrongOnlineVersionMessageReceivedUiUpdate(payload.ClientVersion, payload.ServerVersion);
+                    break;
+                case MessageType.NEW_CLIENT_CONNECTED when message.Payload is OnlinePlayerPayload<Op> payload:
+                    TryAddConnectedPlayer(payload.Player);
+                    break;
+                case MessageType.CLIENT_DISCONNECTED when message.Payload is PlayerIdPayload payload:
+                    TryRemoveConnectedPlayer(payload.PlayerId);
+                    break;
+                case MessageType.DISCONNECT_FOR_INACTIVITY:
+                    // Closing the socket ends the listening loop, which reports the disconnection.
+                    Connector.DisconnectingForInactivity = true;
+                    DisconnectFromServer();
+                    break;
+                case MessageType.SERVER_UPDATE when message.Payload is ServerUpdatePayload payload:
+                    ServerUpdateMessageReceivedUiUpdate(payload.DelayTimeMs);
+                    break;
+                case MessageType.MAINTENANCE when message.Payload is MaintenanceStateChangePayload payload:
+                    MaintenanceMessageReceived(payload);
+                    break;
+                case MessageType.ROOMS_LIST when message.Payload is RoomsListPayload payload:
+                    RoomsListMessageReceivedUiUpdate(payload.Rooms);
+                    break;
+                case MessageType.ROOM_PLAYER_INFOS_LIST when message.Payload is Rpip payload:
+                    RoomPlayerInfosMessageReceivedUiUpdate(payload.RoomPlayerInfos);
+                    break;
+                case MessageType.ROOM_CREATION_FAILED when message.Payload is ErrorMessagePayload payload:
+                    RoomCreationFailedMessageReceivedUiUpdate(payload.ErrorMessage);
+                    break;
+                case MessageType.ROOM_CANT_BE_JOINED when message.Payload is ErrorMessagePayload payload:
+                    RoomCantBeJoinedMessageReceivedUiUpdate(payload.ErrorMessage);
+                    break;
+                case MessageType.JOIN_ROOM_SUCCESS when message.Payload is Jrp payload:
+                    JoinRoomSuccess(payload);
+                    break;
+                case MessageType.ROOM_LEFT:
+                    RoomLeft();
+                    break;
+                case MessageType.SOME_PLAYER_JOINED_ROOM when message.Payload is RoomPlayerPayload payload:
+                    TryAddRoomPlayer(payload.Player);
+                    NewRoomPlayerAddedMessageReceivedUiUpdate(GetOnlinePlayerFromId(payload.Player.PlayerId));
+                    break;
+                case MessageType.SOME_PLAYER_LEFT_ROOM when message.Payload is PlayerLeftRoomPayload payload:
+                    SomePlayerLeftRoom(payload.Player, payload.NewRoomMasterId);
+                    break;
+                case MessageType.PLAYERS_STATE when message.Payload is RoomPlayersPayload payload:
+                    PlayersStateReceived(payload.RoomPlayers);
+                    break;
+                case MessageType.TEAMS_UPDATED when message.Payload is RoomPlayersPayload payload:
+                    lock (GameRoomPlayers)
+                    {
+                        UpdateGameRoomPlayers(payload.RoomPlayers);
+                    }
+
+                    TeamsUpdatedMessageReceivedUiUpdate();
+                    break;
+                case MessageType.TEAMS_CANT_BE_UPDATED:
+                    TeamCantBeJoinedMessageReceivedUiUpdate();
+                    break;
+                case MessageType.SETTINGS:
+                    OnlineSettingsRetrieved(message);
+                    break;
+                case MessageType.TIME_SETTINGS:
+                    TimeSettingsRetrieved(message);
+                    break;
+                case MessageType.GAME_SETTINGS:
+                    GameSettingsRetrieved(message);
+                    break;
+                case MessageType.ONLINE_SETTINGS_CANT_BE_UPDATED:
+                    OnlineSettingsCantBeUpdatedMessageReceivedUiUpdate();
+                    break;
+                case MessageType.TIME_SETTINGS_CANT_BE_UPDATED:
+                    TimeSettingsCantBeUpdatedMessageReceivedUiUpdate();
+                    break;
+                case MessageType.GAME_SETTINGS_CANT_BE_UPDATED:
+                    GameSettingsCantBeUpdatedMessageReceivedUiUpdate();
+                    break;
+                case MessageType.INVITE_TO_PLAY when message.Payload is OnlinePlayerPayload<Op> payload:
+                    InvitationReceivedMessageReceivedUiUpdate(payload.Player);
+                    break;
+                case MessageType.INVITATION_SENT when message.Payload is PlayerIdPayload payload:
+                    InvitationSentConfirmationMessageReceivedUiUpdate(GetOnlinePlayerFromId(payload.PlayerId).CompleteName);
+                    break;
+                case MessageType.INVITATION_FAILED when message.Payload is PlayerErrorMessagePayload<Op> payload:
+                    InvitationFailedMessageReceivedUiUpdate(payload.Player.CompleteName, payload.ErrorMessage);
+                    break;
+                case MessageType.INVITATION_CANT_BE_ACCEPTED when message.Payload is PlayerErrorMessagePayload<Op> payload:
+                    InvitationCantBeAcceptedMessageReceivedUiUpdate(payload.Player.CompleteName, payload.ErrorMessage);
+                    break;
+                case MessageType.INVITATION_DECLINED when message.Payload is OnlinePlayerPayload<Op> payload:
+                    InvitationDeclinedMessageReceivedUiUpdate(payload.Player.CompleteName);
+                    break;
+                case MessageType.NEW_GAME_STARTING:
+                    NewGameStarting();
+                    break;
+                case MessageType.START_GAME when message.Payload is Sgp payload:
+                    StartGame(payload);
+                    break;
+                case MessageType.CANT_START_GAME when message.Payload is ErrorMessagePayload payload:
+                    StartGameProblemMessageReceivedUiUpdate(payload.ErrorMessage);
+                    break;
+                case MessageType.GO_TO_NEXT_ROUND when message.Payload is Nrp payload:
+                    GoToNextRoundReceived(payload, null);
+                    break;
+                case MessageType.GAME_ENDED when message.Payload is Nrp payload:
+                    GameEndedReceived(payload, null);
+                    break;
+                case MessageType.UPDATE_PERSISTENT_PLAYERS_INFOS when message.Payload is PersistentGamePlayersInfosPayload<Op> payload:
+                    UpdatePersistentGamePlayersInfos(payload.PersistentGamePlayersInfos);
+                    break;
+                case MessageType.ACCEPT_SPECTATE when message.Payload is Spip payload:
+                    AcceptSpectate(payload);
+                    AcceptSpectateMessageReceivedUiUpdate();
+                    break;
+                case MessageType.SPEC_CURRENT_WORD_UPDATE when message.Payload is CurrentWordUpdatePayload payload:
+                    UpdateSpecCurrentWord(payload.PlayerId, payload.Word, payload.CurrentSquare);
+                    SpecCurrentWordMessageReceivedUiUpdate(payload.PlayerId);
+                    break;
+                case MessageType.BROADCAST_TCHAT_MESSAGE when message.Payload is TchatTimestampMessagePayload payload:
+                {
+                    var tchatMessage = TchatMessage.BuildFromPayload(payload, CanDisplayNewTchatMessage(payload.Player.Id));
+                    TchatMessages.Enqueue(tchatMessage);
+                    TchatMessageReceivedUiUpdate(tchatMessage);
+                    break;
+                }
+                case MessageType.JOIN_BACKUP_GAME_SUCCESS:
+                    JoinBackupGameSuccessedMessageReceivedUiUpdate();
+                    break;
+                case MessageType.JOIN_BACKUP_GAME_FAILED when message.Payload is ErrorMessagePayload payload:
+                    JoinBackupGameFailedMessageReceivedUiUpdate(payload.ErrorMessage);
+                    break;
+                case MessageType.BACKUP_GAME_ERROR when message.Payload is ErrorMessagePayload payload:
+                    BackupGameErrorMessageReceivedUiUpdate(payload.ErrorMessage);
+                    break;
+                default:
+                    Logger.LogError("CLASSIC ERROR | Message " + message.MessageType + " from '" + message.SenderId + "' is not handled");
+                    break;
+            }
+        }
+
+        private void SomePlayerLeftRoom(OnlinePlayer player, string newRoomMasterId)
+        {
+            // UpdateGameRoomPlayers keeps the room-master flags already held, so a new master is
+            // known only from this message.
+            bool amINewRoomMaster = !IsRoomMaster && PlayerId.Equals(newRoomMasterId);
+            TryRemoveRoomPlayer(player.Id);
+            TryResetAndRemoveSpecPlayerInfo(player.Id);
+            if (newRoomMasterId != null && GameRoomPlayers.TryGetValue(newRoomMasterId, out var newRoomMaster))
+            {
+                newRoomMaster.IsRoomMaster = true;
+            }
+
+            PlayerLeftRoomMessageReceivedUiUpdate(player, amINewRoomMaster);
+        }
+
+        /// <summary>
+        /// Compares the states held before the update with the received ones to tell the UI what
+        /// changed: this player's switch to or from spectating, and other players' changes.
+        /// </summary>
+        private void PlayersStateReceived(List<GameRoomPlayer> roomPlayers)
+        {
+            var spectateUpdateType = SpectateUpdateType.NONE;
+            bool switchedToNotReady = false;
+            bool somePlayerStoppedPlay = false;
+            bool somePlayerEndedGame = false;
+            bool somePlayerSwitchedFromOrToSpec = false;
+            lock (GameRoomPlayers)
+            {
+                var previousStates = GameRoomPlayers.Values.ToDictionary(player => player.PlayerId, player => player.State);
+                UpdateGameRoomPlayers(roomPlayers);
+
+                foreach (var player in roomPlayers)
+                {
+                    if (!previousStates.TryGetValue(player.PlayerId, out PlayerState previousState))
+                    {
+                        continue;
+                    }
+
+                    bool wasSpectating = previousState == PlayerState.SPECTATING;
+                    bool wasSpectatingOrWaiting = wasSpectating || previousState == PlayerState.WAITING_FOR_NEW_GAME;
+                    somePlayerStoppedPlay |= GameRoomPlayer.IsPlayerPlaying(previousState) && !player.IsPlaying;
+                    somePlayerEndedGame |= previousState != PlayerState.ENDED_GAME && player.HasEndedGame;
+                    somePlayerSwitchedFromOrToSpec |= wasSpectatingOrWaiting != player.IsSpectatingOrWaitingForNewGame;
+
+                    if (player.PlayerId.Equals(PlayerId))
+                    {
+                        switchedToNotReady = previousState != PlayerState.NOT_READY && player.IsNotReady;
+                        if (!wasSpectating && player.IsSpectating)
+                        {
+                            spectateUpdateType = SpectateUpdateType.SWITCH_TO_SPECTATOR;
+                        }
+                        else if (wasSpectating && !player.IsSpectating)
+                        {
+                            spectateUpdateType = SpectateUpdateType.SWITCH_TO_PLAYER;
+                        }
+                        else if (!wasSpectatingOrWaiting && player.IsWaitingForNewGame)
+                        {
+                            spectateUpdateType = SpectateUpdateType.SWITCH_TO_WAITING_FOR_NEW_GAME;
+                        }
+                    }
+                }
+            }
+
+            PlayersStateUpdated(spectateUpdateType);
+            PlayersStateMessageReceivedUiUpdate(spectateUpdateType, switchedToNotReady, somePlayerStoppedPlay, somePlayerEndedGame, somePlayerSwitchedFromOrToSpec);
+        }
+
         protected virtual void ConnectPlayer(IEnumerable<Op> players, string liveMatchInProgressRoomId, bool isMatchEnabled, bool isRankedMatchEnabled, bool isRennetoServerInMaintenance, string infoMessage)
         {
             IsMatchEnabled = isMatchEnabled;
@@ -432,7 +654,7 @@ namespace ClientServer
 
                     // Only the connector's active online client clears the connecting flags. A
                     // secondary or bot client connecting must not change them.
-                    if (Connector.OnlineClient == this)
+                    if ((object)Connector.OnlineClient == this)
                     {
                         Connector.IsAutoConnectSuppressedForCurrentSession = false;
                         Connector.IsTryingToConnectToServer = false;
@@ -709,7 +931,7 @@ namespace ClientServer
                     }
 
                     // Reconnexion
-                    if (PersistentGamePlayersInfos[playerInfo.Id].PlayerGameState == PlayerGameState.LEFT_ROOM && playerInfo.PlayerGameState == PlayerGameState.CONNECTED)
+                    if (PersistentGamePlayersInfos[playerInfo.Id].PlayerGameState == PlayerGameState.LEFT_ROOM && playerInfo.PlayerGameState == PlayerGameState.STARTED_GAME)
                     {
                         somePlayerReconnected = true;
                     }
@@ -1258,7 +1480,7 @@ namespace ClientServer
             // NB : Si le client est en mode online ET est déjà connecté au serveur OU est en train de se connecter au serveur :
             // - Il est possible que la déconnexion ait un impact UI
             // - Il est aussi possible que sa déconnexion n'ait pas été faite pour lui (si besoin)
-            bool isOnlineClientTryingToConnect = Connector.OnlineClient == this && Connector.IsTryingToConnectToServer;
+            bool isOnlineClientTryingToConnect = (object)Connector.OnlineClient == this && Connector.IsTryingToConnectToServer;
 
             // This is computed before TryDisconnectFromOnlineServer, which can change the
             // connected state.
@@ -1748,7 +1970,7 @@ namespace ClientServer
         {
             void Action()
             {
-                var message = new Message(IsSpectating ? MessageType.QUIT_SPECTATE : MessageType.TRY_SPECTATE, PlayerId, GameRoomIdPayload.Build(GameRoomId));
+                var message = new Message(IsSpectating ? MessageType.STOP_SPECTATE : MessageType.START_SPECTATE, PlayerId, GameRoomIdPayload.Build(GameRoomId));
 
                 AddMessageToQueue(message);
             }
@@ -1840,7 +2062,7 @@ namespace ClientServer
 
         public void JoinBackupGame(int matchId, bool isDg)
         {
-            var message = new Message(isDg ? MessageType.GET_DG_MATCH_PROGRESSION : MessageType.GET_MATCH_PROGRESSION, PlayerId, new MatchIdPayload(matchId));
+            var message = new Message(isDg ? MessageType.JOIN_BACKUP_DG_GAME : MessageType.JOIN_BACKUP_GAME, PlayerId, new MatchIdPayload(matchId));
 
             StartupPerformanceTracker.Mark("match_retrieval_request_queued");
 

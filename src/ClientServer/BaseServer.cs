@@ -1,4 +1,3 @@
-using Communication.Chat;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -198,9 +197,8 @@ namespace ClientServer
                     $"Un accès à licencies.db est bloqué depuis {detectedAt}.\n\nLe cache des licencié(e)s reste utilisé : les connexions et les parties déjà connues continuent de fonctionner. Les détails nécessaires au diagnostic sont dans le fichier log.",
                     null,
                     true,
-                    showOKButton: true,
-                    showCancelButton: false,
-                    id: LicenciesDatabaseStallModalId);
+                    displayCrossToQuit: false,
+                    modalId: LicenciesDatabaseStallModalId);
             });
         }
 
@@ -1520,6 +1518,49 @@ namespace ClientServer
             RoomPlayerInfosUpdated();
         }
 
+        /// <summary>
+        /// Moves a connected player into an existing room, leaving any other room first. A player
+        /// of the room's game takes their seat back; an invited player may enter a private room; a
+        /// refusal is sent as ROOM_CANT_BE_JOINED.
+        /// </summary>
+        protected void TryJoinRoom(string playerId, string roomId, bool asSpectator = false, bool isInvited = false)
+        {
+            string errorMessage;
+            if (!IsPlayerConnectedToServer(playerId, out ServerPlayerInfo<Op> playerInfo))
+            {
+                errorMessage = "Vous n'êtes plus connecté(e) au serveur.";
+            }
+            else if (roomId == null || !GameRooms.TryGetValue(roomId, out Gr gameRoom))
+            {
+                errorMessage = "Ce match n'existe plus.";
+            }
+            else if (!isInvited && !gameRoom.CanPlayerJoin(playerId))
+            {
+                errorMessage = "Ce match est privé et requiert une invitation pour le rejoindre.";
+            }
+            else if (roomId.Equals(GetRoomId(playerId)))
+            {
+                return;
+            }
+            else
+            {
+                if (IsInRoom(playerId))
+                {
+                    RemovePlayerFromGameRoom(playerInfo);
+                }
+
+                var joiningRoomPlayerState = gameRoom.PersistentGamePlayerIds.Contains(playerId)
+                    ? Utils.JoiningRoomPlayerState.PLAYER_IS_ALREADY_IN_GAME
+                    : asSpectator ? Utils.JoiningRoomPlayerState.SPECTATOR : Utils.JoiningRoomPlayerState.DEFAULT;
+                errorMessage = gameRoom.TryAddPlayer(this, playerInfo.Player, joiningRoomPlayerState);
+            }
+
+            if (errorMessage != null)
+            {
+                SendRoomCantBeJoinedMessage(playerId, errorMessage);
+            }
+        }
+
         private void TryCleanRooms()
         {
             Logger.Log("Start cleaning rooms...");
@@ -1597,6 +1638,173 @@ namespace ClientServer
         /************************************/
         /*             Messages             */
         /************************************/
+
+        protected override void MessageReceived(Socket srcSocket, Message message)
+        {
+            string senderId = message.SenderId;
+            switch (message.MessageType)
+            {
+                case MessageType.TRY_CONNECT_AS_LICENCIE when message.Payload is ConnectAsLicenciePayload payload:
+                    PlayerConnectionRequested(srcSocket, payload);
+                    TryConnectAsLicencie(srcSocket, senderId, payload);
+                    break;
+                case MessageType.TRY_CONNECT_AS_NOT_LICENCIE when message.Payload is ConnectAsNotLicenciePayload payload:
+                    PlayerConnectionRequested(srcSocket, payload);
+                    TryConnectAsNotLicencie(srcSocket, senderId, payload);
+                    break;
+                case MessageType.KEEP_ALIVE:
+                {
+                    // The latency payload goes back unchanged. A socket not connected as a player
+                    // (the server checker's health check) is answered directly.
+                    var keepAliveMessage = new Message(MessageType.KEEP_ALIVE, Id, message.Payload);
+                    if (IsPlayerConnectedToServer(senderId, out ServerPlayerInfo<Op> playerInfo) && playerInfo.Socket == srcSocket)
+                    {
+                        AddMessageToQueue(srcSocket, keepAliveMessage, senderId);
+                    }
+                    else
+                    {
+                        SendMessage(srcSocket, keepAliveMessage, senderId);
+                    }
+
+                    break;
+                }
+                case MessageType.CREATE_ROOM when message.Payload is Crp payload:
+                    CreateRoom(senderId, payload);
+                    break;
+                case MessageType.TRY_JOIN_ROOM when message.Payload is TryJoinRoomPayload payload:
+                    TryJoinRoom(senderId, payload.GameRoomId, payload.AsSpectator);
+                    break;
+                case MessageType.LEAVE_GAME_ROOM when message.Payload is GameRoomIdPayload payload:
+                    RemovePlayerFromGameRoom(GetConnectedPlayerInfo(senderId));
+                    SendPlayerLeftRoomMessage(senderId, payload.GameRoomId);
+                    break;
+                case MessageType.SUBSCRIBE_TO_ROOMS_LIST_UPDATE:
+                    GetConnectedPlayerInfo(senderId).IsSubscribedToRoomsListUpdate = true;
+                    RoomsListUpdated(senderId);
+                    break;
+                case MessageType.UNSUBSCRIBE_FROM_ROOMS_LIST_UPDATE:
+                    GetConnectedPlayerInfo(senderId).IsSubscribedToRoomsListUpdate = false;
+                    break;
+                case MessageType.SUBSCRIBE_TO_ROOM_PLAYER_INFOS_LIST_UPDATE:
+                    GetConnectedPlayerInfo(senderId).IsSubscribedToRoomPlayerInfosListUpdate = true;
+                    RoomPlayerInfosUpdated(senderId);
+                    break;
+                case MessageType.UNSUBSCRIBE_FROM_ROOM_PLAYER_INFOS_LIST_UPDATE:
+                    GetConnectedPlayerInfo(senderId).IsSubscribedToRoomPlayerInfosListUpdate = false;
+                    break;
+                case MessageType.INVITE_TO_PLAY when message.Payload is OnlinePlayerPayload<Op> payload:
+                    InviteToPlay(senderId, payload.Player);
+                    break;
+                case MessageType.ACCEPT_INVITATION when message.Payload is OnlinePlayerPayload<Op> payload:
+                    AcceptInvitation(senderId, payload.Player);
+                    break;
+                case MessageType.DECLINE_INVITATION when message.Payload is PlayerIdPayload payload:
+                    SendInvitationDeclinedMessage(GetConnectedPlayerInfo(senderId).Player, payload.PlayerId);
+                    break;
+                case MessageType.PLAYER_NOT_READY_TO_START_GAME when message.Payload is GameRoomIdPayload payload:
+                    GetGameRoom(payload.GameRoomId).SetPlayerNotReadyToStartGame(this, senderId);
+                    break;
+                case MessageType.PLAYER_ENDED_GAME when message.Payload is GameRoomIdPayload payload:
+                    GetGameRoom(payload.GameRoomId).PlayerEndedGame(this, senderId);
+                    break;
+                case MessageType.JOIN_TEAM when message.Payload is TeamPayload payload:
+                    GetGameRoom(payload.GameRoomId).PlayerJoinTeam(this, senderId, payload.TeamId);
+                    break;
+                case MessageType.START_SPECTATE when message.Payload is GameRoomIdPayload payload:
+                    GetGameRoom(payload.GameRoomId).StartSpectate(this, senderId);
+                    break;
+                case MessageType.STOP_SPECTATE when message.Payload is GameRoomIdPayload payload:
+                    GetGameRoom(payload.GameRoomId).StopSpectate(this, senderId);
+                    break;
+                case MessageType.TCHAT_MESSAGE when message.Payload is TchatMessagePayload payload:
+                    GetGameRoom(payload.GameRoomId).BroadcastTchatMessage(this, payload);
+                    break;
+                case MessageType.SPEC_CURRENT_WORD_UPDATE when message.Payload is CurrentWordUpdatePayload payload:
+                    GetGameRoom(payload.GameRoomId).TryBroadcastSpecCurrentWordUpdate(this, payload);
+                    break;
+                case MessageType.SETTINGS when message.Payload is Sp payload:
+                    SettingsMessageReceived(senderId, payload);
+                    break;
+                case MessageType.TIME_SETTINGS:
+                    TimeSettingsReceived(message);
+                    break;
+                case MessageType.GAME_SETTINGS when message.Payload is Gsp payload:
+                    GetGameRoom(payload.GameRoomId).TryUpdateGameSettings(this, senderId, payload.GameSettings, payload.IsJokerGame, payload.OdsNum, GetVocLevel(payload));
+                    break;
+                default:
+                    Logger.LogError("CLASSIC ERROR | Message " + message.MessageType + " from '" + senderId + "' is not handled");
+                    break;
+            }
+        }
+
+        private void PlayerConnectionRequested(Socket srcSocket, ConnectAsLicenciePayload payload)
+        {
+            BeginPlayerConnectionPerformance(srcSocket);
+            StorePendingNotificationMatchId(srcSocket, payload.PendingNotificationMatchId);
+            StoreTchatUpdateSupport(srcSocket, payload.SupportsTchatUpdates);
+            StoreDgListUpdateSupport(srcSocket, payload.SupportsDgListUpdate);
+        }
+
+        private void CreateRoom(string playerId, Crp createRoomPayload)
+        {
+            string roomName = GetRoomName(createRoomPayload.RoomName, createRoomPayload.BotLevel);
+            if (roomName == null)
+            {
+                SendRoomCreationFailureMessage(playerId, RoomCreationFailureMessage);
+                return;
+            }
+
+            ServerPlayerInfo<Op> playerInfo = GetConnectedPlayerInfo(playerId);
+            if (IsInRoom(playerId))
+            {
+                RemovePlayerFromGameRoom(playerInfo);
+            }
+
+            string errorMessage = HandleGameRoomCreation(CreateGameRoom(createRoomPayload, roomName), playerInfo);
+            if (errorMessage != null)
+            {
+                SendRoomCreationFailureMessage(playerId, errorMessage);
+                return;
+            }
+
+            TryMakeBotJoin(OnlineUiManager, createRoomPayload.BotLevel);
+            foreach (Op invitedPlayer in createRoomPayload.PlayersToInvite)
+            {
+                InviteToPlay(playerId, invitedPlayer);
+            }
+        }
+
+        private void AcceptInvitation(string invitedPlayerId, Op inviterPlayer)
+        {
+            string inviterRoomId = GetRoomId(inviterPlayer.Id);
+            if (inviterRoomId == null)
+            {
+                SendInvitationCantBeAcceptedMessage(inviterPlayer, invitedPlayerId, "La personne qui vous a invité(e) n'est plus dans un match.");
+                return;
+            }
+
+            TryJoinRoom(invitedPlayerId, inviterRoomId, isInvited: true);
+        }
+
+        private ServerPlayerInfo<Op> GetConnectedPlayerInfo(string playerId)
+        {
+            if (!IsPlayerConnectedToServer(playerId, out ServerPlayerInfo<Op> playerInfo))
+            {
+                throw new Exception("ServerConnectedPlayers should contain player ID");
+            }
+
+            return playerInfo;
+        }
+
+        private Gr GetGameRoom(string gameRoomId)
+        {
+            if (!GameRooms.TryGetValue(gameRoomId, out Gr gameRoom))
+            {
+                throw new Exception("GameRooms should contain gameRoomId");
+            }
+
+            return gameRoom;
+        }
 
         private void SendInvitationDeclinedMessage(Op invitedPlayer, string inviterPlayerId)
         {

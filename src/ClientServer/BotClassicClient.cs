@@ -6,7 +6,6 @@ using System.Threading;
 using TalreLia.connection.clientserver;
 using Game;
 using Managers.UiManager;
-using OnlineMsgHandle;
 using Tools;
 using UnityEngine;
 using Utils;

@@ -1984,7 +1984,7 @@ namespace ClientServer
             return timeMsSpentInCurrentRound;
         }
 
-        protected override void RemovePlayer(IServer server, ClassicOnlinePlayer onlinePlayer, bool isRoomMaster,
+        protected override void RemovePlayer(IServer server, OnlinePlayer onlinePlayer, bool isRoomMaster,
             int? roundSpentTimeMs)
         {
             if (IsGameInProgressAndNotEnded)
@@ -2324,7 +2324,7 @@ namespace ClientServer
                     match.GameContext?.RoundTimeSpentMs > 0 ? match.GameContext.RoundTimeSpentMs : null;
                 var playerState = isMatchmakingPlayer ? PlayerGameState.STARTED_GAME : player.PlayerState;
                 var persistentPlayerClassicInfo = new PersistentPlayerInfo<ClassicOnlinePlayer>(classicOnlinePlayer,
-                    playerState, handLetters: null, player.Color, timeMsSpentInCurrentRound);
+                    playerState, teamId: null, player.Color, timeMsSpentInCurrentRound);
 
                 playersOrder.Add(playerId);
                 persistentGamePlayersInfos.TryAdd(playerId, persistentPlayerClassicInfo);

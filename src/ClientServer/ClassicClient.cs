@@ -1,5 +1,4 @@
 using Board;
-using ClientServer.Handling;
 using Firebase.Analytics;
 using Game;
 using Managers.UiManager;
@@ -13,8 +12,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Tools;
-using UiButtons.PlayOnline;
-using UiButtons.Score;
 using UiUtils;
 using UnityEngine;
 using Utils;
@@ -157,7 +154,7 @@ namespace ClientServer
                             classicConnectionOkPayload.LiveMatchInProgressRoomId,
                             classicConnectionOkPayload.IsMatchEnabled,
                             classicConnectionOkPayload.IsRankedMatchEnabled,
-                            classicConnectionOkPayload.IsRennetoServerInMaintenance, classicConnectionOkPayload.InfoMessage);
+                            classicConnectionOkPayload.IsFfscServerInMaintenance, classicConnectionOkPayload.InfoMessage);
                     }
                     else
                     {
@@ -332,8 +329,8 @@ namespace ClientServer
                                         {
                                             var roundResult = RoundsResults[previousRoundNum];
                                             roundResult.ContestState = (contestPayload.Contested)
-                                                ? Utils.ContestState.RIGHTLY_CONTESTED
-                                                : Utils.ContestState.WRONGLY_CONTESTED;
+                                                ? Utils.ContestState.CONTESTED
+                                                : Utils.ContestState.NOT_CONTESTED;
                                             // A rightly contested invalid word is undone: the
                                             // player gets back the hand held before that round.
                                             if (contestPayload.Contested && roundResult.IsInvalid)
@@ -847,11 +844,11 @@ namespace ClientServer
 
             // Transitions are computed before the stored flag is overwritten. Comparing afterwards
             // would always see no change.
-            var isMaintenanceTurnedOn = !IsRennetoServerInMaintenance && payload.IsRennetoServerInMaintenance;
-            var isMaintenanceTurnedOff = IsRennetoServerInMaintenance && !payload.IsRennetoServerInMaintenance;
+            var isMaintenanceTurnedOn = !IsRennetoServerInMaintenance && payload.IsFfscServerInMaintenance;
+            var isMaintenanceTurnedOff = IsRennetoServerInMaintenance && !payload.IsFfscServerInMaintenance;
             IsMatchEnabled = payload.IsMatchEnabled;
             IsRankedMatchEnabled = payload.IsRankedMatchEnabled;
-            IsRennetoServerInMaintenance = payload.IsRennetoServerInMaintenance;
+            IsRennetoServerInMaintenance = payload.IsFfscServerInMaintenance;
 
             if (payload.AdjournedRoomId is not null && payload.AdjournedRoomId == GameRoomId)
             {
@@ -3119,12 +3116,12 @@ namespace ClientServer
         }
 
         public bool CanAbandonGame => IsGameInProgressAndNotEnded && !IsSpectatingOrWaitingForNewGame &&
-            PersistentGamePlayersInfos[PlayerId].PlayerGameState == PlayerGameState.PLAYING_OR_SPECTATING &&
+            PersistentGamePlayersInfos[PlayerId].PlayerGameState == PlayerGameState.STARTED_GAME &&
             (!IsDelayedGame || IsDgInState(MatchState.IN_PROGRESS) || IsDgInState(MatchState.REMIND_TO_PLAY) || IsDgInState(MatchState.CAN_FORCE_OPP_ABANDON));
 
         public bool CanCancelPreviousRound => !IsLocal && IsGameInProgressAndNotEnded && !IsSpectatingOrWaitingForNewGame &&
                                               PersistentGamePlayersInfos[PlayerId].PlayerGameState ==
-                                              PlayerGameState.PLAYING_OR_SPECTATING && !IsDelayedGame;
+                                              PlayerGameState.STARTED_GAME && !IsDelayedGame;
 
         private bool IsDgInState(MatchState state)
         {

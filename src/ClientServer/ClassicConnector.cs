@@ -3,7 +3,6 @@ using System.Threading;
 using Classic.utils;
 using Modal;
 using Tools;
-using Update;
 using UnityEngine.Events;
 using Utils;
 

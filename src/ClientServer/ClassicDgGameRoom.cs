@@ -207,10 +207,10 @@ namespace ClientServer
 
                 if (error == null)
                 {
-                    // Matchmaking waits for both users to confirm, while a friend match waits for
+                    // Matchmaking waits for an opponent to be found, while a friend match waits for
                     // the invited player to accept.
                     var nextMatchState = (IsMatchmakingGame
-                        ? MatchState.WAIT_FOR_ALL_USERS_CONFIRM
+                        ? MatchState.WAIT_FOR_OPPONENT
                         : MatchState.WAIT_FOR_OPPONENT_ACCEPT);
 
                     // While waiting for acceptance, round pushes are suppressed in
@@ -230,7 +230,8 @@ namespace ClientServer
                             GameSettings,
                             IsJokerGame,
                             OdsNum
-                        )
+                        ),
+                        null, null
                     );
                     // Index 0 is the creator because ShufflePlayersOrder moved the other entry to
                     // the end.
@@ -369,9 +370,9 @@ namespace ClientServer
                             // With two players the opponent index is the other one, e.g. index 1
                             // gives (1 + 1) % 2 = 0.
                             var otherPlayerScore = scoresList[(playerIndex + 1) % 2];
-                            result = playerScore > otherPlayerScore ? GameResultType.Win
-                                : playerScore < otherPlayerScore ? GameResultType.Defeat
-                                : GameResultType.Draw;
+                            result = playerScore > otherPlayerScore ? GameResultType.WON
+                                : playerScore < otherPlayerScore ? GameResultType.LOST
+                                : GameResultType.DRAW;
                             // Any recorded forfeit marks the finished game's result as a forfeit
                             // for both players.
                             forfeit = currentPlayerId != null;
@@ -572,8 +573,8 @@ namespace ClientServer
             // With two persistent players this is the opponent whose name appears in the push.
             var otherPlayer = PersistentGamePlayersInfos.First(info => !info.Value.Id.Equals(playerId))
                                                         .Value.Player;
-            var notificationType = result.HasValue ? DgNotificationType.MATCH_RESULT : DgNotificationType.NEW_ROUND;
-            server.TrySendDgNotificationPush(notificationType, playerId, MatchId, otherPlayer.TruncatedName, resultType: result, forfeit: forfeit);
+            var notificationType = result.HasValue ? DgNotificationType.GAME_ENDED : DgNotificationType.OPPONENT_PLAYED;
+            server.TrySendDgNotificationPush(notificationType, playerId, MatchId, otherPlayer.TruncatedName, result: result, forfeit: forfeit);
         }
 
         private void TrySendAskCancelGamePushNotification(

@@ -8,7 +8,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using ClientServer.ServerBackup;
+using ServerBackup;
 using Game;
 using Managers.UiManager;
 using Modal;
@@ -239,7 +239,7 @@ namespace ClientServer
                     string gameRoomId = payload.GameRoomId;
                     if (GameRooms.TryGetValue(gameRoomId, out IClassicBaseGameRoom gameRoom))
                     {
-                        gameRoom.RoundSkipped(this, message.SenderId, payload.RoundNum, payload.TimeMs, switchingLetters: false, payload.SwitchingToSpectate);
+                        gameRoom.RoundSkipped(this, message.SenderId, payload.RoundNum, payload.TimeMs, stopPlaying: false, payload.SwitchingToSpectate);
                     }
                     else
                     {
@@ -657,7 +657,7 @@ namespace ClientServer
             }
             else
             {
-                ServerBackupForfeit.Run(this, null, matchId, playerIndex);
+                ServerBackupForfeit.Run(this, null, matchId, playerIndex, null);
             }
         }
 
@@ -795,7 +795,7 @@ namespace ClientServer
 
         private void RetrieveBackupGame(string senderId, int matchId)
         {
-            ServerBackupRetrieveMatchTask.Execute(this, senderId, matchId);
+            ServerBackupRetrieveMatchTask.Execute(this, senderId, matchId, false);
         }
 
         private void RetrieveBackupDgGame(string senderId, int matchId)
@@ -965,7 +965,7 @@ namespace ClientServer
                     if (OnlinePlayer.IsPlayerLicencie(opponentPlayerId))
                     {
                         opponentPlayer =
-                            InstantiatePlayerFromId(opponentPlayerId, default, default, forceRefresh: true); // Retrieve player from Licencies.db
+                            InstantiatePlayerFromId(opponentPlayerId, default, default, excludePlayersWithExpiredLicense: true); // Retrieve player from Licencies.db
                     }
                     else
                     {
@@ -973,7 +973,7 @@ namespace ClientServer
                         if (onlinePlayer != null)
                         {
                             opponentPlayer = InstantiatePlayerFromId(opponentPlayerId, onlinePlayer.first, onlinePlayer.second,
-                                forceRefresh: true);
+                                excludePlayersWithExpiredLicense: true);
                         }
                     }
 
@@ -1493,7 +1493,7 @@ namespace ClientServer
 
                 MaintenanceAdjournments = Task.WhenAll(rooms.Select(room => room.PrepareForRennetoMaintenance(
                     this,
-                    () => ServerBackupAdjournment.Run(this, room, room.MatchId, isMaintenanceAdjournment: true))));
+                    () => ServerBackupAdjournment.Run(this, room, room.MatchId, forMaintenance: true))));
             }
 
             if (MaintenanceAdjournments != null)
@@ -1519,7 +1519,7 @@ namespace ClientServer
                 foreach (ServerPlayerInfo<ClassicOnlinePlayer> connection in ServerConnectedPlayers.Values.Where(
                     connection => connection.SupportsDgListUpdate && !OnlineBotHelper.IsBot(connection.Player.Id)))
                 {
-                    ServerBackupDgListTask.ExecuteInBackground(this, connection.Player.Id, includeNotificationMatch: false);
+                    ServerBackupDgListTask.ExecuteInBackground(this, connection.Player.Id, afterNotificationFastPath: false);
                 }
             }
         }
@@ -1604,7 +1604,7 @@ namespace ClientServer
         protected override void TryConnectAsNotLicencie(Socket srcSocket, string playerId, string firstName, string lastName, string deviceId,
             string firebaseToken, bool forceConnection = false)
         {
-            ClassicOnlinePlayer player = new ClassicOnlinePlayer(firstName, lastName, playerId, Elo: GetPlayerElo(playerId));
+            ClassicOnlinePlayer player = new ClassicOnlinePlayer(firstName, lastName, playerId, null, null, null, GetPlayerElo(playerId));
             RetrievePlayerSuccess(srcSocket, player, deviceId, firebaseToken, forceConnection);
         }
 
@@ -1651,10 +1651,10 @@ namespace ClientServer
             bool isRankedMatchEnabled = IsRankedMatchEnabled && !IsRennetoServerInMaintenance;
             Payload connectionOkPayload = new ClassicPlayerConnectionOkPayload(ConnectedPlayersList.Values.ToList(),
                 new List<ClassicDgSimpleInfo>(), liveMatchInProgressRoomId, IsMatchEnabled, isRankedMatchEnabled,
-                IsRennetoServerInMaintenance, MaintenanceDelayedInfoMessage, deferAuthentication: false, dgListIncluded: true);
+                IsRennetoServerInMaintenance, MaintenanceDelayedInfoMessage, notificationFastPath: false, delayedGamesListLoading: true);
 
             ConnectPlayer(srcSocket, player, licenseNumber, connectionOkPayload);
-            ServerBackupDgListTask.ExecuteInBackground(this, player.Id, includeNotificationMatch: false);
+            ServerBackupDgListTask.ExecuteInBackground(this, player.Id, afterNotificationFastPath: false);
         }
 
         private void ConnectNotificationFastPath(Socket srcSocket, ClassicOnlinePlayer player, string licenseNumber, int notificationMatchId)
@@ -1664,10 +1664,10 @@ namespace ClientServer
             bool isRankedMatchEnabled = IsRankedMatchEnabled && !IsRennetoServerInMaintenance;
             Payload connectionOkPayload = new ClassicPlayerConnectionOkPayload(ConnectedPlayersList.Values.ToList(),
                 new List<ClassicDgSimpleInfo>(), null, IsMatchEnabled, isRankedMatchEnabled,
-                IsRennetoServerInMaintenance, MaintenanceDelayedInfoMessage, deferAuthentication: true, dgListIncluded: true);
+                IsRennetoServerInMaintenance, MaintenanceDelayedInfoMessage, notificationFastPath: true, delayedGamesListLoading: true);
 
             ConnectPlayer(srcSocket, player, licenseNumber, connectionOkPayload);
-            ServerBackupDgListTask.ExecuteInBackground(this, player.Id, includeNotificationMatch: true);
+            ServerBackupDgListTask.ExecuteInBackground(this, player.Id, afterNotificationFastPath: true);
         }
 
         private void StartNotificationDgMatchPrefetch(string playerId, int matchId)
@@ -2126,7 +2126,7 @@ namespace ClientServer
 
         protected override ClassicOnlinePlayer InstantiateNotLicenciePlayer(string playerId, string firstName, string lastName)
         {
-            return new ClassicOnlinePlayer(firstName, lastName, playerId, Elo: GetPlayerElo(playerId));
+            return new ClassicOnlinePlayer(firstName, lastName, playerId, null, null, null, GetPlayerElo(playerId));
         }
 
         protected override ClassicOnlinePlayer InstantiateBotPlayer(string botId)
@@ -2151,7 +2151,7 @@ namespace ClientServer
             {
                 if (!OnlinePlayer.IsPlayerLicencie(playerId))
                 {
-                    return new ClassicOnlinePlayer("N", "L", playerId);
+                    return new ClassicOnlinePlayer("N", "L", playerId, null, null, null, null);
                 }
 
                 ret = DatabaseTool.GetPlayerFromLicenciesDatabase(playerId, true); // Retrieve player from Licencies.db
@@ -2424,7 +2424,7 @@ namespace ClientServer
         private static string ValidateRetrievedBackupDgGame(RetrievedDgClassicMatchInfo<GameWithRoundSettingsBackupJson> match)
         {
             MatchState state = match.State;
-            if ((state == MatchState.INVITED || state == MatchState.ADJOURNED || state == MatchState.WAIT_FOR_CANCEL
+            if ((state == MatchState.IN_PROGRESS || state == MatchState.ADJOURNED || state == MatchState.WAIT_FOR_CANCEL
                  || state == MatchState.REMIND_TO_PLAY || state == MatchState.CAN_FORCE_OPP_ABANDON)
                 && match.GameContext != null)
             {
@@ -2444,7 +2444,7 @@ namespace ClientServer
             Logger.Log("ERROR: RetrieveRanksFailed. Message : " + errorMessage);
         }
 
-        public void RanksRetrieved(Dictionary<string, int> playersElo, bool reset)
+        public void RanksRetrieved(Dictionary<string, int> playersElo, bool reset = false)
         {
             if (playersElo == null)
             {

@@ -1,6 +1,4 @@
 using Game;
-using Server;
-using TMPro.Examples;
 using Utils;
 
 namespace ClientServer

@@ -1,11 +1,9 @@
 using Game;
 using Managers.UiManager;
-using ServerBackup.Spreadsheet;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Tables;
 using Tools;
 using UiUtils;
 using UnityEngine;

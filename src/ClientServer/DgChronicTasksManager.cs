@@ -1,9 +1,7 @@
-using Backup.VersionB;
 using System;
 using System.Threading;
 using Tools;
 using ServerBackup;
-using ServerBackup.Spreadsheet;
 using Utils;
 
 namespace ClientServer

@@ -1,6 +1,5 @@
 using System;
 using ServerBackup;
-using ServerBackup.Spreadsheet;
 using Tools;
 using UnityEngine;
 using Firebase.Messaging;

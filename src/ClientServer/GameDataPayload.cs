@@ -1,7 +1,7 @@
 namespace ClientServer
 {
     using System;
-    using Utils.GameGenerator;
+    using static Utils.GameGenerator;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System.Text;

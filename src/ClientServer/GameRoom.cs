@@ -1,5 +1,4 @@
 using Board;
-using TalreLia.Concurrency;
 using TalreLia.connection.clientserver;
 using Game;
 using Newtonsoft.Json;
@@ -153,12 +152,12 @@ namespace ClientServer
         }
 
         /// <summary>
-        /// The same full player list is sent either as TEAMS_UPDATED or as ROOM_PLAYERS_UPDATED,
+        /// The same full player list is sent either as TEAMS_UPDATED or as PLAYERS_STATE,
         /// depending on teamsUpdated.
         /// </summary>
         protected void BroadcastPlayersState(IServer server, bool teamsUpdated = false)
         {
-            Message message = new Message(teamsUpdated ? MessageType.TEAMS_UPDATED : MessageType.ROOM_PLAYERS_UPDATED, server.Id, 
+            Message message = new Message(teamsUpdated ? MessageType.TEAMS_UPDATED : MessageType.PLAYERS_STATE, server.Id, 
                 new RoomPlayersPayload(RoomId, Players.Values.ToList()));
             server.TrySendMessage(message, RoomPlayerIds);
         }
@@ -744,7 +743,7 @@ namespace ClientServer
         /// The round advances only when every participant still playing has a ready entry. Departed
         /// participants are not waited for. With no playing participants it advances at once.
         /// </summary>
-        protected void TryGoToNextRoundOrEndGame(IServer server, string playerId, HandLetters chosenHandLetters)
+        protected void TryGoToNextRoundOrEndGame(IServer server, string playerId, HandLetters chosenHandLetters = null)
         {
             bool goToNextRoundOrEndGame = true;
             foreach (var playerInfo in PersistentGamePlayersInfos.Values)

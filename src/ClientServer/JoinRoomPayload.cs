@@ -106,7 +106,7 @@ namespace ClientServer
             OdsNum      = (int)jsonObject[ODS_NUM_KEY];
             // voc_level is the only optional key; when it is absent every word is allowed. The
             // enum travels as its integer value.
-            VocLevel    = jsonObject.ContainsKey(VOC_LEVEL_KEY) ? (VocLevel)(int)jsonObject[VOC_LEVEL_KEY] : VocLevel.ALL_WORDS_ALLOWED;
+            VocLevel    = jsonObject.ContainsKey(VOC_LEVEL_KEY) ? (VocLevel)(int)jsonObject[VOC_LEVEL_KEY] : VocLevel.ADULT;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace ClientServer
 
             StartDate = DateTools.DateToString(DateTime.Now);
             EndDate = null;
-            State = (int) MatchState.ONGOING;
+            State = (int) MatchState.IN_PROGRESS;
 
             var rounds = new Dictionary<int, GameRoundInBackupJson>();
             RoundsJson = JsonConvert.SerializeObject(rounds);

@@ -131,8 +131,8 @@ namespace ClientServer
 
                 // Horizontal words keep the start line and move along the columns; vertical words
                 // keep the column and move along the lines.
-                var line = Direction == Direction.LEFT_RIGHT ? StartingSquare.LineIndex : lastIndex;
-                var col = Direction == Direction.LEFT_RIGHT ? lastIndex : StartingSquare.ColIndex;
+                var line = Direction == Direction.HORIZONTAL ? StartingSquare.LineIndex : lastIndex;
+                var col = Direction == Direction.HORIZONTAL ? lastIndex : StartingSquare.ColIndex;
                 return new SquareMove(line, col, Direction);
             }
         }

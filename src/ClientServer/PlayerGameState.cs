@@ -11,5 +11,6 @@ namespace ClientServer
         ENDED_GAME,
         LEFT_ROOM,
         FORFEIT,
+        NOT_STARTED_GAME,
     }
 }

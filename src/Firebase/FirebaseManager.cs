@@ -45,7 +45,7 @@ namespace Firebase
             }
             var userId = GetAnalyticsUserId();
             // A blank or missing id reports the user as Anonymous.
-            var userState = string.IsNullOrWhiteSpace(userId) ? FirebaseUserState.Anonymous : FirebaseUserState.Logged;
+            var userState = string.IsNullOrWhiteSpace(userId) ? FirebaseUserState.Anonymous : FirebaseUserState.Standard;
             AnalyticsManager.UpdateUser(userId, userState);
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ClientServer;
-using ClientServer.Impl;
 using Managers.Game;
 using Newtonsoft.Json;
 using Platforms;

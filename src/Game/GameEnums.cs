@@ -39,7 +39,8 @@ namespace Game
         WAIT_FOR_CANCEL,
         WAIT_FOR_OPPONENT_ACCEPT,
         REMIND_TO_PLAY,
-        CAN_FORCE_OPP_ABANDON
+        CAN_FORCE_OPP_ABANDON,
+        WAITING
     }
 
     /// <summary>

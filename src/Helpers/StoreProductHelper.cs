@@ -30,7 +30,7 @@ namespace Helpers
             throw new ArgumentOutOfRangeException();
         }
 
-        public static string StoreProductId(StoreProduct storeProduct)
+        public static string StoreProductId(this StoreProduct storeProduct)
         {
             switch (storeProduct)
             {

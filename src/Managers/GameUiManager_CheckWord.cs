@@ -41,7 +41,7 @@ namespace Managers
                         // leading separator.
                         char? letterAlreadyAdded = ' ';
                         // Voyelles
-                        foreach (char consonant in listDisplayableReliquate.Where((char letter) => LettersHelper.IsVowel(letter)))
+                        foreach (char consonant in listDisplayableReliquate.Where((char letter) => LettersHelper.IsVowel(letter, true)))
                         {
                             // Equal letters stay glued together (for example "AAA   EE   I") and
                             // three spaces go only between different letters.
@@ -185,7 +185,7 @@ namespace Managers
             {
                 // Tablets open the modal on the left, phones on top, every other platform on the
                 // right.
-                UiUtils.LeftOrRight side = Tools.PlatformTool.IsTablet ? UiUtils.LeftOrRight.LEFT : (Tools.PlatformTool.IsPhone ? UiUtils.LeftOrRight.TOP : UiUtils.LeftOrRight.RIGHT);
+                UiUtils.LeftOrRight side = Tools.PlatformTool.IsTablet ? UiUtils.LeftOrRight.Left : (Tools.PlatformTool.IsPhone ? UiUtils.LeftOrRight.Top : UiUtils.LeftOrRight.Right);
                 ModalsManager.DisplayCheckWordModal(tirage, word, side);
             }
         }

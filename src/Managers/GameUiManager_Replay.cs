@@ -99,7 +99,7 @@ namespace Managers
                 // the previous round.
                 if (!this.IsInReplay)
                 {
-                    this.InitReplay();
+                    this.InitReplay(false);
                 }
                 this.GoToPreviousReplayRound();
             }
@@ -178,7 +178,7 @@ namespace Managers
                 // leaving mode, where the live hand is restored.
                 ReplayRoundNumber--;
 
-                if (this.IsTheEndOfGame)
+                if (IsTheEndOfGame)
                 {
                     this.TrainingManager.SetGameEndedState();
                 }
@@ -190,7 +190,7 @@ namespace Managers
 
                 // Runs the rounds left between the current replay position and the last round,
                 // replaying them in leaving mode.
-                this.TryGoToLastReplayRound(this.RoundsNumber - this.ReplayRoundNumber, true);
+                this.TryGoToLastReplayRound(RoundsNumber - this.ReplayRoundNumber, true);
 
                 // Zero means "not in replay"; it is set only after the board has been brought up
                 // to date.
@@ -213,10 +213,10 @@ namespace Managers
                 this.UpdateSpectateLayoutVisibility();
 
                 // On an ended game the last-round word layout is always hidden; the ternary inside
-                // can only yield INVISIBLE_HIDE.
+                // can only yield INVISIBLE.
                 if (CurrentClient.IsGameEnded)
                 {
-                    this.lastRoundWordLayout.SetLayoutVisibility(CurrentClient.IsGameEnded ? VisibilityType.INVISIBLE_HIDE : VisibilityType.VISIBLE);
+                    this.lastRoundWordLayout.SetLayoutVisibility(CurrentClient.IsGameEnded ? VisibilityType.INVISIBLE : VisibilityType.VISIBLE);
                 }
                 else
                 {
@@ -850,7 +850,7 @@ namespace Managers
             /// </summary>
             private void ClearAndTryUpdateTopWordsList()
             {
-                if (this.CurrentClient.IsSpectatingOrWaitingForNewGame || this.CurrentClient.IsGameEnded)
+                if (CurrentClient.IsSpectatingOrWaitingForNewGame || CurrentClient.IsGameEnded)
                 {
                     if (this.IsDisplayingReplayTopWordsList)
                     {
@@ -911,12 +911,12 @@ namespace Managers
                 // it never touches the board on screen from the worker thread.
                 Board.Board newBoard = new Board.Board(this.Board);
                 newBoard.CleanTemporaryLetters();
-                string player = this.CurrentClient.SpecFollowedPlayerId ?? (this.IsInReplay ? this.CurrentClient.GetPlayerAtRound(this.ReplayRoundNumber) : this.CurrentClient.PlayerTurn);
+                string player = CurrentClient.SpecFollowedPlayerId ?? (this.IsInReplay ? CurrentClient.GetPlayerAtRound(this.ReplayRoundNumber) : CurrentClient.PlayerTurn);
                 // In replay, a player without a stored hand gets an empty hand sized by the game
                 // settings.
-                Board.HandLetters baseHandLetters = (this.ReplayRoundNumber > 0) ? this.CurrentClient.TryGetHandLettersAtRoundNum(player, this.ReplayRoundNumber,
+                Board.HandLetters baseHandLetters = (this.ReplayRoundNumber > 0) ? CurrentClient.TryGetHandLettersAtRoundNum(player, this.ReplayRoundNumber,
                                                                                        new Board.HandLetters(CommonUiManager.StoredGameSettings.PulledLettersNumber))
-                                                                                    : this.CurrentClient.GetCurrentHandLetters(player);
+                                                                                    : CurrentClient.GetCurrentHandLetters(player);
                 return FindWordsHelper.FindWords(newBoard, baseHandLetters, CommonUiManager.StoredGameSettings, StoredOdsNum);
             }
 

@@ -47,7 +47,7 @@ namespace Managers
             StartTransition(endAction, false);
         }
 
-        public void FadeInTransition(Action endAction)
+        public void FadeInTransition(Action endAction = null)
         {
             StartTransition(endAction, true);
         }

@@ -51,7 +51,7 @@ namespace Modal
             // Background colors for mobiles
             if (PlatformTool.IsMobile)
             {
-                InitMobileButtonStyle(logButton, logButtonText, Colors.MobileNeutralDialogButtonBackgroundColor, Colors.DefaultTextColor);
+                InitMobileButtonStyle(logButton, logButtonText, Colors.MobileNeutralDialogButtonBackgroundColor, Colors.DefaultTextColor, false);
             }
 
             InitTextsAndButtons();

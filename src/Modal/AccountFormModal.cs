@@ -55,8 +55,8 @@ namespace Modal
             {
                 // Falls back to the first non-null field so the keyboard logic always has a target
                 // when nothing is focused.
-                var focusedField = InputFields.FirstOrDefault(field => field != null && field.Selected);
-                return focusedField != null ? focusedField : InputFields.FirstOrDefault(field => field != null);
+                var focusedField = InputFields.FirstOrDefault(@field => @field != null && @field.Selected);
+                return focusedField != null ? focusedField : InputFields.FirstOrDefault(@field => @field != null);
             }
         }
 

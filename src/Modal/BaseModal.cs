@@ -51,7 +51,7 @@ namespace Modal
         private void InitMobileStyle()
         {
             UiUtils.MobileRoundedBackgroundStyle.ApplyMobileRoundedBackgroundStyle(mainLayoutElement.GetComponent<UnityEngine.UI.Image>(),
-                Colors.MobileDialogBackgroundColor, radius: 3f);
+                Colors.MobileDialogBackgroundColor, pixelsPerUnitMultiplier: 3f);
         }
 
         private void ApplyPosition(UiUtils.LeftOrRight displayToTheLeftOrRight)
@@ -61,6 +61,7 @@ namespace Modal
                 UiUtils.LeftOrRight.Left => TextAnchor.MiddleLeft,
                 UiUtils.LeftOrRight.Default => TextAnchor.MiddleCenter,
                 UiUtils.LeftOrRight.Right => TextAnchor.MiddleRight,
+                UiUtils.LeftOrRight.Top => TextAnchor.UpperCenter,
                 _ => throw new ArgumentOutOfRangeException(nameof(displayToTheLeftOrRight), displayToTheLeftOrRight, null)
             };
         }

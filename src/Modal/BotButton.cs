@@ -24,7 +24,7 @@ namespace Modal
             botInfoText.font = TextTool.GetFontAsset(TextTool.DefaultPlainTextFontType, false, false);
 
             // Title combines the bot's name with its series number for the given level.
-            botNameText.text = $"{OnlineBotHelper.GetBotName(formatted:true, botLevel)} (série {OnlineBotHelper.GetLocalBotSeries(botLevel)})";
+            botNameText.text = $"{OnlineBotHelper.GetBotName(isLocal:true, botLevel)} (série {OnlineBotHelper.GetLocalBotSeries(botLevel)})";
             botNameText.color = PlatformTool.IsMobile ? Color.white : Colors.DefaultTextColor;
             botInfoText.text = GetLocalBotButtonText(botLevel);
             botInfoText.color = PlatformTool.IsMobile ? Color.white : Colors.DefaultTextColor;
@@ -41,7 +41,7 @@ namespace Modal
             if (PlatformTool.IsMobile)
             {
                 MobileRoundedBackgroundStyle.ApplyMobileRoundedBackgroundStyle(button,
-                    Colors.MobilePositiveDialogButtonBackgroundColor, isBold: false, radius: 3f);
+                    Colors.MobilePositiveDialogButtonBackgroundColor, addSoftShadowEffect: false, pixelsPerUnitMultiplier: 3f);
             }
         }
 

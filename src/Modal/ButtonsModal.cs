@@ -26,7 +26,7 @@ namespace Modal
         public const int ModalInsidePadding = 15;
         private const int BUTTONS_SPACING = 10;
 
-        public void InitAndDisplay(string title, string message, Action okAction,
+        public void InitAndDisplay(string title, string message, Action okAction = null,
             bool dismissOnButtonClicked = true, bool displayCrossToQuit = false, bool isWide = false, string modalId = null)
         {
             InitAndDisplay(title, message, "OK", okAction,
@@ -136,7 +136,7 @@ namespace Modal
             buttonText.font = TextTool.GetFontAsset(TextTool.DefaultFancyFontType, isBold, false);
             buttonText.color = textColor;
             UiUtils.MobileRoundedBackgroundStyle.ApplyMobileRoundedBackgroundStyle(button,
-                backgroundColor, radius: 3f);
+                backgroundColor, pixelsPerUnitMultiplier: 3f);
         }
 
         /// <summary>

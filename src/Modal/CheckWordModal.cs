@@ -1173,7 +1173,7 @@ namespace Modal
                         ? TextTool.GetExtensionColored(TextTool.DefaultPlainTextFontType, text,
                             identifierContainer.ExtensionLettersNumber, AnagramButtonsFontSize)
                         : TextTool.GetAdditionalAndJokerLetterColored(TextTool.DefaultPlainTextFontType,
-                            text,
+                            text, null,
                             AnagramButtonsFontSize);
             }
             var anagramButton1 = InstantiateTool.InstantiatePrefab<AnagramButton>(anagramButtonPrefab, lineLayout);

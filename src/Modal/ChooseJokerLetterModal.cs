@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UiUtils;
 using Game;
 using Game.Tile;
-using Game.Rack;
 using Tools;
 using TMPro;
 using Board;

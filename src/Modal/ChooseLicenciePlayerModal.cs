@@ -71,8 +71,8 @@ namespace Modal
         { 
             // A forced check for a new licence file; on completion the list is reopened in edit
             // mode with the same handler and identification type.
-            Managers.MainMenu.MainMenuManager.CheckForNewLicenciesFileVersion(forceCheck: true, displayDismissAndUpdateButton: false, () => {
-                DatabaseTool.ShowLicenciesPlayersList(ChoosePlayerHandler, editMode: true, IdentificationType);
+            Managers.MainMenu.MainMenuManager.CheckForNewLicenciesFileVersion(canShowNotConnectedToast: true, isDebug: false, () => {
+                DatabaseTool.ShowLicenciesPlayersList(ChoosePlayerHandler, tryPickPlayerFromJwt: false, IdentificationType);
             });
         }
 
@@ -135,7 +135,7 @@ namespace Modal
                 // The list modal is dismissed before the handler is notified, so the handler may
                 // open new UI without the list on top.
                 baseModal.Dismiss();
-                ChoosePlayerHandler.PlayerChosen(player, IdentificationType, askedByTranslator: false);
+                ChoosePlayerHandler.PlayerChosen(player, IdentificationType, trySkipPasswordStep: false);
             });
         }
 

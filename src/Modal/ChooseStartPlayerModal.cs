@@ -28,8 +28,8 @@ namespace Modal
             InitUi();
             InitAndDisplay(title: "Qui commence ?",
                                   message: "Choisissez manuellement ou aléatoirement la personne qui commence la partie.",
-                                  positiveButtonText: "Valider",
-                                  positiveButtonAction: ValidateButtonClicked);
+                                  positiveText: "Valider",
+                                  positiveAction: ValidateButtonClicked);
         }
 
         private void InitUi()

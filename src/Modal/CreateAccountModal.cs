@@ -2,7 +2,6 @@ using AdvancedInputFieldPlugin;
 using ClientServer;
 using System.Collections.Generic;
 using System.Linq;
-using Theme;
 using Tools;
 using UiUtils;
 using UnityEngine;
@@ -54,9 +53,9 @@ namespace Modal
             countryDropdown.AddOptions(Countries.Select(value => value == Country.EMPTY ? "Choisir" : CountryHelper.GetStrFromCountry(value)).ToList());
             countryDropdown.SetValueWithoutNotify(0);
             countryDropdown.RefreshShownValue();
-            emailInputField.ContentType = ContentType.EmailAddress;
-            passwordInputField.ContentType = ContentType.Password;
-            confirmedPasswordInputField.ContentType = ContentType.Password;
+            emailInputField.ContentType = ContentType.EMAIL_ADDRESS;
+            passwordInputField.ContentType = ContentType.PASSWORD;
+            confirmedPasswordInputField.ContentType = ContentType.PASSWORD;
             foreach (AdvancedInputField inputField in InputFields)
             {
                 inputField.Text = "";
@@ -64,7 +63,7 @@ namespace Modal
             InitInputFields();
             InitAndDisplay("Créer un compte",
                 "Créez votre compte pour pouvoir vous abonner et jouer en ligne, en direct ou en différé.",
-                actionButton: "Créer le compte", actionButtonClicked: TryCreateAccount);
+                positiveText: "Créer le compte", positiveAction: TryCreateAccount);
         }
 
         private void TryCreateAccount()
@@ -99,7 +98,7 @@ namespace Modal
                     {
                         AccountServerTask.RunCreateAccountTask(civility, lastName, firstName, country, email, password);
                     }
-                }, cancelable: true, singleClick: true);
+                }, dismissOnButtonClicked: true, displayCrossToQuit: true);
         }
     }
 }

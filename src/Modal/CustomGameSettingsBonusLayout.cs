@@ -1,6 +1,5 @@
 using AdvancedInputFieldPlugin;
 using System.Linq;
-using Theme;
 using Tools;
 using UiUtils;
 using UnityEngine;
@@ -49,7 +48,7 @@ namespace Modal
 
         private void InitInputFields(int lettersNumber, TalreLia.utils.ScrabbleBonusValues scrabbleBonusValues)
         {
-            InputFieldHelper.SetFont(bonusLettersPointsInputField, TextTool.DefaultPlainTextFontType, fontAssetOnly: true);
+            InputFieldHelper.SetFont(bonusLettersPointsInputField, TextTool.DefaultPlainTextFontType);
             bonusLettersPointsInputField.Text = scrabbleBonusValues.GetBonus(lettersNumber).ToString();
             bonusLettersPointsInputField.TextRenderer.FontSize = BaseModal.GetMessageFontSize();
 

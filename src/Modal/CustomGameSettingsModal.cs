@@ -1,7 +1,6 @@
 using AdvancedInputFieldPlugin;
 using System.Collections.Generic;
 using System.Linq;
-using Theme;
 using Tools;
 using UiUtils;
 using UnityEngine;

@@ -17,7 +17,7 @@ namespace Modal
             // The subtitle holds the current custom time, which is put into the input field.
             string subtitle = TimeSettingsPickerLayout.GetDisplayValue(customTimeSettings);
             Init(buttonClicked, title, subtitle, maxTitleLinesNumber, maxSubtitleLinesNumber,
-                enableTouchArea: false, forceBoldTitle: false, forceBoldSubtitle: false, enableSubtitle: true, true, Height.High);
+                isImportant: false, isSolo: false, forceBoldTitle: false, isCheckable: true, true, Height.High);
         }
 
         protected override void InitUi(string title, string subtitle, bool forceBoldTitle, Height height)
@@ -27,9 +27,9 @@ namespace Modal
             inputField.OnValueChanged.AddListener(InputFieldValuedChanged);
             timeText.font = TextTool.GetFontAsset(TextTool.DefaultPlainTextFontType);
             timeText.text = "min.";
-            timeText.fontSize = GetBaseTextSize();
-            InputFieldHelper.SetFont(inputField, TextTool.DefaultPlainTextFontType, fontAssetOnly: true);
-            inputField.TextRenderer.FontSize = GetBaseTextSize();
+            timeText.fontSize = GetBaseTextSize(false);
+            InputFieldHelper.SetFont(inputField, TextTool.DefaultPlainTextFontType);
+            inputField.TextRenderer.FontSize = GetBaseTextSize(false);
             inputField.TextRenderer.Color = Colors.DarkGreenColor;
         }
 

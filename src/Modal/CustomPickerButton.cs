@@ -15,7 +15,7 @@ namespace Modal
   public class CustomPickerButton : MonoBehaviour
   {
     public enum Height
-    { Standard, High, VeryHigh }
+    { Standard, High, VeryHigh, Low }
 
     [SerializeField] public LayoutElement textsLayoutElement;
     [SerializeField] public Image topLineImage;

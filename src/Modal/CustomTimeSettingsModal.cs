@@ -75,10 +75,10 @@ namespace Modal
         return;
       }
 
-      var classicTimeSettings = new ClassicTimeSettings(TimeTool.MinToSec(newTimeInMin));
+      var classicTimeSettings = new ClassicTimeSettings(TimeTool.MinToSec(newTimeInMin), true);
       // The chrono alert fires at Time minus AlertTimeFromEnd, i.e. AlertTimeFromEnd seconds
       // before the end.
-      var chronoOptions = new ChronoOptions(classicTimeSettings.Time - classicTimeSettings.AlertTimeFromEnd);
+      var chronoOptions = new ChronoOptions(classicTimeSettings.Time - classicTimeSettings.AlertTimeFromEnd, true, true);
       GameStartModal.ValidateCustomTimeSettings(classicTimeSettings, chronoOptions);
       Dismiss();
     }

@@ -11,7 +11,7 @@ namespace Modal
 
         protected override AdvancedInputFieldPlugin.AdvancedInputField KeyboardInputField => inputField;
 
-        protected void InitAndDisplay(string title, string message, string negativeText, string positiveText, System.Action negativeAction, System.Action<string> positiveAction, string baseInputFieldText,
+        protected void InitAndDisplay(string title, string message, string negativeText, string positiveText, System.Action negativeAction, System.Action<string> positiveAction, string baseInputFieldText = null,
             bool dismissOnButtonClicked = true, bool displayCrossToQuit = false, UiUtils.LeftOrRight displayToTheLeftOrRight = UiUtils.LeftOrRight.Default)
         {
             InitAndDisplay(title, message, negativeText, positiveText, negativeAction, () => ValidateButtonClicked(positiveAction), dismissOnButtonClicked, displayCrossToQuit, false, null, displayToTheLeftOrRight);

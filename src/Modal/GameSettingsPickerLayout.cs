@@ -59,8 +59,8 @@ namespace Modal
                     || (displayedGameMode == Game.GameMode._7_ON_8 && disabledGameSettings.Contains(GameSettingsButtonType._7_ON_8))
                     || (displayedGameMode == Game.GameMode._7_AND_8 && disabledGameSettings.Contains(GameSettingsButtonType._7_AND_8));
 
-                CustomPickerButton button = Tools.InstantiateTool.InstantiatePrefab(customPickerButtonPrefab, GetButtonParent(buttonIndex));
-                button.Init(buttonClicked, displayedGameSettings.GetDisplayName(), 1, isDefaultValue: false, false, false, height: Tools.PlatformTool.IsMobile ? CustomPickerButton.Height.SMALL : CustomPickerButton.Height.DEFAULT);
+                CustomPickerButton button = Tools.InstantiateTool.InstantiatePrefab<CustomPickerButton>(customPickerButtonPrefab, GetButtonParent(buttonIndex));
+                button.Init(buttonClicked, displayedGameSettings.GetDisplayName(), 1, isImportant: false, false, false, height: Tools.PlatformTool.IsMobile ? CustomPickerButton.Height.Low : CustomPickerButton.Height.Standard);
                 // A disabled mode is forced unchecked even if it matches the base settings.
                 foundADefaultMode = UpdateButtonState(button, baseSelectedGameSettings, displayedGameSettings, isLocked || isDisplayedGameModeDisabled, isDisplayedGameModeDisabled ? false : (bool?)null) || foundADefaultMode;
 
@@ -68,9 +68,9 @@ namespace Modal
             }
             // Custom button
             bool customButtonDisabled = disabledGameSettings.Contains(GameSettingsButtonType.CUSTOM);
-            CustomPickerButton customButton = Tools.InstantiateTool.InstantiatePrefab(customPickerButtonPrefab, GetButtonParent(displayedGameModes.Length));
+            CustomPickerButton customButton = Tools.InstantiateTool.InstantiatePrefab<CustomPickerButton>(customPickerButtonPrefab, GetButtonParent(displayedGameModes.Length));
             customButton.Init(buttonClicked, "Personnalisé", customGameSettings.GetDisplayName() + (Tools.PlatformTool.IsMobile ? " • " : "\n") + customGameSettings.BonusText, 1, Tools.PlatformTool.IsMobile ? 1 : 2,
-                false, false, showEditButton: true, height: Tools.PlatformTool.IsMobile ? CustomPickerButton.Height.SMALL : CustomPickerButton.Height.DEFAULT);
+                false, false, isCustom: true, height: Tools.PlatformTool.IsMobile ? CustomPickerButton.Height.Low : CustomPickerButton.Height.Standard);
             customButton.SubtitleFontSizeOffset = -3;
             // The custom button is checked only when no preset matched, it is enabled, and its
             // settings equal the base. When a preset and the custom settings are equal, the preset
@@ -106,7 +106,7 @@ namespace Modal
         {
             // Compares only settings that affect play, so settings differing in other fields still
             // match.
-            bool check = forceCheck ?? selectedGameSettings.Equals(buttonGameSettings, onlySettingsThatAffectPlay: true);
+            bool check = forceCheck ?? selectedGameSettings.Equals(buttonGameSettings, compareOnlyAvailableBonuses: true);
             button.UpdateState(check, isLocked);
             return check;
         }
@@ -117,7 +117,7 @@ namespace Modal
 
             for (int i = 0; i < gameModes.Length; i++)
             {
-                if (Game.GameSettings.ConvertFromGameMode(gameModes[i]).Equals(gameSettings, onlySettingsThatAffectPlay: true))
+                if (Game.GameSettings.ConvertFromGameMode(gameModes[i]).Equals(gameSettings, compareOnlyAvailableBonuses: true))
                 {
                     // Buttons share indexes with the mode list, so this relies on Init having
                     // built them in that order. Returns null for custom settings.

@@ -218,7 +218,7 @@ namespace Modal
 
             InitUi();
 
-            InitAndDisplay(title, positiveButtonText: OkButtonText, positiveAction: PositiveButtonAction);
+            InitAndDisplay(title, null, positiveText: OkButtonText, positiveAction: PositiveButtonAction);
         }
 
         public void InitAndDisplayForMatchmaking(string title, ClassicClient client,
@@ -228,7 +228,7 @@ namespace Modal
 
             InitUi();
 
-            InitAndDisplay(title, positiveButtonText: OkButtonText, positiveAction: PositiveButtonAction);
+            InitAndDisplay(title, null, positiveText: OkButtonText, positiveAction: PositiveButtonAction);
         }
 
         protected override void CrossButtonClicked()
@@ -434,7 +434,7 @@ namespace Modal
                                   " de l'utiliser, en cochant la case 'ODS " + 9 +
                                   "'.";
             ModalsManager.StaticDisplayAskModal("Version de l'ODS", detailsTitle, null,
-                "Jouer sans l'ODS " + 9, null, okAction, displayCross: true, greenStyle: true);
+                "Jouer sans l'ODS " + 9, null, okAction, displayCrossToQuit: true);
         }
 
         void CreateRoomAction()
@@ -482,11 +482,11 @@ namespace Modal
                 "Veuillez patienter pendant la création de la partie...");
             if (IsMatchmaking)
                 Client.MatchmakingGameType = MatchmakingGameType;
-            Client.AskCreateRoom(gameSettings: CurrentSelectedGameSettings,
+            Client.AskCreateRoom(roomName: null, gameSettings: CurrentSelectedGameSettings,
                 isJokerGame: CurrentSelectedIsJokerGame, timeSettings: CurrentSelectedTimeSettings,
                 chronoOptions: CurrentChronoOptions,
-                odsNum: CurrentSelectedOdsNum, onlineGameSettings: CurrentSelectedSettings,
-                playersToInvite: PlayersToInvite, botLevel: CurrentSelectedBotLevel, isDelayedGame: IsDelayedGame);
+                odsNum: CurrentSelectedOdsNum, settings: CurrentSelectedSettings,
+                playerToInviteIds: PlayersToInvite, botLevel: CurrentSelectedBotLevel, isDelayedGame: IsDelayedGame);
         }
 
         OnlineGameSettings CurrentSelectedSettings
@@ -609,10 +609,10 @@ namespace Modal
                 || DisabledGameSettings.Contains(GameSettingsPickerLayout.GameSettingsButtonType.CUSTOM);
             InitRankedGameButton();
             OdsVersionPickerLayout.Init(LastOdsPickerClicked, Constants.LastOdsVersionText, 1, CommonUiManager.StoredOdsNum == 9,
-                AreOnlineModeSettingsLocked);
+                AreOnlineModeSettingsLocked, CustomPickerButton.Height.Standard);
             jokerGamePickerLayout.gameObject.SetActive(ShouldShowGameSettingsPicker);
             jokerGamePickerLayout.Init(JokerGamePickerClicked, "Joker", 1,
-                CommonUiManager.StoredIsJokerGame && !mustSetJokerToFalse, AreOnlineModeSettingsLocked | mustSetJokerToFalse);
+                CommonUiManager.StoredIsJokerGame && !mustSetJokerToFalse, AreOnlineModeSettingsLocked | mustSetJokerToFalse, CustomPickerButton.Height.Standard);
             InitFirstLineCanConsultDictPickerLayout(PlatformTool.IsMobile ? mobileCanConsultDictPickerLayout : firstLineCanConsultDicPickerLayout);
         }
 
@@ -622,7 +622,7 @@ namespace Modal
                 PlatformTool.IsMobile ? "Accès au dictionnaire" : "Accès diction.",
                 PlatformTool.IsMobile ? 1 : 2,
                 Client.Settings.CanConsultDictionary,
-                AreOnlineModeSettingsLocked);
+                AreOnlineModeSettingsLocked, CustomPickerButton.Height.Standard);
             // On desktop the first-line dictionary button is shown only for matchmaking or
             // deferred games. The fifth-line copy covers the other cases.
             firstLineCanConsultDicPickerLayout.gameObject.SetActive(IsCanConsultDictionaryButtonOnFirstLine);
@@ -776,7 +776,7 @@ namespace Modal
             // is, whatever the stored value.
             bool isGameRanked = (!Client.IsLocal && ((!IsCreatingRoom && Client.IsAgainstBot) || currentRankedValue));
             bool isSettingLocked = (!IsCreatingRoom && Client.IsAgainstBot) || IsRankedGameSettingLocked || (Client.IsLocal);
-            RankedGamePickerLayout.Init(RankedGameButtonClicked, "Partie classée", 1, isGameRanked, isSettingLocked, alignWithOtherLines: true);
+            RankedGamePickerLayout.Init(RankedGameButtonClicked, "Partie classée", 1, isGameRanked, isSettingLocked, CustomPickerButton.Height.Standard);
             RankedGamePickerLayout.gameObject.SetActive(!PlatformTool.IsMobile || !Client.IsLocal);
         }
 
@@ -857,9 +857,9 @@ namespace Modal
                 // Minutes entered are converted to seconds, for example 15 gives 900. The chrono
                 // option starts alerting at Time minus AlertTimeFromEnd.
                 ClassicTimeSettings timeSettings = new ClassicTimeSettings(customTimeMin.Value * 60,
-                    isCustom: true);
+                    isChronoEnabled: true);
                 ChronoOptions chronoSettings = new ChronoOptions(timeSettings.Time - timeSettings.AlertTimeFromEnd,
-                    isBonus: true, isCustom: true);
+                    isFirstAlarmEnabled: true, isSecondAlarmEnabled: true);
                 ValidateCustomTimeSettings(timeSettings, chronoSettings);
             }
         }

@@ -95,7 +95,7 @@ namespace Modal
             UpdateFilteredRoomsListView(inputField.Text ?? "");
         }
 
-        private static ClassicClient CurrentClient => UiManager.CommonUiManager.CurrentClient;
+        private static ClassicClient CurrentClient => Managers.UiManager.CommonUiManager.CurrentClient;
 
         /// <summary>
         /// True only while connected as a player, not being torn down, and still the client the UI
@@ -202,7 +202,7 @@ namespace Modal
                 message += $"\n\nJoueur(se)s : //{string.Join("// | //", playerNames)}//";
                 ModalsManager.StaticDisplayAskModal(roomTransfer.Name, message, "Se reconnecter",
                     () => JoinAsPlayerOrSpectator(false),
-                    withWarningColor: true, removeCancelButton: true, idForDuplicate: JoinConfirmationModalId);
+                    modalId: JoinConfirmationModalId);
             }
             else
             {
@@ -217,7 +217,7 @@ namespace Modal
                     joinAsPlayer ? null : "Rejoindre",
                     joinAsSpectator ? null : () => JoinAsPlayerOrSpectator(true),
                     joinAsPlayer ? null : () => JoinAsPlayerOrSpectator(false),
-                    withWarningColor: true, removeCancelButton: true, idForDuplicate: JoinConfirmationModalId);
+                    modalId: JoinConfirmationModalId);
             }
 
             // Rechecks the session at click time, since the confirmation may be answered after a
@@ -229,7 +229,7 @@ namespace Modal
                     return;
                 }
 
-                UiManager.CommonUiManager.DisplayJoinBackupGameProgressModal(false);
+                Managers.UiManager.CommonUiManager.DisplayJoinBackupGameProgressModal(false);
                 client.TryJoinRoom(roomTransfer.Id, asSpectator);
             }
         }

@@ -23,7 +23,7 @@ namespace Modal
             // The ODS suffix is shown for any edition other than 9, and for 9 only under the date
             // condition.
             var displayOdsNum = (date.Year < 2024 && DateTime.Now.Date > Utils.Constants.LastOdsVersionAdditionDate) || gameSettings.OdsNum != 9;
-            var description = Game.GameSettings.GetGameModeCompleteDisplayText(gameSettings.GameSettings, gameSettings.IsJokerGame, addOdsNum: false, shorten: true) + (displayOdsNum ? $" - ODS {gameSettings.OdsNum}" : "");
+            var description = Game.GameSettings.GetGameModeCompleteDisplayText(gameSettings.GameSettings, gameSettings.IsJokerGame, compact: true) + (displayOdsNum ? $" - ODS {gameSettings.OdsNum}" : "");
             // The bonus line appears only when bonus values differ from the defaults for this
             // maximum letter count.
             if (!gameSettings.GameSettings.ScrabbleBonusValues.Equals(TalreLia.utils.ScrabbleBonusValues.DefaultAllBonusValue, gameSettings.GameSettings.MaxPlayedLettersNumber))
@@ -37,7 +37,7 @@ namespace Modal
             gameButton.onClick.RemoveAllListeners();
             gameButton.onClick.AddListener(() => GameButtonClicked(gameSettings));
             gameButton.GetComponentInChildren<TextMeshProUGUI>().fontSize = BaseModal.GetMessageFontSize();
-            gameButton.GetComponentInChildren<TextMeshProUGUI>().font = TextTool.GetFontAsset(TextTool.DefaultFancyFontType, underline: true);
+            gameButton.GetComponentInChildren<TextMeshProUGUI>().font = TextTool.GetFontAsset(TextTool.DefaultFancyFontType);
         }
 
         private static void GameButtonClicked(MatchmakingGameSettings gameSettings)

@@ -43,7 +43,7 @@ namespace Modal
         private static bool UpdateButtonState(CustomPickerButton button, MatchmakingGameType selectedGameType, MatchmakingGameType buttonGameType, bool? forceCheck = null)
         {
             var isChecked = forceCheck ?? selectedGameType == buttonGameType;
-            button.UpdateState(isChecked);
+            button.UpdateState(isChecked, false);
             return isChecked;
         }
 

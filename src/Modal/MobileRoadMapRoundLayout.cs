@@ -41,7 +41,7 @@ namespace Modal
         public HorizontalLayoutGroup mainLayout = null;
         public HorizontalLayoutGroup insideLayout = null;
  
-        private static ClassicClient CurrentClient => UiManager.CommonUiManager.CurrentClient;
+        private static ClassicClient CurrentClient => Managers.UiManager.CommonUiManager.CurrentClient;
         
         private static Color LeftPlayerBackgroundColor => Colors.TryParseRgbaColor("#6EB69F");
         private static Color RightPlayerBackgroundColor => Colors.TryParseRgbaColor("#6EA9B6");

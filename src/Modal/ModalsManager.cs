@@ -429,7 +429,7 @@ namespace Modal
             ShowModal<ChooseJokerLetterModal>(chooseJokerLetterModalPrefab, modal => modal.InitAndDisplay(boardJokerSquare, wordBeingInserted));
         }
 
-        public void DisplayChooseJokerLetterModal(Action<char> handJokerLetterSelected, string wordBeingInserted)
+        public void DisplayChooseJokerLetterModal(Action<char> handJokerLetterSelected, string wordBeingInserted = null)
         {
             ShowModal<ChooseJokerLetterModal>(chooseJokerLetterModalPrefab, modal => modal.InitAndDisplay(handJokerLetterSelected, wordBeingInserted));
         }

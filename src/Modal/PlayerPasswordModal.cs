@@ -51,7 +51,7 @@ namespace Modal
             // The store-password checkbox only shows for the online and classic licensed
             // identification types.
             passwordStoringCheckBoxLayout
-                .SetActive(IdentificationType is Utils.IdentificationType.OnlineLicencie or Utils.IdentificationType.ClassicLicencie);
+                .SetActive(IdentificationType is Utils.IdentificationType.ClassicGameServer or Utils.IdentificationType.ClassicLicencie);
 
             InitPasswordEntry(inputField, IdentificationType, Player);
 
@@ -77,7 +77,7 @@ namespace Modal
                     passwordEntryVar.Text = AccountInfo.StoredPassword;
                 }
             }
-            else if (identificationType == Utils.IdentificationType.OnlineLicencie)
+            else if (identificationType == Utils.IdentificationType.ClassicGameServer)
             {
                 if (IsTherePlayerStoredPassword(player))
                 {

@@ -48,7 +48,7 @@ namespace Modal
             IsRanked = isRanked;
             // Layout is built before the title call so the base display runs on filled tables.
             InitLayout(roundResults, isGameEnded, isDelayedGame);
-            InitAndDisplay(GetTitle(IncludeSumup, LeftPlayer, RightPlayer, PlayerIdToDisplay, IsRanked));
+            InitAndDisplay(GetTitle(IncludeSumup, LeftPlayer, RightPlayer, PlayerIdToDisplay, IsRanked), null);
         }
 
         private void InitLayout(Dictionary<int, ClassicRoundResult> roundResults, bool isGameEnded, bool isDelayedGame)

@@ -1,5 +1,4 @@
 using ClientServer;
-using Network;
 using System;
 using System.Linq;
 

@@ -94,7 +94,7 @@ namespace Modal
             if (manager == null) return;
             var priceString = manager.State == IapManager.LoadState.Loaded
                 ? (manager.LocalizedAnnualPrice + " / an")
-                : (manager.State == IapManager.LoadState.Idle ? "Chargement du tarif…" : "Tarif indisponible");
+                : (manager.State == IapManager.LoadState.Loading ? "Chargement du tarif…" : "Tarif indisponible");
             // Scroll bounds are recomputed only when the price text actually changes, not every
             // frame.
             if (priceText.text != priceString)
@@ -104,7 +104,7 @@ namespace Modal
             }
             // Stays disabled while the manager is busy or still loading; in the error state it
             // stays enabled for a retry.
-            subscribeButton.interactable = !manager.IsBusy && manager.State != IapManager.LoadState.Idle;
+            subscribeButton.interactable = !manager.IsBusy && manager.State != IapManager.LoadState.Loading;
             subscribeButton.GetComponentInChildren<TMP_Text>(true).text =
                 manager.State == IapManager.LoadState.Error ? "Réessayer" : "Je m'abonne";
         }

@@ -118,7 +118,7 @@ namespace Modal
                 var exchangeLetters = ExchangeLetters;
                 // Exchange permission is checked again at confirmation time, as it may change
                 // while the dialog is open.
-                ModalsManager.StaticDisplayAskModal($"Échanger {plural}", content, null, "Échanger", null, () => { if (canExchange()) { exchangeLetters(lettersToSwitch); } }, useGameFont: true, centeredText: true, contentMayOverflow: false, modalId: ConfirmationModalId);
+                ModalsManager.StaticDisplayAskModal($"Échanger {plural}", content, null, "Échanger", null, () => { if (canExchange()) { exchangeLetters(lettersToSwitch); } }, modalId: ConfirmationModalId);
             }
             else
             {

@@ -513,10 +513,10 @@ namespace ServerBackup
                 {
                     DateTime startDate = DateTools.ConvertToDateTime(localMatchTable.StartDate, "yyyy-MM-dd HH:mm:ss");
                     DateTime? endDate = localMatchTable.EndDate != null ? (DateTime?)DateTools.ConvertToDateTime(localMatchTable.EndDate, "yyyy-MM-dd HH:mm:ss") : null;
-                    // A match saved before it started is offered as adjourned so it can be
+                    // A match saved while in progress is offered as adjourned so it can be
                     // resumed.
                     MatchState matchState = (MatchState)localMatchTable.State;
-                    if (matchState == MatchState.NOT_STARTED)
+                    if (matchState == MatchState.IN_PROGRESS)
                     {
                         matchState = MatchState.ADJOURNED;
                     }

@@ -125,7 +125,7 @@ namespace ServerBackup
         }
 
         /// <summary>
-        /// Missing numeric fields default to PlayerState.None, team 0 and forfeit round 0, where 0
+        /// Missing numeric fields default to PlayerGameStateIn.PLAYING, team 0 and forfeit round 0, where 0
         /// means the player did not forfeit. A present but non-numeric value makes Int32.Parse
         /// throw a FormatException.
         /// </summary>
@@ -155,7 +155,7 @@ namespace ServerBackup
             // état
             int playerStateInt = jsonObject.TryGetValue("etat", out var token)
                                      ? Int32.Parse(token.ToString())
-                                     : (int) PlayerState.None;
+                                     : (int) ClientServer.PlayerGameStateIn.PLAYING;
 
             // id équipe
             int teamId = jsonObject.TryGetValue("id_equipe", out var r)

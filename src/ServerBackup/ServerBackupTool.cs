@@ -9,10 +9,6 @@ using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
 using ClientServer;
 using Board;
-using Server.GameHandler;
-using Launch;
-using Scene.Game;
-using UIScene;
 
 namespace ServerBackup
 {
@@ -711,7 +707,7 @@ namespace ServerBackup
         /// </summary>
         public static async Task<Pair<string, List<IRetrievedBaseClassicMatchInfo>>> GetMatchsList<Msb, Cs>
         (
-            string playerId, int[] states, int tournamentId, bool isDelayedGame, bool enableBackup
+            string playerId, int[] states, int tournamentId, bool isDelayedGame, bool enableBackup = true
         )
         where Msb : MatchBaseSettingsBackupJson<Cs>
         where Cs : ClassicBaseSettings
@@ -830,7 +826,7 @@ namespace ServerBackup
         /// <summary>
         /// Si isDelayedGame vaut true, la méthode retourne un RetrievedDgClassicMatchInfo, sinon un RetrievedClassicMatchInfo.
         /// </summary>
-        public static async Task<Pair<string, IRetrievedBaseClassicMatchInfo>> GetMatch<Msb, Cs>(int matchId, bool isDelayedGame, bool enableBackup)
+        public static async Task<Pair<string, IRetrievedBaseClassicMatchInfo>> GetMatch<Msb, Cs>(int matchId, bool isDelayedGame, bool enableBackup = true)
         where Msb : MatchBaseSettingsBackupJson<Cs>
         where Cs : ClassicBaseSettings
         {
@@ -970,7 +966,7 @@ namespace ServerBackup
         /// <param name="gameSettings">Les paramètres de partie souhaités, null pour récupérer la liste des types de match disponibles.</param>
         /// <returns>Le match trouvé, ou une liste de GlobalGameSettings (vide si aucun match n'a été trouvé).</returns>
         public static async Task<FindMatchmakingGameResult> FindMatchmakingGame<Msb, Cs>(string playerId, MatchmakingGameType gameType, GameSettings gameSettings,
-        bool isJokerGame, int odsNum, ClassicDgSettings settings, bool enableBackup)
+        bool isJokerGame, int odsNum, ClassicDgSettings settings, bool enableBackup = true)
         where Msb : MatchBaseSettingsBackupJson<Cs>
         where Cs : ClassicBaseSettings
         {

@@ -157,8 +157,8 @@ namespace Tools
                 { "pays", CountryHelper.GetCountryIsoCode(country) }
             };
             
-            // OTHER and NONE send no civility field at all.
-            if (civility != Civility.OTHER && civility != Civility.NONE)
+            // OTHER and EMPTY send no civility field at all.
+            if (civility != Civility.OTHER && civility != Civility.EMPTY)
             {
                 urlParams.Add("civilite", CivilityHelper.GetServerValueFromCivility(civility));
             }

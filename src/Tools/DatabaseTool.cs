@@ -1063,7 +1063,8 @@ namespace Tools
                     tournamentPlayer.LicenseNumber,
                     tournamentPlayer.Ranking,
                     tournamentPlayer.Category,
-                    tournamentPlayer.Club
+                    tournamentPlayer.Club,
+                    null
                 );
             }
 
@@ -1131,8 +1132,8 @@ namespace Tools
             ModalsManager.StaticDisplayAskModal(
                 "Base invalide",
                 "La base de données des licencié(e)s semble invalide, ClassiJeu va essayer de mettre à jour le fichier.",
-                () => { CheckForNewLicenciesFileVersion(forceDL: true); }, // Retry
-                hasCancelButton: true);
+                () => { CheckForNewLicenciesFileVersion(canShowNotConnectedToast: true); }, // Retry
+                displayCrossToQuit: true);
         }
 
         public static void ShowLicenciesPlayersList(IChoosePlayerHandler choosePlayerHandler, bool tryPickPlayerFromJwt, IdentificationType identificationType, bool trySkipPasswordStep = false, string preferredPlayerId = null)
@@ -1157,7 +1158,7 @@ namespace Tools
                 ModalsManager.StaticDisplayAskModal(
                     "Erreur",
                     "Impossible de récupérer la liste des licencié(e)s.\nVeuillez contacter la RenneTo si le problème persiste.",
-                    Platforms.PlatformDependant.CloseApp, hasCancelButton: true);
+                    Platforms.PlatformDependant.CloseApp, displayCrossToQuit: true);
             }
         }
 

@@ -143,7 +143,7 @@ namespace Tools
         }
 
         [JetBrains.Annotations.Pure]
-        public static string DateToString(DateTime dateTime, string pattern)
+        public static string DateToString(DateTime dateTime, string pattern = "yyyy-MM-dd HH:mm:ss")
         {
             return dateTime.ToString(pattern, CultureInfo.InvariantCulture);
         }

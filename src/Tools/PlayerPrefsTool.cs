@@ -56,21 +56,21 @@ namespace Tools {
             });
         }
 
-        public static string GetString(string key, string defaultValue) {
+        public static string GetString(string key, string defaultValue = null) {
             return ThreadTool.GetOnMainThread(() => {
                 // Without the key the given default is returned directly, which may be null.
                 return PlayerPrefs.HasKey(key) ? PlayerPrefs.GetString(key, defaultValue) : defaultValue;
             });
         }
 
-        public static bool GetBool(string key, bool defaultValue) {
+        public static bool GetBool(string key, bool defaultValue = false) {
             return ThreadTool.GetOnMainThread(() => {
                 // Any stored value other than 1 reads as false.
                 return PlayerPrefs.GetInt(key, defaultValue ? 1 : 0) == 1;
             });
         }
 
-        public static int GetInt(string key, int defaultValue) {
+        public static int GetInt(string key, int defaultValue = 0) {
             return ThreadTool.GetOnMainThread(() => {
                 return PlayerPrefs.GetInt(key, defaultValue);
             });
@@ -89,7 +89,7 @@ namespace Tools {
             return result;
         }
 
-        public static float GetFloat(string key, float defaultValue) {
+        public static float GetFloat(string key, float defaultValue = 0f) {
             return ThreadTool.GetOnMainThread(() => {
                 return PlayerPrefs.GetFloat(key, defaultValue);
             });

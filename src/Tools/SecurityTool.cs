@@ -5,7 +5,7 @@ using System.Net;
 using System.Security.Claims;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json.Linq;
-using Tools.Platforms.Mac;
+using Platforms.Mac;
 using UnityEngine;
 using Utils;
 using Logger = Utils.Logger;

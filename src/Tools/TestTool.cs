@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Platforms;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using Utils;
 
 namespace Tools

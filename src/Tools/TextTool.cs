@@ -448,7 +448,7 @@ namespace Tools
         {
             return new FormattedString()
             {
-                Spans = new List<Span>()
+                Spans =
                 {
                     new Span()
                     {
@@ -460,7 +460,7 @@ namespace Tools
             };
         }
 
-        public static FormattedString GetJokerColoredWord(FontType fontType, IWord word, bool italicForLastOds, double fontSize, bool isBold)
+        public static FormattedString GetJokerColoredWord(FontType fontType, IWord word, bool italicForLastOds, double fontSize = 0, bool isBold = false)
         {
             FormattedString formattedString = new FormattedString();
             // Italic marks words that are new in the latest dictionary edition, and is applied

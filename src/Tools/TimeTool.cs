@@ -4,6 +4,9 @@ namespace Tools
 {
     public class TimeTool
     {
+        public const int SEC_TO_MS = 1000;
+        public const int MIN_TO_MS = 60 * SEC_TO_MS;
+
         public static string FormatMsToHourMinSec(float valueMs, bool includeDecS = false, bool roundDs = false)
         {
             // The sign is taken off first and put back as a prefix, so every part is computed from
@@ -49,7 +52,7 @@ namespace Tools
                    ( secs < 10 ? "0" : "" ) + secs + ( includeDecS ? "." + ds  : "");
         }
         
-        public static string FormatMsToMinSec(float valueMs, bool forceDisplayMinutes, bool displayDs = false)
+        public static string FormatMsToMinSec(float valueMs, bool forceDisplayMinutes = false, bool displayDs = false)
         {
             var min = (int)(valueMs / 1000.0 / 60);
             var sec = (valueMs - min * 60 * 1000) / 1000.0;

@@ -99,9 +99,9 @@ namespace UiUtils
         /// </summary>
         private static string GetTitleIconName(string myId, ClassicDgSimpleInfo dgInfo)
         {
-            bool hasToPlay = dgInfo.State == MatchState.PLAYING && dgInfo.IsMyTurn(myId);
+            bool hasToPlay = dgInfo.State == MatchState.IN_PROGRESS && dgInfo.IsMyTurn(myId);
             if (dgInfo.IsWaitingForMyAcceptation(myId) || hasToPlay ||
-                (dgInfo.State == MatchState.WAIT_FOR_CANCEL && !dgInfo.DidAskedForCancel(myId)) ||
+                (dgInfo.State == MatchState.WAIT_FOR_CANCEL && !dgInfo.DidAskedForCancel(myId, true)) ||
                 (dgInfo.State == MatchState.CAN_FORCE_OPP_ABANDON && !dgInfo.IsMyTurn(myId)) ||
                 (dgInfo.State == MatchState.REMIND_TO_PLAY && dgInfo.IsMyTurn(myId)))
             {
@@ -158,20 +158,20 @@ namespace UiUtils
             else if (dgInfo.State == MatchState.ENDED)
             {
                 titleText = dgInfo.GetGameResult(myId) == GameResultType.WON ? 
-                    "Victoire" + (dgInfo.DidForfeit(myId) ? " par forfait" : "") : 
+                    "Victoire" + (dgInfo.DidForfeit(myId, false) ? " par forfait" : "") : 
                     dgInfo.GetGameResult(myId) == GameResultType.LOST ? "Défaite" + ((dgInfo.DidForfeit(myId, true)) ? " par forfait" : "") : "Égalité";
             }
             else if (dgInfo.State == MatchState.CANCELED)
             {
                 titleText = "Partie annulée";
             }
-            else if (dgInfo.State == MatchState.PLAYING)
+            else if (dgInfo.State == MatchState.IN_PROGRESS)
             {
                 titleText = dgInfo.IsMyTurn(myId) ? "À votre tour" : "Au tour de l'adversaire";
             }
             else if (dgInfo.State == MatchState.WAIT_FOR_CANCEL)
             {
-                titleText = dgInfo.DidAskedForCancel(myId) ? "Vous proposez l'annulation" : "Votre adv. propose l'annulation";
+                titleText = dgInfo.DidAskedForCancel(myId, true) ? "Vous proposez l'annulation" : "Votre adv. propose l'annulation";
             }
             else if (dgInfo.State == MatchState.REMIND_TO_PLAY)
             {
@@ -206,11 +206,11 @@ namespace UiUtils
                 // No opponent yet, so the info text is null rather than a name.
                 infoText = null;
             }
-            else if (dgInfo.State == MatchState.ENDED || dgInfo.State == MatchState.PLAYING ||
+            else if (dgInfo.State == MatchState.ENDED || dgInfo.State == MatchState.IN_PROGRESS ||
                      dgInfo.State == MatchState.WAIT_FOR_CANCEL || dgInfo.State == MatchState.REMIND_TO_PLAY ||  
                      dgInfo.State == MatchState.CAN_FORCE_OPP_ABANDON)
             {
-                string myName = "Vous (" + dgInfo.GetScore(myId) + ")";
+                string myName = "Vous (" + dgInfo.GetScore(myId, true) + ")";
                 string OpName = opponentName + " (" + dgInfo.GetScore(myId, false) + ")";
                 // The player who started is always listed first, both for scores and for cancelled
                 // games.
@@ -244,7 +244,7 @@ namespace UiUtils
         private static string GetGameTypeLabel(ClassicDgSimpleInfo dgInfo)
         {
             GameSettings settings = dgInfo.GameSettings.GameSettings;
-            string gameModeText = GameSettings.GetGameModeCompleteDisplayText(settings, dgInfo.GameSettings.IsJokerGame, withClassicPrefix: true);
+            string gameModeText = GameSettings.GetGameModeCompleteDisplayText(settings, dgInfo.GameSettings.IsJokerGame);
             // The bonus suffix is added only when values differ from the default for this letter
             // count, e.g. a non-default table shows "(…)" after the mode.
             if (!settings.ScrabbleBonusValues.Equals(ScrabbleBonusValues.DefaultAllBonusValue, settings.MaxPlayedLettersNumber))
@@ -261,8 +261,8 @@ namespace UiUtils
         private static Color GetBackgroundColor(string myId, ClassicDgSimpleInfo dgInfo)
         {
             if (dgInfo.IsWaitingForMyAcceptation(myId) || 
-                ((dgInfo.State == MatchState.PLAYING && dgInfo.IsMyTurn(myId)) ||
-                (dgInfo.State == MatchState.WAIT_FOR_CANCEL && !dgInfo.DidAskedForCancel(myId)) ||
+                ((dgInfo.State == MatchState.IN_PROGRESS && dgInfo.IsMyTurn(myId)) ||
+                (dgInfo.State == MatchState.WAIT_FOR_CANCEL && !dgInfo.DidAskedForCancel(myId, true)) ||
                 (dgInfo.State == MatchState.CAN_FORCE_OPP_ABANDON && !dgInfo.IsMyTurn(myId))))
             {
                 return Colors.MainMenuNewButtonBackgroundColor;

@@ -5,7 +5,6 @@ using Managers.UiManager;
 using Tools;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using static Tools.ProjectTypes;
 
 namespace UiUtils
 {

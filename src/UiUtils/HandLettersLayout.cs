@@ -4,7 +4,6 @@ using Managers.UiManager;
 using Tools;
 using UnityEngine;
 using UnityEngine.UI;
-using static Tools.ProjectTypes;
 
 namespace UiUtils
 {

@@ -3,7 +3,6 @@ using ClientServer;
 using Tools;
 using TMPro;
 using UnityEngine.UI;
-using static Tools.ProjectTypes;
 
 namespace UiUtils
 {

@@ -7,7 +7,7 @@ namespace UiUtils
 {
     public static class InputFieldHelper
     {
-        public static void SetFont(AdvancedInputField inputField, TextTool.FontType fontType, bool isBold)
+        public static void SetFont(AdvancedInputField inputField, TextTool.FontType fontType, bool isBold = false)
         {
             // Only the typed text gets the bold variant; the processed and placeholder children
             // always use the regular weight of the same font type.

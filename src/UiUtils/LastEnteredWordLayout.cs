@@ -5,7 +5,6 @@ using TMPro;
 using Tools;
 using UnityEngine;
 using UnityEngine.UI;
-using static Tools.ProjectTypes;
 
 namespace UiUtils
 {

@@ -28,7 +28,8 @@ namespace UiUtils
     {
         Left,
         Default,
-        Right
+        Right,
+        Top
     }
 
     public enum PlayerListColumn

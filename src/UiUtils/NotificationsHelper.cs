@@ -1,7 +1,6 @@
 using ClientServer;
 using Game;
 using Tools;
-using static Utils.Concordance;
 
 namespace UiUtils
 {
@@ -20,7 +19,7 @@ namespace UiUtils
         {
             return $"{opponentName} vous invite à jouer en différé" +
                    (!settings.GameSettings.IsNormalGame || settings.IsJokerGame
-                       ? $" une partie {settings.GameSettings.GetGameModeCompleteDisplayText(settings.IsJokerGame)}"
+                       ? $" une partie {Game.GameSettings.GetGameModeCompleteDisplayText(settings.GameSettings, settings.IsJokerGame)}"
                        : "");
         }
 

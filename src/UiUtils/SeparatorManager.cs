@@ -249,7 +249,7 @@ namespace UiUtils
 			if (IsUpdateScheduled)
 			{
 				IsUpdateScheduled = false;
-				boardLayout.UpdateUi(scaleSquares: true, scaleLetters: true);
+				boardLayout.UpdateUi(updateTiles: true, updateCellSize: true);
 			}
 
 			// Cleared last so the next drag can start a new coroutine.

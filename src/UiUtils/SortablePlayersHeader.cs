@@ -135,7 +135,7 @@ namespace UiUtils
 					GameObject titleGameObject = new GameObject("Title", typeof(RectTransform), typeof(TextMeshProUGUI)) { layer = headerGameObject.layer };
 					titleGameObject.transform.SetParent(columnGameObject.transform, false);
 					TextMeshProUGUI title = titleGameObject.GetComponent<TextMeshProUGUI>();
-					title.font = TextTool.GetFontAsset(TextTool.DefaultPlainTextFontType, isForCurrentLanguage: true, includeFallbacks: false);
+					title.font = TextTool.GetFontAsset(TextTool.DefaultPlainTextFontType);
 					title.fontSize = 24;
 					title.enableAutoSizing = true;
 					title.fontSizeMin = 20;

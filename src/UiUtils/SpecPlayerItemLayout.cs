@@ -34,17 +34,17 @@ namespace UiUtils
 			// values.
 			UpdateHighlightLayout();
 			UpdateIsFollowed(false);
-			wordText.font = TextTool.GetFontAsset(TextTool.DefaultPlainTextFontType, isForCurrentLanguage: true, includeFallbacks: false);
-			positionText.font = TextTool.GetFontAsset(TextTool.DefaultPlainTextFontType, isForCurrentLanguage: true, includeFallbacks: false);
-			scoreText.font = TextTool.GetFontAsset(TextTool.DefaultPlainTextFontType, isForCurrentLanguage: true, includeFallbacks: false);
-			playerNameText.font = TextTool.GetFontAsset(TextTool.DefaultPlainTextFontType, isForCurrentLanguage: true, includeFallbacks: false);
+			wordText.font = TextTool.GetFontAsset(TextTool.DefaultPlainTextFontType);
+			positionText.font = TextTool.GetFontAsset(TextTool.DefaultPlainTextFontType);
+			scoreText.font = TextTool.GetFontAsset(TextTool.DefaultPlainTextFontType);
+			playerNameText.font = TextTool.GetFontAsset(TextTool.DefaultPlainTextFontType);
 
 			playerNameText.text = player.CompleteName;
 			playerNameText.color = playerColor;
 
 			// The rack starts with tilesNumber tiles; UpdateHandLetters later fills as many as
 			// handLetters.MaxLettersNumber.
-			handLettersLayout.Init(null, tilesNumber, interactible: true);
+			handLettersLayout.Init(null, tilesNumber, isSpecHandLetters: true);
 			UpdateWord(null);
 		}
 
@@ -59,7 +59,7 @@ namespace UiUtils
 		{
 			bool isWordKnown = currentWord != null;
 			// With no word, all three fields show the same placeholder.
-			wordText.text = isWordKnown ? TextTool.GetJokerColoredWord(TextTool.DefaultPlainTextFontType, currentWord, true, highlightedJokerLetterSizeRatio: 26).ToString() : TextTool.PlaceHolderEmptyText;
+			wordText.text = isWordKnown ? TextTool.GetJokerColoredWord(TextTool.DefaultPlainTextFontType, currentWord, true, fontSize: 26).ToString() : TextTool.PlaceHolderEmptyText;
 			positionText.text = isWordKnown ? currentWord.StartingSquare.ToString() : TextTool.PlaceHolderEmptyText;
 			scoreText.text = isWordKnown ? TextTool.FormatScore(currentWord.Points) : TextTool.PlaceHolderEmptyText;
 		}

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using static Board;
+using Board;
 using static Tools.LayoutTool;
 using static Tools.OptionsTool;
 using static Tools.InstantiateTool;

@@ -6,7 +6,6 @@ using ClientServer;
 using Managers.UiManager;
 using TMPro;
 using Tools;
-using UiPanels;
 using UnityEngine;
 using UnityEngine.UI;
 

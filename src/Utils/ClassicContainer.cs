@@ -1,6 +1,5 @@
 namespace Utils {
     using Game;
-    using Game.Mode;
 
     /// <summary>
     /// Fixes the time-settings type to ClassicTimeSettings. All arguments pass straight to the

@@ -180,6 +180,7 @@ namespace Utils
     {
         FIRST_PLAYER,
         SPECTATOR,
-        DEFAULT
+        DEFAULT,
+        PLAYER_IS_ALREADY_IN_GAME
     }
 }

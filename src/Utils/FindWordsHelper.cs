@@ -5,7 +5,6 @@ using Board;
 using Dawg;
 using Game;
 using Tools;
-using UiCommon;
 
 namespace Utils
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using DrivenGame;
 using Game;
-using GameGenerator;
+using static Utils.GameGenerator;
 using Tools;
 
 namespace Utils

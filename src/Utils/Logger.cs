@@ -5,6 +5,7 @@ using System.Threading;
 using Platforms;
 using Tools;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 
 namespace Utils
@@ -50,7 +51,7 @@ namespace Utils
             return text.Replace("D:\\Alex\\Documents\\Dev\\MAUI\\ClassiJeu\\", "");
         }
         
-        public static void TryLogLockInfo(string lockValue, bool waitingFor)
+        public static void TryLogLockInfo(string lockValue, bool waitingFor = true)
         {
             TryLogLockInfo(lockValue, waitingFor ? LockState.Waiting : LockState.Retrieved);
         }
@@ -59,7 +60,9 @@ namespace Utils
         {
             Waiting,
             Retrieved,
-            Release
+            Release,
+            Acquire = Retrieved,
+            Obtained = Retrieved
         }
 
         public static void TryLogLockInfo(string lockValue, LockState lockState)

@@ -81,7 +81,7 @@ namespace Utils
         {
             switch (fileType)
             {
-                case DownloadFileWithProgressTask.DownloadFileType.EXECUTABLE:
+                case DownloadFileWithProgressTask.DownloadFileType.CLASSIJEU:
                     return "Installeur " + appName + " v" + Version.Replace(".", "_") + GetExeFileExtension(DownloadUrl);
                 default:
                     return FileTool.LicensedPlayersFileName;

@@ -1,7 +1,6 @@
 namespace Classic.utils {
     using System;
     using System.Globalization;
-    using Common.tools;
     using Game;
     using Tools;
 

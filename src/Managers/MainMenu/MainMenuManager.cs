@@ -408,7 +408,7 @@ namespace Managers.MainMenu
                         "Mettre à jour", "OK", () =>
                         {
                             CheckForNewLicenciesFileVersion(true);
-                        });
+                        }, null);
                 }
             }
 
@@ -677,7 +677,7 @@ namespace Managers.MainMenu
 
             if (IsOnlineClientConnected)
             {
-                ModalsManager.ProgressModal.InitAndDisplay("Chargement du classement", "Veuillez patienter pendant le chargement du classement...", onCancelClicked: null);
+                ModalsManager.ProgressModal.InitAndDisplay("Chargement du classement", "Veuillez patienter pendant le chargement du classement...", cancelAction: null);
                 Connector.OnlineClient?.RetrieveRanking(isTopRanking);
             }
             else
@@ -774,7 +774,7 @@ namespace Managers.MainMenu
             }
             else if (loadedMatch != null)
             {
-                ModalsManager.ProgressModal.InitAndDisplay("Chargement de la partie", "Veuillez patienter pendant le chargement de la partie...", onCancelClicked: null);
+                ModalsManager.ProgressModal.InitAndDisplay("Chargement de la partie", "Veuillez patienter pendant le chargement de la partie...", cancelAction: null);
                 ConnectorManager.Connector.LocalServer.LocalMatchRetrieved(loadedMatch, botLevel, Connector.LocalClient.PlayerId);
             }
             else

@@ -112,7 +112,7 @@ namespace Managers.Menus
       {
         // Every tile in the scene is refreshed, not only the hand tiles, because jokers can sit on
         // the board or in the hand.
-        var tiles = UnityEngine.Object.FindObjectsByType<Game.Tile.BaseTile>(UnityEngine.FindObjectsSortMode.None);
+        var tiles = UnityEngine.Object.FindObjectsByType<global::Game.Tile.BaseTile>(UnityEngine.FindObjectsSortMode.None);
         foreach (var tile in tiles)
         {
           tile.UpdateTileLayout();

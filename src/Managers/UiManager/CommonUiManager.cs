@@ -579,7 +579,7 @@ namespace Managers.UiManager
             ModalsManager.DisplayAskModal(errorMessage, true);
         }
 
-        public virtual void MatchmakingGameTypesFoundMessageReceived(IEnumerable<GlobalGameSettings> gamesSettings)
+        public virtual void MatchmakingGameTypesFoundMessageReceived(IEnumerable<MatchmakingGameSettings> gamesSettings)
         {
             // to be overridden
         }

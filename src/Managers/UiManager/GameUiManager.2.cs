@@ -5,12 +5,10 @@ using System.Linq;
 using Board;
 using ClientServer;
 using Modal;
-using Ui;
 using Managers.Menus;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
-using Utils.Bot;
 
 namespace Managers.UiManager
 {
@@ -362,7 +360,7 @@ namespace Managers.UiManager
             // The word scores and the more-menu items are refreshed after both pause and resume,
             // since both depend on the pause state.
             UpdateWordBoardScore();
-            UpdateSpecWordBoardScore();
+            TryUpdateSpecWordBoardScore();
             UpdateMoreMenuItemsLayout();
         }
 
@@ -466,7 +464,7 @@ namespace Managers.UiManager
             // from the dropped letters, so the score update and board redraw both see the new
             // joker letter.
             Board.GetBoardLetter(boardSquare).Letter = letter;
-            TrainingManager.UpdateFromCurrentDroppedLetters(Board, StoredGameSettings, StoredOdsNum);
+            TrainingManager.UpdateFromCurrentDroppedLetters(Board, StoredGameSettings, StoredOdsNum, false);
             UpdateCurrentWordScoreUi();
             UpdateBoardUi(boardSquare);
         }
@@ -750,7 +748,7 @@ namespace Managers.UiManager
 
         private void InitGameEndedButton()
         {
-            GameEndedButtonText.font = Tools.TextTool.GetFontAsset(FontType.ROBOTO_BLACK_CONDENSED_SDF, true);
+            GameEndedButtonText.font = Tools.TextTool.GetFontAsset(Tools.TextTool.FontType.ROBOTO, true);
             GameEndedButtonText.text = Tools.PlatformTool.IsMobile ? "Partie terminée".ToUpper() : "Partie terminée";
             GameEndedButtonText.color = Tools.PlatformTool.IsMobile ? Color.black : Color.white;
             GameEndedButton.interactable = !Tools.PlatformTool.IsMobile;
@@ -862,7 +860,7 @@ namespace Managers.UiManager
 
         private void PlayButtonClicked()
         {
-            ClickOnMainButton();
+            ClickOnMainButton(false);
         }
 
         private void SkipButtonClicked()
@@ -878,13 +876,13 @@ namespace Managers.UiManager
                     client.IsDelayedGame))
             {
                 ModalsManager.DisplayAskModal("Passer le tour", "Voulez-vous passer votre tour ?",
-                    actionButtonText: "Passer le tour", onYesBtnClicked: () =>
+                    positiveText: "Passer le tour", positiveAction: () =>
                     {
                         if (isCurrentAction() && CanSubmitRoundAction)
                         {
                             SkipRound();
                         }
-                    }, skipRoundButton: true, showCancelButton: true, messageId: AskSkipRoundModalId);
+                    }, displayCrossToQuit: true, modalId: AskSkipRoundModalId);
             }
         }
 
@@ -905,9 +903,9 @@ namespace Managers.UiManager
             // sent, Play and Contest are both disabled, so it cannot be sent twice.
             var safeContestAction = GuardGameAction(() =>
             {
-                client.ContestWord();
-                DisablePlayButton();
-                DisableContestButton();
+                client.EndContestTime(true);
+                EnableActionButton(PlayButton, false);
+                EnableActionButton(ContestButton, false);
                 UpdateMobileActionButtonsVisibility();
             }, () => client.CanPlayerContest, true);
             safeContestAction();

@@ -2,11 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ApiData;
-using Audio;
 using ClientServer;
 using Board;
-using ClientServer.CustomContainers;
 using Game;
 using log = Utils.Logger;
 using Modal;
@@ -19,10 +16,7 @@ using UnityEngine.UI;
 using Utils;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
-using TransformTool = Tools.TransformTool;
-using TalreLia.models;
 using TalreLia.utils;
-using TouchScreenKeyboard = UiUtils.TouchScreenKeyboard;
 
 namespace Managers.UiManager
 {
@@ -40,8 +34,8 @@ namespace Managers.UiManager
 
             string iconFilepath = UiTool.GetIconFilepath(
                 ShouldDisplayMenuMainButton ? "quit_game_button_background" :
-                TrainingManager.State == Board.State.GAME_ENDED ? "restart_game_icon" : "play_icon");
-            string text = ShouldDisplayMenuMainButton ? "Menu" : TrainingManager.State == Board.State.GAME_ENDED ? "Rejouer" : "Jouer";
+                TrainingManager.State == global::Board.State.GAME_ENDED ? "restart_game_icon" : "play_icon");
+            string text = ShouldDisplayMenuMainButton ? "Menu" : TrainingManager.State == global::Board.State.GAME_ENDED ? "Rejouer" : "Jouer";
             PlayButton.SetText(text);
             PlayButton.SetIcon(iconFilepath);
         }
@@ -78,7 +72,7 @@ namespace Managers.UiManager
 
         private bool CanConsultDictionary
         {
-            get { return CurrentClient.Settings.CanConsultDictionary || CurrentClient.IsSpectatingOrWaitingForNewGame || !CurrentClient.IsGameInProgress || TrainingManager.State == Board.State.GAME_ENDED; }
+            get { return CurrentClient.Settings.CanConsultDictionary || CurrentClient.IsSpectatingOrWaitingForNewGame || !CurrentClient.IsGameInProgress || TrainingManager.State == global::Board.State.GAME_ENDED; }
         }
 
         private static void EnableActionButton(UiUtils.ActionButton button, bool enable, bool isPlayButton = false)
@@ -331,7 +325,7 @@ namespace Managers.UiManager
 
         public bool CanLeaveGame
         {
-            get { return CanInteractWithGameSession && (GameSessionClient.IsDelayedGame || !GameSessionClient.IsGameInProgress || TrainingManager.State == Board.State.GAME_ENDED || GameSessionClient.IsSpectatingOrWaitingForNewGame || GameSessionClient.IsLocal); }
+            get { return CanInteractWithGameSession && (GameSessionClient.IsDelayedGame || !GameSessionClient.IsGameInProgress || TrainingManager.State == global::Board.State.GAME_ENDED || GameSessionClient.IsSpectatingOrWaitingForNewGame || GameSessionClient.IsLocal); }
         }
 
         #endregion
@@ -386,15 +380,15 @@ namespace Managers.UiManager
 
             var client = GameSessionClient;
             var dialogDisplayed = false;
-            // Only these states may reach the main button; NOT_CONNECTED means no game has started
+            // Only these states may reach the main button; IDLE means no game has started
             // yet, so the start dialog is shown instead.
             switch (TrainingManager.State)
             {
-                case Board.State.SEARCHING_FOR_WORD:
-                case Board.State.WAITING_FOR_NEXT_ROUND_START:
-                case Board.State.GAME_ENDED:
+                case global::Board.State.SEARCHING_FOR_WORD:
+                case global::Board.State.WORD_VALIDATED:
+                case global::Board.State.GAME_ENDED:
                     break;
-                case Board.State.NOT_CONNECTED_TO_CURRENT_GAME:
+                case global::Board.State.IDLE:
                     AssertTool.AssertIsTrue(!client.IsGameInProgress);
 
                     ShowInitialStartGameDialog();
@@ -409,7 +403,7 @@ namespace Managers.UiManager
             {
                 // No word is placed and letters are not being dropped, so there is nothing to
                 // submit.
-                if (TrainingManager.State == Board.State.SEARCHING_FOR_WORD && TrainingManager.CurrentWord == null && !TrainingManager.IsDroppingLetters)
+                if (TrainingManager.State == global::Board.State.SEARCHING_FOR_WORD && TrainingManager.CurrentWord == null && !TrainingManager.IsDroppingLetters)
                 {
                     if (client.IsMyTurnToPlay)
                     {
@@ -423,13 +417,13 @@ namespace Managers.UiManager
                     return;
                 }
 
-                if (TrainingManager.State == Board.State.SEARCHING_FOR_WORD && TrainingManager.IsSomeJokerTileNotSet(Board))
+                if (TrainingManager.State == global::Board.State.SEARCHING_FOR_WORD && TrainingManager.IsSomeJokerTileNotSet(Board))
                 {
                     DisplaySpecifyJokerToast();
                     return;
                 }
 
-                if (TrainingManager.State == Board.State.GAME_ENDED)
+                if (TrainingManager.State == global::Board.State.GAME_ENDED)
                 {
                     // When the game has ended, a plain Enter does nothing; Ctrl+Enter or a real
                     // click restarts or leaves.
@@ -549,7 +543,7 @@ namespace Managers.UiManager
 
             if (CanSubmitRoundAction)
             {
-                AssertTool.AssertIsTrue(TrainingManager.State == Board.State.SEARCHING_FOR_WORD);
+                AssertTool.AssertIsTrue(TrainingManager.State == global::Board.State.SEARCHING_FOR_WORD);
 
                 if (CommonUiManager.TryDisplayMaintenanceMessage(client.Settings.IsRanked, GlobalMatchAction.CONTINUE, client.IsDelayedGame))
                 {
@@ -569,7 +563,7 @@ namespace Managers.UiManager
             var settings = client.GameSettings;
 
             var word = TrainingManager.CurrentWord;
-            var isWordCorrectlyAnchored = TrainingManager.IsCorrectlyAnchored();
+            var isWordCorrectlyAnchored = TrainingManager.IsCorrectlyAnchored(false);
             // The list is copied so later board changes do not alter the words reported with this
             // submission.
             var notExistingWords = new List<string>(TrainingManager.NotExistingWords);
@@ -629,7 +623,7 @@ namespace Managers.UiManager
             {
                 // Word(s) does not exist...
                 performValidation = false;
-                CommonUiManager.ModalsManager.DisplayAskModal(GetInvalidWordsText(notExistingWords), true, false, false);
+                CommonUiManager.ModalsManager.DisplayAskModal(GetInvalidWordsText(notExistingWords, true), true, false, false);
             }
 
             if (performValidation)

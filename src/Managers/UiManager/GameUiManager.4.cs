@@ -2,21 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game;
-using Game.Clock;
 using ClientServer;
-using CameraUtils;
 using Game.Tile;
 using UiUtils;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
 using Tools;
-using Game.Play;
 using Modal;
 using Board;
 using Managers.Menus;
-using Multiplayer;
-using UIPopups;
 
 namespace Managers.UiManager {
 	public partial class GameUiManager : CommonUiManager {
@@ -43,7 +38,7 @@ namespace Managers.UiManager {
 				ModalsManager.DisplayAskModal("Ajournement de la partie",
 											  message,
 											  "Retourner au menu",
-											  GuardGameAction(ClosePage, () => !BackPressed),
+											  GuardGameAction(ClosePage, () => !IsReturningToMenu),
 											  false,
 											  false,
 											  false,
@@ -53,8 +48,8 @@ namespace Managers.UiManager {
 											  message,
 											  "Décliner",
 											  "Accepter",
-											  GuardGameAction(client.DeclineAdjournGame, () => !BackPressed),
-											  GuardGameAction(client.AcceptAdjournGame, () => !BackPressed),
+											  GuardGameAction(client.DeclineAdjournGame, () => !IsReturningToMenu),
+											  GuardGameAction(client.AcceptAdjournGame, () => !IsReturningToMenu),
 											  true,
 											  false,
 											  false,
@@ -178,7 +173,7 @@ namespace Managers.UiManager {
 				ModalsManager.DisplayAskModal("Annulation de la partie",
 											  msg,
 											  "Retourner au menu",
-											  GuardGameAction(ClosePage, () => !BackPressed),
+											  GuardGameAction(ClosePage, () => !IsReturningToMenu),
 											  false,
 											  false,
 											  false,
@@ -188,8 +183,8 @@ namespace Managers.UiManager {
 											  msg,
 											  "Décliner",
 											  "Accepter",
-											  GuardGameAction(client.DeclineCancelGame, () => !BackPressed),
-											  GuardGameAction(client.AcceptCancelGame, () => !BackPressed),
+											  GuardGameAction(client.DeclineCancelGame, () => !IsReturningToMenu),
+											  GuardGameAction(client.AcceptCancelGame, () => !IsReturningToMenu),
 											  true,
 											  false,
 											  false,
@@ -198,7 +193,7 @@ namespace Managers.UiManager {
 		}
 
 		private void StartOnlineGameCountDown(int countdownCurrentTimeMs) {
-			EnablePlaySkipButtons(false);
+			EnablePlaySkipButtons(false, false);
 			if (PlatformTool.IsMobile) {
 				UpdateStartGameMobileButtons();
 			}
@@ -578,7 +573,7 @@ namespace Managers.UiManager {
 
 		private static string GetWindowTitleGameModeText(GameSettings gameSettings, bool isJokerGame) {
 			return
-				"Partie " + GameSettings.GetGameModeCompleteDisplayText(gameSettings, isJokerGame, displayFor2: true);
+				"Partie " + GameSettings.GetGameModeCompleteDisplayText(gameSettings, isJokerGame);
 		}
 
 		public override void OnSizeUpdated() {
@@ -613,7 +608,7 @@ namespace Managers.UiManager {
 			menusManager.OnSizeChanged();
 		}
 
-		private void UpdateBoardLayout(bool updateTiles, bool updateCellSize) {
+		private void UpdateBoardLayout(bool updateTiles, bool updateCellSize = false) {
 			BoardLayoutContainer.SetOpacity(BoardOpacity);
 			UpdateBoardBackgroundColor();
 			BoardLayoutContainer.boardLayout.UpdateUi(updateTiles, updateCellSize);

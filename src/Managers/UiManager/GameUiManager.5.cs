@@ -416,7 +416,7 @@ namespace Managers.UiManager
                 return;
             }
             
-            UpdateActionsButtons();
+            UpdateActionsButtons(false);
             // Another player's round ending would wipe the in-progress entry, so it is saved first
             // and may be reloaded later.
             if (!wasMyTurnToPlay)

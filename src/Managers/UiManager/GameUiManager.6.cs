@@ -2,19 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Board;
-using Chronometer;
 using ClientServer;
-using ClientServer.Decoder;
-using ClientServer.Encoder;
-using DebugUtils;
 using Firebase.Analytics;
 using Game;
 using JetBrains.Annotations;
-using MessagingServices;
 using Modal;
 using Newtonsoft.Json.Linq;
-using RoadMap;
-using Skins;
 using TMPro;
 using Tools;
 using UiUtils;
@@ -211,7 +204,7 @@ namespace Managers.UiManager {
             ClassicClient client = GameSessionClient;
             CloseMenuLayout();
 
-            client.TryAbandonGame(client.PlayerId, roundTimeMs);
+            client.TryAbandonGame(client.PlayerId, roundTimeMs, false);
         }
 
         private void TryMakeOpponentAbandonGame() {

@@ -217,7 +217,7 @@ namespace Managers.UiManager
             string mainActionButtonLabel = client.IsSpectating ? "Retourner au menu" : "Terminer";
             // Every action is guarded so that it does nothing if the game session can no longer be
             // used when the button is pressed.
-            Action mainAction = client.IsSpectating ? GuardGameAction(ClosePage, () => CanInteractWithGameSession, true) : GuardGameAction(() => client.EndingGameAfterOtherPlayerDisconnection(player.OnlineId), () => CanInteractWithGameSession, true); 
+            Action mainAction = client.IsSpectating ? GuardGameAction(ClosePage, () => CanInteractWithGameSession, true) : GuardGameAction(() => client.ForceEndGameAfterDisconnection(0), () => CanInteractWithGameSession, true); 
             
             // Spectators, and games where adjourning is not offered, get a single-button modal.
             string secondaryActionButtonLabel = client.IsSpectating || !isRanked ? null : "Ajourner";

@@ -115,8 +115,8 @@ namespace Managers.UiManager
             bool takeBackLastLetter = boardSquareToTakeBack == null;
             //Update the word ui with the taken back letter
             var squaresToUpdate = takeBackLastLetter
-                ? TrainingManager.TakeBackLastLetter(Board, HandLetters, StoredGameSettings, StoredOdsNum, updateUi: false)
-                : TrainingManager.RemoveDroppedLetter(Board, updateHand ? HandLetters : null, boardSquareToTakeBack, StoredGameSettings, StoredOdsNum, updateUi: false);
+                ? TrainingManager.TakeBackLastLetter(Board, HandLetters, StoredGameSettings, StoredOdsNum, optimizeFirstRoundScore: false)
+                : TrainingManager.RemoveDroppedLetter(Board, updateHand ? HandLetters : null, boardSquareToTakeBack, StoredGameSettings, StoredOdsNum, optimizeFirstRoundScore: false);
             
             UpdateValidateButtonState();
             UpdateHandUi();
@@ -136,7 +136,7 @@ namespace Managers.UiManager
 
         public void DropLetterOnBoard(char letterToDrop, bool joker, Square boardSquare)
         {
-            var squaresToUpdate = TrainingManager.DropLetter(Board, boardSquare, letterToDrop, joker, StoredGameSettings, StoredOdsNum, updateUi: false);
+            var squaresToUpdate = TrainingManager.DropLetter(Board, boardSquare, letterToDrop, joker, StoredGameSettings, StoredOdsNum, optimizeFirstRoundScore: false);
             UiUpdateAfterLetterAdd(squaresToUpdate, true);
         }
 
@@ -479,7 +479,7 @@ namespace Managers.UiManager
                 // playing client reports the end.
                 if (!CurrentClient.IsSpectatingOrWaitingForNewGame)
                 {
-                    CurrentClient.EndContestTime();
+                    CurrentClient.EndContestTime(false);
                 }
             }
         }

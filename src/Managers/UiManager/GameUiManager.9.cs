@@ -1,10 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DG.Tweening;
-using Managers.SoundManagers;
-using ServerCommunication.Server.Response;
-using Supyrb;
 using UnityEngine;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
@@ -14,22 +10,9 @@ using Board;
 using ClientServer;
 using Game;
 using Game.Tile;
-using Speech;
-using Backgrounds;
-using CustomCoroutines;
-using Managers.Dictionaries;
-using Managers.FullScreen;
-using Managers.RankingManager;
-using Managers.RoomsManager;
-using Models.Common;
-using Models.Game;
-using ServerCommunication.Server.ServerMessages;
-using ServerCommunication.Server.ServerMessages.PagerMessages;
 using Tools;
 using UiUtils;
-using UnityEngine.Scripting;
 using Utils;
-using Action = ClientServer.Action;
 
 namespace Managers.UiManager
 {

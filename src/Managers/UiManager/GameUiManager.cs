@@ -8,24 +8,17 @@ using Board;
 using UiUtils;
 using Tools;
 using Game;
-using Game.Com;
-using Dictionary;
 using ClientServer;
 using Game.Tile;
 using Newtonsoft.Json;
-using Game.Utils;
 using Shaders;
 using UnityEngine.EventSystems;
-using Word = Dictionary.Word;
-using GameConstants;
 using Managers.Menus;
 using Modal;
-using Threading.Tasks;
 using Input = UnityEngine.Input;
 
 namespace Managers.UiManager
 {
-    using static ClassicTimerManager;
 
     public partial class GameUiManager : CommonUiManager
     {
@@ -442,7 +435,7 @@ namespace Managers.UiManager
         {
             Utils.StartupPerformanceTracker.Mark("game_ui_start_started");
             GameSessionClient = CurrentClient;
-            Init();
+            Init(true);
 
             if (!CanInteractWithGameSession)
             {
@@ -597,7 +590,7 @@ namespace Managers.UiManager
                     }
                     else
                     {
-                        ShowToast("Mauvaise lettre entrée", displayInGameToast: PlatformTool.IsDesktop, true);
+                        ShowToast("Mauvaise lettre entrée", notInvasive: PlatformTool.IsDesktop, true);
                     }
                 }
             }
@@ -619,13 +612,13 @@ namespace Managers.UiManager
                     else
                     {
                         ShowToast("La main ne contient pas de " + enteredLetter + " ou de joker",
-                            displayInGameToast: PlatformTool.IsDesktop);
+                            notInvasive: PlatformTool.IsDesktop);
                     }
                 }
                 else
                 {
                     ShowToast("Impossible d'ajouter la lettre à la suite",
-                        displayInGameToast: PlatformTool.IsDesktop);
+                        notInvasive: PlatformTool.IsDesktop);
                 }
             }
         }
@@ -651,13 +644,13 @@ namespace Managers.UiManager
             // passes false.
             TrainingManager.AddLetter(Board, handLettersTileIndex, !HandLetters.IsEmpty, letter, isJoker,
                 CommonUiManager.StoredGameSettings,
-                StoredOdsNum, actuallyAddLetter, TrainingManager.UpdateWordType.SPEC_SEND_UPDATE);
+                StoredOdsNum, actuallyAddLetter, TrainingManager.UpdateWordType.SPEC_SEND_UPDATE, false);
             if (TrainingManager.DoesCurrentSquareNeedToBeUpdated(Board, HandLetters.LettersNumber > 0))
             {
                 modifiedSquares.Add(new Square(TrainingManager.CurrentSquare));
             }
 
-            UiUpdateAfterLetterAdd(modifiedSquares);
+            UiUpdateAfterLetterAdd(modifiedSquares, false);
             if (PlatformTool.IsMobile && shouldTryContiguousLettersHint)
             {
                 TryShowInsertContiguousLettersDialogHint();
@@ -683,14 +676,14 @@ namespace Managers.UiManager
 
             if (TrainingManager.CurrentSquare is not { IsValid: true })
             {
-                ShowToast("Impossible d'ajouter la lettre à la suite", displayInGameToast: PlatformTool.IsDesktop);
+                ShowToast("Impossible d'ajouter la lettre à la suite", notInvasive: PlatformTool.IsDesktop);
                 return false;
             }
 
             if (!IsSimplifiedEntryEnabled && !Board.GetBoardLetter(TrainingManager.CurrentSquare).IsEmpty)
             {
                 ShowToast("Activez la saisie simplifiée si vous n'utilisez pas le clavier",
-                    displayInGameToast: PlatformTool.IsDesktop);
+                    notInvasive: PlatformTool.IsDesktop);
                 return false;
             }
 
@@ -742,7 +735,7 @@ namespace Managers.UiManager
             if (!IsSimplifiedEntryEnabled)
             {
                 ShowToast("Activez la saisie simplifiée pour insérer plusieurs lettres d'un coup",
-                    displayInGameToast: PlatformTool.IsDesktop);
+                    notInvasive: PlatformTool.IsDesktop);
                 return false;
             }
 

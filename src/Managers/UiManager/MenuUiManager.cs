@@ -7,20 +7,17 @@ using System.Threading;
 using Account;
 using ClientServer;
 using Game;
-using Managers.Analytics;
 using Managers.Game;
 using Managers.MainMenu;
 using Managers.Menus;
 using Managers.Purchase;
 using Modal;
 using Platforms;
-using Platforms.Tools;
 using Security;
 using TMPro;
 using UiUtils;
 using UnityEngine;
 using UnityEngine.UI;
-using LS = Utils.LocalStorageService;
 using Object = UnityEngine.Object;
 
 namespace Managers.UiManager
@@ -416,9 +413,8 @@ namespace Managers.UiManager
                 "Veuillez patienter pendant la vérification de votre abonnement auprès de " +
                 IapManager.StoreDisplayName +
                 " et de la RenneTo…",
-                onClosed: null,
-                customDialogId: SubscriptionProgressModalId,
-                showOnlyIfNotAlreadyDisplayed: false);
+                cancelAction: null,
+                modalId: SubscriptionProgressModalId);
             if (restore)
                 IapManagerStatic.IapManager.RestorePurchases();
             else
@@ -486,7 +482,7 @@ namespace Managers.UiManager
             PlatformDependant.Get().MakeWindowBlink();
         }
 
-        public override void MatchmakingGameTypesFoundMessageReceived(IEnumerable<GlobalGameSettings> gamesSettings)
+        public override void MatchmakingGameTypesFoundMessageReceived(IEnumerable<MatchmakingGameSettings> gamesSettings)
         {
             ModalsManager.ProgressModal.Dismiss();
             CommonUiManager.ModalsManager.DisplayMatchmakingGameTypesListModal(gamesSettings);
@@ -528,7 +524,7 @@ namespace Managers.UiManager
             // Short delay, as we want the dialog to have been displayed
             Tools.InvokeTool.Invoke(this, () =>
             {
-                CommonUiManager.CurrentClient.JoinBackupGame(matchId);
+                CommonUiManager.CurrentClient.JoinBackupGame(matchId, true);
 
                 if (ModalsManager.IsGameStartModalDisplayed && ModalsManager.GameStartModal.IsMatchmaking)
                     ModalsManager.GameStartModal.Dismiss();
@@ -596,7 +592,7 @@ namespace Managers.UiManager
                     "Accepter",
                     declineAction,
                     acceptAction,
-                    customDialogId: InvitationReceivedModalId);
+                    modalId: InvitationReceivedModalId);
             }
         }
 
@@ -691,7 +687,7 @@ namespace Managers.UiManager
                 {
                     TryLogInToGameServer(playerId, null, true);
                 },
-                customDialogId: AlreadyConnectedPlayerModalId
+                modalId: AlreadyConnectedPlayerModalId
             );
         }
 
@@ -1011,11 +1007,11 @@ namespace Managers.UiManager
             if (IsNotificationLaunchTransitionHeld)
             {
                 IsNotificationLaunchTransitionHeld = false;
-                sceneTransitionManager.CompleteOpaqueTransition(() => ActivatePreloadedGameScene(gameSceneLoadOperation));
+                sceneTransitionManager.CompleteOpaqueTransition(() => ActivatePreloadedGameScene(gameSceneLoadOperation), true);
                 return;
             }
 
-            sceneTransitionManager.FadeOutTransition(() => ActivatePreloadedGameScene(gameSceneLoadOperation));
+            sceneTransitionManager.FadeOutTransition(() => ActivatePreloadedGameScene(gameSceneLoadOperation), true);
         }
 
         private static void ActivatePreloadedGameScene(AsyncOperation gameSceneLoadOperation)
@@ -1523,9 +1519,8 @@ namespace Managers.UiManager
                 ModalsManager.ProgressModal.InitAndDisplay(
                     "Connexion au serveur",
                     "Veuillez patienter pendant la connexion au serveur...",
-                    onClosed: null,
-                    customDialogId: SilentStartupGameServerProgressModalId,
-                    showOnlyIfNotAlreadyDisplayed: false);
+                    cancelAction: null,
+                    modalId: SilentStartupGameServerProgressModalId);
                 Utils.StartupPerformanceTracker.Mark("game_server_startup_progress_modal_displayed");
             }
         }
@@ -2107,7 +2102,7 @@ namespace Managers.UiManager
                 PlatformDependant.OpenNewVersionPage();
             else
             {
-                new Utils.DownloadFileWithProgressTask(versionInfo, Utils.DownloadFileWithProgressTask.DownloadFileType.CLASSIJEU).Execute();
+                new Utils.DownloadFileWithProgressTask(versionInfo, Utils.DownloadFileWithProgressTask.DownloadFileType.CLASSIJEU, false).Execute();
             }
         }
 
@@ -2215,7 +2210,7 @@ namespace Managers.UiManager
         {
             EnableMaintenance(true);
             CommonUiManager.ModalsManager.DisplayAskModal("La maintenance a été activée automatiquement.",
-                customDialogId: MAINTENANCE_STARTED_AUTOMATICALLY_MODAL_ID);
+                modalId: MAINTENANCE_STARTED_AUTOMATICALLY_MODAL_ID);
         }
 
         private void TriggerMaintenanceEnd()

@@ -1,0 +1,9 @@
+namespace ClientServer
+{
+    /// <summary>
+    /// A retrieved live (classic) match.
+    /// </summary>
+    public interface IRetrievedClassicMatchInfo : IRetrievedBaseClassicMatchInfo
+    {
+    }
+}

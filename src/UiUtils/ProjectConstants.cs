@@ -1,0 +1,7 @@
+namespace UiUtils
+{
+    public static class ProjectConstants
+    {
+        public const string EmptyString = "";
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Tools;
+using UnityEngine;
+
+namespace Utils
+{
+    /// <summary>
+    /// Anagrams of the word plus one letter, grouped by the added letter; letters giving no word
+    /// are left out of the map.
+    /// </summary>
+    public class RetrieveAnagramsPlusOneTask
+    {
+        private CancellationTokenSource CancellationTokenSource { get; set; }
+        private bool IsCancelled => CancellationTokenSource != null && CancellationTokenSource.IsCancellationRequested;
+
+        public void Execute(Action startAction, Action<Dictionary<char, List<Pair<string, List<int>>>>> endAction, string baseWord)
+        {
+            startAction?.Invoke();
+
+            CancellationTokenSource = new CancellationTokenSource();
+            TaskTool.RunTask(() => Run(baseWord), nameof(RetrieveAnagramsPlusOneTask), (taskErrorMessage, result) =>
+            {
+                if (!IsCancelled)
+                {
+                    if (string.IsNullOrWhiteSpace(taskErrorMessage))
+                    {
+                        endAction?.Invoke(result);
+                    }
+                    else
+                    {
+                        Debug.LogError($"{nameof(RetrieveAnagramsPlusOneTask)} error: " + taskErrorMessage);
+                    }
+                }
+
+                CancellationTokenSource?.Dispose();
+                CancellationTokenSource = null;
+            }, CancellationTokenSource.Token);
+        }
+
+        private Dictionary<char, List<Pair<string, List<int>>>> Run(string baseWord)
+        {
+            var anagramsMap = new Dictionary<char, List<Pair<string, List<int>>>>();
+            for (var letter = 'A'; letter <= 'Z' && !IsCancelled; letter++)
+            {
+                List<Pair<string, List<int>>> anagrams = WordsTool.GetSortedAnagrams(baseWord + letter, false, 9);
+                if (anagrams.Count > 0)
+                {
+                    anagramsMap.Add(letter, anagrams);
+                }
+            }
+
+            return anagramsMap;
+        }
+
+        public void Cancel()
+        {
+            CancellationTokenSource?.Cancel();
+        }
+    }
+}

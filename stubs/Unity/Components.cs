@@ -1,0 +1,39 @@
+// Stand-in for UnityEngine components: Canvas, CanvasGroup, CanvasRenderer, Camera, AudioSource. Stored values, nothing drawn or played.
+namespace UnityEngine
+{
+    public sealed class Canvas : Behaviour
+    {
+        public float scaleFactor { get; set; } = 1f;
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+        public Camera worldCamera { get; set; }
+
+        /// <summary>There is no layout pass to force here.</summary>
+        public static void ForceUpdateCanvases() { }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool interactable { get; set; } = true;
+    }
+
+    public sealed class CanvasRenderer : Component
+    {
+        private Color color = Color.white;
+
+        public Color GetColor() => color;
+        public void SetColor(Color color) => this.color = color;
+    }
+
+    public sealed class Camera : Behaviour { }
+
+    public sealed class AudioSource : Behaviour
+    {
+        /// <summary>There is no audio device here: the source only records that it was asked to play.</summary>
+        public bool isPlaying { get; private set; }
+
+        public void Play() => isPlaying = true;
+        public void Stop() => isPlaying = false;
+    }
+}
