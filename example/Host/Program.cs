@@ -73,6 +73,7 @@ namespace Host
                 {
                 }
             }
+            Player.Exit();
         }
 
         public static void Execute(string command, string argument)
@@ -108,10 +109,10 @@ namespace Host
             foreach (var go in Active())
             {
                 string kind = null, text = null;
-                if (go.GetComponent<Button>() != null) (kind, text) = ("button", go.GetComponentInChildren<TMP_Text>()?.text);
-                else if (go.GetComponent<Toggle>() is Toggle toggle) (kind, text) = ("toggle " + (toggle.isOn ? "on" : "off"), go.GetComponentInChildren<TMP_Text>()?.text);
-                else if (go.GetComponent<AdvancedInputField>() is AdvancedInputField field) (kind, text) = ("input", field.Text);
-                else if (go.GetComponent<TMP_Text>() is TMP_Text label && !string.IsNullOrEmpty(label.text) && go.GetComponentInParent<Button>() == null) (kind, text) = ("text", label.text);
+                if (go.TryGetComponent<Button>(out _)) (kind, text) = ("button", go.GetComponentsInChildren<TMP_Text>().FirstOrDefault()?.text);
+                else if (go.TryGetComponent<Toggle>(out var toggle)) (kind, text) = ("toggle " + (toggle.isOn ? "on" : "off"), go.GetComponentsInChildren<TMP_Text>().FirstOrDefault()?.text);
+                else if (go.TryGetComponent<AdvancedInputField>(out var field)) (kind, text) = ("input", field.Text);
+                else if (go.TryGetComponent<TMP_Text>(out var label) && !string.IsNullOrEmpty(label.text)) (kind, text) = ("text", label.text);
                 if (kind != null) Console.WriteLine($"  {go.name} [{kind}] {text}");
             }
         }
@@ -121,12 +122,12 @@ namespace Host
             var go = Active().LastOrDefault(o => o.name == name);
             if (go != null)
             {
-                if (go.GetComponent<Button>() is Button button)
+                if (go.TryGetComponent<Button>(out var button))
                 {
                     if (button.interactable) button.onClick.Invoke();
                     else Console.WriteLine($"! {name} is not interactable");
                 }
-                else if (go.GetComponent<Toggle>() is Toggle toggle) toggle.isOn = !toggle.isOn;
+                else if (go.TryGetComponent<Toggle>(out var toggle)) toggle.isOn = !toggle.isOn;
                 else foreach (var handler in go.GetComponents<UnityEngine.EventSystems.IPointerClickHandler>())
                 {
                     handler.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
@@ -147,7 +148,7 @@ namespace Host
         private static void TypeText(string name, string text)
         {
             var go = Active().LastOrDefault(o => o.name == name);
-            if (go?.GetComponent<AdvancedInputField>() is AdvancedInputField field) field.Text = text;
+            if (go != null && go.TryGetComponent<AdvancedInputField>(out var field)) field.Text = text;
             else Console.WriteLine($"! no input named {name}");
         }
     }

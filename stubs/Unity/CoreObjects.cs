@@ -181,9 +181,9 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             var found = components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
-            if (found == null && isPlaceholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+            if (found == null && isPlaceholder && typeof(Component).IsAssignableFrom(type) && Player.Concrete(type) != null)
             {
-                found = AddComponent(type);
+                found = AddComponent(Player.Concrete(type));
             }
             return found;
         }

@@ -357,6 +357,9 @@ namespace UnityEngine
         /// <summary>Queues an action to run on the main thread at the start of the next frame.</summary>
         public static void Post(Action action) => context.Post(_ => action(), null);
 
+        /// <summary>Ends the loop at the end of the frame without asking, as when the process is stopped.</summary>
+        public static void Exit() => quitRequested = true;
+
         /// <summary>Raises the window's focus change, as the OS would.</summary>
         public static void SetFocus(bool focus)
         {
@@ -625,7 +628,8 @@ namespace UnityEngine
         /// <summary>
         /// Stands in for the scene data: each unset public or [SerializeField] field of a GameObject or
         /// component type gets a new child object named after the field (a field of a root's type points at
-        /// that root); other assets get a blank one; lists and arrays are left empty.
+        /// that root, a GameObject field named like the component's own object at that object); other assets
+        /// get a blank one; lists and arrays are left empty.
         /// </summary>
         internal static void FillPlaceholders(Component component, HashSet<Type> path)
         {
@@ -639,20 +643,24 @@ namespace UnityEngine
                     object value = null;
                     if (type == typeof(GameObject))
                     {
-                        value = Placeholder(field.Name, component.transform).gameObject;
+                        // A field named like the object that holds the component stands for that object itself.
+                        value = string.Equals(field.Name, component.name, StringComparison.OrdinalIgnoreCase)
+                            ? component.gameObject
+                            : Placeholder(field.Name, component.transform).gameObject;
                     }
                     else if (typeof(Component).IsAssignableFrom(type))
                     {
                         value = SceneRoots.FirstOrDefault(r => !r.destroyed && type.IsInstanceOfType(r));
-                        if (value == null && !type.IsAbstract && !path.Contains(type))
+                        var concrete = Concrete(type);
+                        if (value == null && concrete != null && !path.Contains(concrete))
                         {
                             var holder = Placeholder(field.Name, component.transform);
-                            var added = (Component)Activator.CreateInstance(type, true);
+                            var added = (Component)Activator.CreateInstance(concrete, true);
                             added.owner = holder.gameObject;
                             holder.gameObject.components.Add(added);
-                            path.Add(type);
+                            path.Add(concrete);
                             FillPlaceholders(added, path);
-                            path.Remove(type);
+                            path.Remove(concrete);
                             value = added;
                         }
                     }
@@ -677,6 +685,25 @@ namespace UnityEngine
             finally
             {
                 suspended--;
+            }
+        }
+
+        private static readonly Dictionary<Type, Type> ConcreteTypes = new Dictionary<Type, Type>();
+
+        /// <summary>The type itself, or for an abstract one (TMP_Text, Graphic, LayoutGroup ...) its first concrete subclass.</summary>
+        internal static Type Concrete(Type type)
+        {
+            if (!type.IsAbstract && !type.IsInterface) return type;
+            lock (ConcreteTypes)
+            {
+                if (!ConcreteTypes.TryGetValue(type, out var concrete))
+                {
+                    concrete = type.Assembly.GetTypes()
+                        .Where(t => !t.IsAbstract && type.IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+                        .OrderBy(t => t.Namespace == type.Namespace ? 0 : 1).ThenBy(t => t.Name).FirstOrDefault();
+                    ConcreteTypes[type] = concrete;
+                }
+                return concrete;
             }
         }
 
