@@ -91,7 +91,7 @@ namespace Host
                     TypeText(split[0], split.ElementAtOrDefault(1) ?? "");
                     break;
                 case "key":
-                    Input.SetKeyDown(Enum.Parse<KeyCode>(argument, true));
+                    Input.PressKey(Enum.Parse<KeyCode>(argument, true));
                     break;
                 case "quit":
                     Application.Quit();

@@ -712,7 +712,8 @@ namespace Modal
             var definitionStr = "";
             if (exists)
             {
-                var (definitions, error) = await WordsDefinitions.GetSimplifiedDefinitions(baseWord);
+                var (definitions, error) = await WordsDefinitions.GetSimplifiedDefinitions(baseWord)
+                    ?? new Tuple<List<SimplifiedWordDefinition>, string>(null, null);
                 if (error != null) return new Tuple<string, string>(null, error);
                 if (definitions != null)
                 {

@@ -636,7 +636,8 @@ namespace UnityEngine
             suspended++;
             try
             {
-                foreach (var field in SerializedFields(component.GetType()))
+                var fields = SerializedFields(component.GetType()).OrderBy(f => f.FieldType == typeof(GameObject) ? 0 : 1).ToList();
+                foreach (var field in fields)
                 {
                     if (field.GetValue(component) != null) continue;
                     var type = field.FieldType;
@@ -654,7 +655,9 @@ namespace UnityEngine
                         var concrete = Concrete(type);
                         if (value == null && concrete != null && !path.Contains(concrete))
                         {
-                            var holder = Placeholder(field.Name, component.transform);
+                            // By the scenes' naming, the object of field X sits in the object of field XLayout.
+                            var layout = fields.FirstOrDefault(f => f.Name == field.Name + "Layout" && f.FieldType == typeof(GameObject))?.GetValue(component) as GameObject;
+                            var holder = Placeholder(field.Name, layout != null ? layout.transform : component.transform);
                             var added = (Component)Activator.CreateInstance(concrete, true);
                             added.owner = holder.gameObject;
                             holder.gameObject.components.Add(added);
