@@ -24,7 +24,7 @@ namespace Utils
                 ModalsManager.ProgressModal.Dismiss();
 
                 string errorMessage = taskErrorMessage ?? response?.second;
-                if (taskErrorMessage != null)
+                if (errorMessage != null)
                 {
                     ModalsManager.StaticDisplayAskModal("Impossible de vérifier si une nouvelle mise à jour de la liste des licencié(e)s est disponible.\n" + errorMessage,
                         true, false, false);

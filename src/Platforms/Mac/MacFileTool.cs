@@ -82,6 +82,16 @@ namespace Platforms.Mac
             }
         }
 
+        /// <summary>
+        /// GAME_API_BASE_URL, when set, points every web API call and the reachability probe at
+        /// another server (e.g. the local stand-in); otherwise the default URL applies.
+        /// </summary>
+        public override string GetStoredBaseUrl()
+        {
+            var url = Environment.GetEnvironmentVariable("GAME_API_BASE_URL");
+            return string.IsNullOrEmpty(url) ? base.GetStoredBaseUrl() : url;
+        }
+
         private static bool ShouldUseMacDefaults =>
             Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.OSXPlayer;
 
