@@ -33,6 +33,8 @@ namespace Host
 
         public static int Main(string[] args)
         {
+            // The server, each connection and each bot hold a pool thread, as Unity's larger pool allows.
+            ThreadPool.SetMinThreads(64, 64);
             RegisterScenes();
             Player.Start(BootScene);
             new Thread(ReadCommands) { IsBackground = true, Name = "stdin" }.Start();

@@ -1767,7 +1767,12 @@ namespace ClientServer
                 return;
             }
 
-            TryMakeBotJoin(OnlineUiManager, createRoomPayload.BotLevel);
+            // A bot opening its own room is already connected; only a player's room calls one in.
+            if (!OnlineBotHelper.IsBot(playerId))
+            {
+                TryMakeBotJoin(OnlineUiManager, createRoomPayload.BotLevel);
+            }
+
             foreach (Op invitedPlayer in createRoomPayload.PlayersToInvite)
             {
                 InviteToPlay(playerId, invitedPlayer);

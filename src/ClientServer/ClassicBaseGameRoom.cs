@@ -802,7 +802,7 @@ namespace ClientServer
             {
                 TrySendServerBackupPlayerReconnected(server, playerId);
                 var currentTime = StopwatchUtils.CurrentTickTimeMillis();
-                StartRoundTimeMs ??= currentTime - PersistentGamePlayersInfos[playerId].TimeMsSpentInCurrentRound;
+                StartRoundTimeMs ??= currentTime - (PersistentGamePlayersInfos[playerId].TimeMsSpentInCurrentRound ?? 0);
 
                 if (!IsDelayedGame)
                 {

@@ -23,7 +23,7 @@ namespace ClientServer
             set;
         }
 
-		public override string DefaultServerIpAddr => "203.0.113.10";
+		public override string DefaultServerIpAddr => System.Environment.GetEnvironmentVariable("GAME_SERVER_IP") ?? "203.0.113.10";
 
 		public override int DefaultServerPort => ClassicConstants.DefaultServerPort;
 		public override int TestServerPort => ClassicConstants.TestServerPort;

@@ -1171,11 +1171,12 @@ namespace ClientServer
 
         /// <summary>
         /// Example: with a round start at 10000, a pause at 15000 and a resume at 18000, the start
-        /// becomes 13000. Elapsed time is then still 5000 at the moment of resume.
+        /// becomes 13000. Elapsed time is then still 5000 at the moment of resume. A resume without
+        /// a pause leaves the start as it is.
         /// </summary>
         protected virtual void ResumeGame(long currentTickTimeMs)
         {
-            StartRoundTimeMs += currentTickTimeMs - RoundStartPauseTimeMs;
+            StartRoundTimeMs += currentTickTimeMs - (RoundStartPauseTimeMs ?? currentTickTimeMs);
             RoundStartPauseTimeMs = null;
         }
 

@@ -741,15 +741,11 @@ namespace ClientServer
 
         private static void SetKeepAliveOn(Socket socket)
         {
-            int size = Marshal.SizeOf((uint)0);
-
-            byte[] optionInValue = new byte[size * 3];
-
-            BitConverter.GetBytes(1u).CopyTo(optionInValue, 0);
-            BitConverter.GetBytes(1000u).CopyTo(optionInValue, size);
-            BitConverter.GetBytes(900u).CopyTo(optionInValue, size * 2);
-
-            socket.IOControl(IOControlCode.KeepAliveValues, optionInValue, null);
+            // Keep-alive on, first probe after 1000 ms, then every 900 ms. The portable options
+            // count whole seconds, so both times round to 1 s.
+            socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
+            socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveTime, 1);
+            socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveInterval, 1);
         }
 
         protected static void DisconnectSocket(Socket socket)

@@ -119,7 +119,7 @@ namespace Utils
             var testPlayer = TestTool.IsTestPlayerId(playerId);
             var port = testPlayer ? ClassicConstants.TestServerPort : ClassicConstants.DefaultServerPort;
 
-            var ipEndPoint = new IPEndPoint(IPAddress.Parse("203.0.113.10"), port);
+            var ipEndPoint = new IPEndPoint(IPAddress.Parse(ConnectorManager.Connector.DefaultServerIpAddr), port);
             Socket socket = null;
             try
             {

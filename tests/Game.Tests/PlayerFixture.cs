@@ -18,6 +18,8 @@ namespace Game.Tests
             var folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", folder);
+            Environment.SetEnvironmentVariable("GAME_SERVER_IP", "127.0.0.1");
+            ThreadPool.SetMinThreads(64, 64);
         }
 
         public static bool WaitUntil(Func<bool> condition, double seconds = 10)
