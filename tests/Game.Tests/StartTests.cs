@@ -26,6 +26,8 @@ namespace Game.Tests
         [Fact]
         public void StartShowsTheMenuAndTheActivationDialogThenTheTrial()
         {
+            player.OnMain(() => Tools.SecurityTool.IsFreePlayer = false);
+            player.BackToMenu();
             Assert.True(player.WaitUntil(() => Object.FindFirstObjectByType<ActivationKeyModal>() != null, 30), "the activation dialog never showed");
             var modal = Find<ActivationKeyModal>();
             Assert.Equal("Aucune clé n'est activée. Veuillez saisir votre clé d'activation.", player.OnMain(() => modal.contentText.text));
