@@ -653,7 +653,19 @@ namespace UnityEngine
                     {
                         value = SceneRoots.FirstOrDefault(r => !r.destroyed && type.IsInstanceOfType(r));
                         var concrete = Concrete(type);
-                        if (value == null && concrete != null && !path.Contains(concrete))
+                        if (value == null && typeof(Transform).IsAssignableFrom(type))
+                        {
+                            value = Placeholder(field.Name, component.transform);
+                        }
+                        else if (value == null && concrete != null && path.Contains(concrete))
+                        {
+                            // A type already being filled higher up: the field points at that holder.
+                            for (var t = component.transform; t != null && value == null; t = t.parent)
+                            {
+                                value = t.gameObject.components.FirstOrDefault(type.IsInstanceOfType);
+                            }
+                        }
+                        else if (value == null && concrete != null)
                         {
                             // By the scenes' naming, the object of field X sits in the object of field XLayout.
                             var layout = fields.FirstOrDefault(f => f.Name == field.Name + "Layout" && f.FieldType == typeof(GameObject))?.GetValue(component) as GameObject;

@@ -86,15 +86,5 @@ namespace Game.Tests
         }
 
         public bool WaitUntil(Func<bool> condition, double seconds = 10) => TestEnvironment.WaitUntil(() => OnMain(condition), seconds);
-
-        /// <summary>Loads the main menu again, as closing a game does, and waits for MainMenuManager.Start to have run.</summary>
-        public void BackToMenu()
-        {
-            var previous = OnMain(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().handle);
-            OnMain(() => Tools.ScenesTool.LoadScene("MainMenuScene"));
-            if (!WaitUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().handle != previous && Time.frameCount > 0, 20)) throw new TimeoutException("The menu did not load.");
-            var frame = OnMain(() => Time.frameCount);
-            WaitUntil(() => Time.frameCount > frame + 2);
-        }
     }
 }
