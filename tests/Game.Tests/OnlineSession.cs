@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -70,18 +71,21 @@ namespace Game.Tests
                 player.OnMain(() => Connector.InitServer(Menu, Port, true, true, false));
             }
             if (!player.WaitUntil(() => Connector.IsOnlineServerConnected, 20)) throw new TimeoutException("The server did not start.");
+            // The server listens from a pool thread of its own, a moment after it reports itself started.
+            Wait(() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(endPoint => endPoint.Port == Port), "the server listening");
         }
 
         public ClassicServer Server => Connector.OnlineServer;
 
         /// <summary>A client as ClassicConnector.InitClient builds one, asking to connect as the given player.</summary>
-        public TestClient Connect(string playerId)
+        public TestClient Connect(string playerId) => Connect(new TestClient(playerId));
+
+        public T Connect<T>(T client) where T : TestClient
         {
-            var client = new TestClient(playerId);
             lock (clients) clients.Add(client);
             client.Init(Connector.DefaultServerIpAddr, Port);
             client.SendTryConnectAsPlayer();
-            Wait(() => client.IsConnectedAsPlayer, "connection of " + playerId);
+            Wait(() => client.IsConnectedAsPlayer, "connection of " + client.PlayerId);
             return client;
         }
 
@@ -193,7 +197,7 @@ namespace Game.Tests
 
         public void WaitTold(string what, double seconds = 10) => OnlineSession.Wait(() => WasTold(what), PlayerId + " told " + what, seconds);
 
-        private void Tell(string what) => Told.Enqueue(what);
+        protected void Tell(string what) => Told.Enqueue(what);
 
         /// <summary>The first letters of the hand that are not jokers, laid across the centre: the first move of a game.</summary>
         public string PlayFirstWord(int length, bool asValid)
