@@ -726,6 +726,8 @@ namespace UnityEngine
         {
             var go = new GameObject(name) { isPlaceholder = true };
             go.transform.SetParent(parent, false);
+            // It spans the screen, as the scenes' panels and layouts stretched across their canvas do.
+            ((RectTransform)go.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
             return go.transform;
         }
 

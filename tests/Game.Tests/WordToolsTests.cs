@@ -67,6 +67,7 @@ namespace Game.Tests
                 Assert.True(player.WaitUntil(() => Plain(modal.definitionText.text).Contains("Animal domestique qui aboie")));
                 Assert.Contains("CHIEN, ENNE n.m.", Plain(modal.definitionText.text));
                 Assert.True(player.WaitUntil(() => Texts(modal.anagramsLinesLayout) == "CHINE NICHE"));
+                Assert.True(player.WaitUntil(() => Texts(modal.anagramsPlusOneLinesLayout).StartsWith("+S CHIENS")));
 
                 player.OnMain(() => modal.inputField.Text = "CHIENX");
                 Assert.Equal("Mot invalide", player.OnMain(() => Plain(modal.definitionText.text)));
