@@ -34,46 +34,6 @@ namespace Game.Tests
 
         private static ClassicClient Client => ConnectorManager.Connector.LocalClient;
 
-        private static bool sceneReferencesWired;
-
-        /// <summary>
-        /// Scene data the placeholders leave unset: a field whose type is already on the placeholder path
-        /// (BoardLayout.pauseLayer, PauseLayer.boardLayout ...) is null, so GameUiManager.Start fails. As the
-        /// scene would, such a field points at the nearest parent object holding that component.
-        /// </summary>
-        private static void WireSceneReferences()
-        {
-            if (sceneReferencesWired)
-            {
-                return;
-            }
-
-            sceneReferencesWired = true;
-            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
-            {
-                foreach (var component in Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None))
-                {
-                    foreach (var field in component.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
-                    {
-                        if (!typeof(Component).IsAssignableFrom(field.FieldType) || field.GetValue(component) != null)
-                        {
-                            continue;
-                        }
-
-                        for (var parent = component.transform.parent; parent != null; parent = parent.parent)
-                        {
-                            var found = parent.gameObject.GetComponents<Component>().FirstOrDefault(field.FieldType.IsInstanceOfType);
-                            if (found != null)
-                            {
-                                field.SetValue(component, found);
-                                break;
-                            }
-                        }
-                    }
-                }
-            };
-        }
-
         private T Find<T>() where T : Object => player.OnMain(() => Object.FindFirstObjectByType<T>());
 
         private ButtonsModal Modal(string title) => player.OnMain(() =>
@@ -82,7 +42,6 @@ namespace Game.Tests
         /// <summary>The menu, the shipped word graph and the free trial the code offers; the activation check stays as it is.</summary>
         private void OpenMenuAsFreePlayer(int freeGameNum)
         {
-            WireSceneReferences();
             if (player.WaitUntil(() => Object.FindFirstObjectByType<GameUiManager>() != null, 1))
             {
                 // A game screen left open by an earlier test: back to the menu.
