@@ -216,11 +216,81 @@ namespace Game.Tests
             player.OnMain(() => gum.GameEndedButtonClicked());
             Assert.True(player.WaitUntil(() => ModalsManager.IsRoadMapModalDisplayed, 5));
 
+            // Its replay: back to the first round's empty board, with the solver's best words for that rack, then forward to the end.
+            var endBoard = player.OnMain(() => gum.Board.ToString());
+            player.OnMain(() =>
+            {
+                ModalsManager.RoadMapModal.Dismiss();
+                gum.ReplayFastBackwardButtonClicked();
+                gum.SpecTopWordsSwitchButtonClicked();
+            });
+            Assert.DoesNotContain(player.OnMain(() => gum.Board.ToString()), char.IsLetter);
+            Assert.True(player.WaitUntil(() => gum.topWordsListManager.topWordItemsLayout.transform.childCount > 0, 10));
+            player.OnMain(() => gum.ReplayFastForwardButtonClicked());
+            Assert.False(gum.IsInReplay);
+            Assert.Equal(endBoard, player.OnMain(() => gum.Board.ToString()));
+
             // Back in the menu, "Entraînement" is refused: no further free game.
             LeaveRoom(gum, false);
             player.OnMain(() => Object.FindFirstObjectByType<MainMenuManager>().TrainingButtonClicked());
             Assert.NotNull(Modal("Vous en voulez plus ?"));
             Assert.Null(ConnectorManager.Connector.LocalServer);
+        }
+
+        [Fact]
+        public void HandToolsOptionsPauseAndRemainingLettersInMyTurn()
+        {
+            OpenMenuAsFreePlayer(1);
+            var gum = StartNewGame();
+            Assert.True(WaitForMyTurn(gum));
+            string Hand() => player.OnMain(() => new string(gum.HandLetters.GetEnumerableLetters.ToArray()));
+            var sorted = new string(Hand().OrderBy(c => c).ToArray());
+            player.OnMain(() => gum.ShuffleLettersButtonClicked());
+            Assert.Equal(sorted, new string(Hand().OrderBy(c => c).ToArray()));
+
+            // The in-game option of sorted racks is kept and sorts the rack at once.
+            void ClickSortOption() => player.OnMain(() =>
+            {
+                gum.OptionsButtonClicked();
+                Object.FindObjectsByType<OptionsMenuViewItem>(FindObjectsSortMode.None).Single(i => i.itemText.text == "Tri alphabétique des tirages").ItemClicked();
+            });
+            ClickSortOption();
+            Assert.True(OptionsTool.IsOptionEnabled(OptionsMenuItem.SortLettersAlphabetically));
+            Assert.Equal(sorted, Hand());
+            ClickSortOption();
+            Assert.False(OptionsTool.IsOptionEnabled(OptionsMenuItem.SortLettersAlphabetically));
+
+            // A letter laid on the centre star, then taken back.
+            player.OnMain(() => gum.DropLetterOnBoard(sorted[0], false, new SquareMove(7, 7, Direction.HORIZONTAL)));
+            Assert.Equal(sorted[0].ToString(), gum.TrainingManager.CurrentWord.Word);
+            player.OnMain(() => gum.TakeBackLastLetterButtonClicked());
+            Assert.DoesNotContain(player.OnMain(() => gum.Board.ToString()), char.IsLetter);
+
+            // In pause the hand tools wait.
+            player.OnMain(() => gum.GetMoreMenuButtonClickEvent(ContextMenuItem.PAUSE_RESUME_GAME)());
+            Assert.True(gum.IsGameInPause);
+            Assert.False(player.OnMain(() => gum.TryClickOnShuffleLettersButton()));
+            player.OnMain(() => gum.GetMoreMenuButtonClickEvent(ContextMenuItem.PAUSE_RESUME_GAME)());
+            Assert.False(gum.IsGameInPause);
+
+            // The remaining letters: the whole set of 102 but my rack.
+            player.OnMain(() => gum.BagLettersButtonClicked());
+            Assert.True(ModalsManager.IsReliquateModalDisplayed);
+            player.OnMain(() => gum.HandReliquateButtonClicked());
+            var counts = player.OnMain(() => gum.handLine1ReliquateText.text + gum.handLine2ReliquateText.text + gum.handLine3ReliquateText.text);
+            Assert.Equal(102 - 7, System.Text.RegularExpressions.Regex.Matches(counts, @"\((\d+)\)").Sum(m => int.Parse(m.Groups[1].Value)));
+            player.OnMain(() => ModalsManager.ReliquateModal.Dismiss());
+
+            // After the pause the round goes on: my move is recorded and the bot answers.
+            var round = Client.CurrentPlayedRoundNum;
+            if (PlayBestWord(gum) == null)
+            {
+                player.OnMain(() => gum.SkipRound());
+            }
+
+            RecordedRound(round);
+            Assert.True(WaitForMyTurn(gum));
+            LeaveRoom(gum, true);
         }
 
         [Fact]
