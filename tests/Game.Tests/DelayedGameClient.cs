@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using ClientServer;
 using Game;
 using Newtonsoft.Json.Linq;
@@ -42,14 +40,7 @@ namespace Game.Tests
             var state = JObject.Parse(File.ReadAllText(file));
             foreach (var match in ((JObject)state["matchs"]).PropertyValues()) match["_activite"] = (DateTime)match["_activite"] - time;
             File.WriteAllText(file, state.ToString());
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var server = new WebApi.Server(session.Api.Folder);
-            server.Start(port);
-            Environment.SetEnvironmentVariable("GAME_API_BASE_URL", $"http://127.0.0.1:{port}/");
-            return new Stopper(server.Stop);
+            return new WebApiStandIn(session.Api.Folder);
         }
 
         /// <summary>The match's state as the web API recorded it, read again while the stand-in is writing its record.</summary>
@@ -79,15 +70,6 @@ namespace Game.Tests
             command.Parameters.AddWithValue("$player", playerId);
             command.Parameters.AddWithValue("$match", matchId);
             return command.ExecuteScalar() as string;
-        }
-
-        private sealed class Stopper : IDisposable
-        {
-            private readonly Action stop;
-
-            public Stopper(Action stop) => this.stop = stop;
-
-            public void Dispose() => stop();
         }
 
         public List<SimpleEloPlayer> FoundPlayers { get; private set; }

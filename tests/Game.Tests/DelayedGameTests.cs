@@ -64,12 +64,9 @@ namespace Game.Tests
         }
 
         /// <summary>The menu's own client, connected as the menu connects once the activation and password checks have passed.</summary>
-        private ClassicClient LogInThroughMenu(OnlineSession session, string playerId)
+        private static ClassicClient LogInThroughMenu(OnlineSession session, string playerId)
         {
-            var connector = ConnectorManager.Connector;
-            connector.InitClient(player.OnMain(() => Object.FindFirstObjectByType<MenuUiManager>()), connector.DefaultServerIpAddr, session.Port, playerId);
-            var client = connector.OnlineClient;
-            client.SendTryConnectAsPlayer(null, null, false);
+            var client = session.LogInThroughMenu(playerId);
             Wait(() => client.IsConnectedAsPlayer, "the menu's connection of " + playerId);
             return client;
         }
@@ -259,9 +256,7 @@ namespace Game.Tests
         {
             using var session = new OnlineSession(player);
             var hugo = DgClient.Connect(session, Hugo);
-            session.LogInThroughMenu(Camille);
-            var camille = ConnectorManager.Connector.OnlineClient;
-            Wait(() => camille.IsConnectedAsPlayer, "the menu's connection");
+            var camille = LogInThroughMenu(session, Camille);
             for (int game = 1; game <= 9; game++) Invite(hugo, camille);
             player.OnMain(session.Menu.TryShowPlayDgModal);
             Assert.True(session.MenuShows("Choisissez si vous voulez jouer contre quelqu'un en particulier"));

@@ -64,10 +64,7 @@ namespace Game.Tests
             }
             else
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
+                Port = TestEnvironment.FreePort();
                 player.OnMain(() => Connector.InitServer(Menu, Port, true, true, false));
             }
             if (!player.WaitUntil(() => Connector.IsOnlineServerConnected, 20)) throw new TimeoutException("The server did not start.");
@@ -90,10 +87,13 @@ namespace Game.Tests
         }
 
         /// <summary>What the menu's server login does once the activation and password checks have passed.</summary>
-        public void LogInThroughMenu(string playerId)
+        public ClassicClient LogInThroughMenu(string playerId)
         {
-            if (!Connector.InitClient(Menu, Connector.DefaultServerIpAddr, Port, playerId)) throw new InvalidOperationException("No connection.");
+            // The menu of the moment: a game screen left since the session began brings a new one.
+            var menu = Player.OnMain(() => Object.FindFirstObjectByType<MenuUiManager>());
+            if (!Connector.InitClient(menu, Connector.DefaultServerIpAddr, Port, playerId)) throw new InvalidOperationException("No connection.");
             Connector.OnlineClient.SendTryConnectAsPlayer(null, null, false);
+            return Connector.OnlineClient;
         }
 
         /// <summary>Two connected players in a room created by the first with the given settings, the second joined and both ready.</summary>

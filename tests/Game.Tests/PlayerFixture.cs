@@ -22,6 +22,16 @@ namespace Game.Tests
             ThreadPool.SetMinThreads(64, 64);
         }
 
+        /// <summary>A loopback port nothing listens on.</summary>
+        public static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
         public static bool WaitUntil(Func<bool> condition, double seconds = 10)
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);

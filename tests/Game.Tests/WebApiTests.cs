@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Board;
 using ClientServer;
 using Managers.UiManager;
@@ -26,19 +24,18 @@ namespace Game.Tests
     {
         private readonly WebApi.Server server;
 
-        public WebApiStandIn()
+        /// <summary>A new stand-in, or one started again on the record an earlier one kept in the folder.</summary>
+        public WebApiStandIn(string folder = null)
         {
+            Folder = folder ?? Path.Combine(Path.GetTempPath(), "webapi-" + Guid.NewGuid().ToString("N"));
             server = new WebApi.Server(Folder);
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = TestEnvironment.FreePort();
             server.Start(port);
             Environment.SetEnvironmentVariable("GAME_API_BASE_URL", $"http://127.0.0.1:{port}/");
         }
 
         /// <summary>Its data folder: state.json, and the files it publishes.</summary>
-        public string Folder { get; } = Path.Combine(Path.GetTempPath(), "webapi-" + Guid.NewGuid().ToString("N"));
+        public string Folder { get; }
 
         /// <summary>The last mail it would have sent, as the player would read it.</summary>
         public string LastMail => (string)JObject.Parse(File.ReadAllText(Path.Combine(Folder, "state.json")))["mails"].Last["texte"];
