@@ -140,7 +140,9 @@ namespace WebApi
                     {
                         answer = Error(e is Refusal ? e.Message : "Requête invalide : " + e.Message);
                     }
-                    File.WriteAllText(StateFile, state.ToString());
+                    // Written beside it and moved in place, so a reader never sees a half-written file.
+                    File.WriteAllText(StateFile + ".new", state.ToString());
+                    File.Move(StateFile + ".new", StateFile, true);
                 }
                 if (answer != null)
                 {

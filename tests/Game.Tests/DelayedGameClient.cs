@@ -43,21 +43,8 @@ namespace Game.Tests
             return new WebApiStandIn(session.Api.Folder);
         }
 
-        /// <summary>The match's state as the web API recorded it, read again while the stand-in is writing its record.</summary>
-        public static int RecordedState(OnlineSession session, int matchId)
-        {
-            for (int attempt = 0;; attempt++)
-            {
-                try
-                {
-                    return (int)session.RecordedMatch(matchId)["etat"];
-                }
-                catch (Exception) when (attempt < 50)
-                {
-                    System.Threading.Thread.Sleep(20);
-                }
-            }
-        }
+        /// <summary>The match's state as the web API recorded it, null while it has no record of the match.</summary>
+        public static int? RecordedState(OnlineSession session, int matchId) => (int?)session.RecordedMatch(matchId)?["etat"];
 
         /// <summary>The player's read of the match's chat as the server's TchatReadsStore keeps it, null when none is kept.</summary>
         public static string ServerRead(string playerId, int matchId)

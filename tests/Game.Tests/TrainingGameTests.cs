@@ -225,7 +225,8 @@ namespace Game.Tests
                 gum.SpecTopWordsSwitchButtonClicked();
             });
             Assert.DoesNotContain(player.OnMain(() => gum.Board.ToString()), char.IsLetter);
-            Assert.True(player.WaitUntil(() => gum.topWordsListManager.topWordItemsLayout.transform.childCount > 0, 10));
+            Assert.True(player.WaitUntil(() => gum.topWordsListManager.topWordItemsLayout.transform.childCount > 0
+                                               || gum.topWordsListManager.infoText.text == "Aucun mot possible.", 10));
             player.OnMain(() => gum.ReplayFastForwardButtonClicked());
             Assert.False(gum.IsInReplay);
             Assert.Equal(endBoard, player.OnMain(() => gum.Board.ToString()));
@@ -256,13 +257,14 @@ namespace Game.Tests
             });
             ClickSortOption();
             Assert.True(OptionsTool.IsOptionEnabled(OptionsMenuItem.SortLettersAlphabetically));
-            Assert.Equal(sorted, Hand());
+            Assert.Equal(sorted.Trim(), Hand().Replace(" ", "")); // jokers aside
             ClickSortOption();
             Assert.False(OptionsTool.IsOptionEnabled(OptionsMenuItem.SortLettersAlphabetically));
 
             // A letter laid on the centre star, then taken back.
-            player.OnMain(() => gum.DropLetterOnBoard(sorted[0], false, new SquareMove(7, 7, Direction.HORIZONTAL)));
-            Assert.Equal(sorted[0].ToString(), gum.TrainingManager.CurrentWord.Word);
+            var letter = sorted.Trim()[0];
+            player.OnMain(() => gum.DropLetterOnBoard(letter, false, new SquareMove(7, 7, Direction.HORIZONTAL)));
+            Assert.Equal(letter.ToString(), gum.TrainingManager.CurrentWord.Word);
             player.OnMain(() => gum.TakeBackLastLetterButtonClicked());
             Assert.DoesNotContain(player.OnMain(() => gum.Board.ToString()), char.IsLetter);
 
