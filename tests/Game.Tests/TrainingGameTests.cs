@@ -261,12 +261,13 @@ namespace Game.Tests
             ClickSortOption();
             Assert.False(OptionsTool.IsOptionEnabled(OptionsMenuItem.SortLettersAlphabetically));
 
-            // A letter laid on the centre star, then taken back.
+            // A letter laid in a corner, then taken back.
+            var board = player.OnMain(() => gum.Board.ToString());
             var letter = sorted.Trim()[0];
-            player.OnMain(() => gum.DropLetterOnBoard(letter, false, new SquareMove(7, 7, Direction.HORIZONTAL)));
+            player.OnMain(() => gum.DropLetterOnBoard(letter, false, new SquareMove(0, 0, Direction.HORIZONTAL)));
             Assert.Equal(letter.ToString(), gum.TrainingManager.CurrentWord.Word);
             player.OnMain(() => gum.TakeBackLastLetterButtonClicked());
-            Assert.DoesNotContain(player.OnMain(() => gum.Board.ToString()), char.IsLetter);
+            Assert.Equal(board, player.OnMain(() => gum.Board.ToString()));
 
             // In pause the hand tools wait.
             player.OnMain(() => gum.GetMoreMenuButtonClickEvent(ContextMenuItem.PAUSE_RESUME_GAME)());
@@ -275,12 +276,12 @@ namespace Game.Tests
             player.OnMain(() => gum.GetMoreMenuButtonClickEvent(ContextMenuItem.PAUSE_RESUME_GAME)());
             Assert.False(gum.IsGameInPause);
 
-            // The remaining letters: the whole set of 102 but my rack.
+            // The remaining letters: the whole set of 102 but my rack and the board's.
             player.OnMain(() => gum.BagLettersButtonClicked());
             Assert.True(ModalsManager.IsReliquateModalDisplayed);
             player.OnMain(() => gum.HandReliquateButtonClicked());
             var counts = player.OnMain(() => gum.handLine1ReliquateText.text + gum.handLine2ReliquateText.text + gum.handLine3ReliquateText.text);
-            Assert.Equal(102 - 7, System.Text.RegularExpressions.Regex.Matches(counts, @"\((\d+)\)").Sum(m => int.Parse(m.Groups[1].Value)));
+            Assert.Equal(102 - 7 - board.Count(char.IsLetter), System.Text.RegularExpressions.Regex.Matches(counts, @"\((\d+)\)").Sum(m => int.Parse(m.Groups[1].Value)));
             player.OnMain(() => ModalsManager.ReliquateModal.Dismiss());
 
             // After the pause the round goes on: my move is recorded and the bot answers.
