@@ -2901,7 +2901,7 @@ namespace ClientServer
                 if (RoundsResults.Any())
                 {
                     return RoundsResults.Values.Where(roundResult => !roundResult.PlayerId.Equals(PlayerId))
-                        .All(roundResult => roundResult.HasTimeExpired);
+                        .GroupBy(roundResult => roundResult.PlayerId).All(playerRounds => playerRounds.Any(roundResult => roundResult.HasTimeExpired));
                 }
 
                 return false;

@@ -95,7 +95,7 @@ namespace ClientServer
                 {
                     if (ModalsManager.IsProgressModalDisplayed(ServerStartupProgressModalId))
                     {
-                        ModalsManager.ProgressModal.Dismiss();
+                        ModalsManager.ProgressModal.Dismiss(true);
                     }
 
                     return;
@@ -103,7 +103,7 @@ namespace ClientServer
 
                 if (ModalsManager.IsProgressModalDisplayed(ServerStartupProgressModalId))
                 {
-                    ModalsManager.ProgressModal.Dismiss();
+                    ModalsManager.ProgressModal.Dismiss(true);
                 }
 
                 // A missing error message with an unready cache still counts as failure; the log

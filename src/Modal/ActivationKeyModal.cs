@@ -49,7 +49,7 @@ namespace Modal
         {
             KeyActivatedSuccessfullyAction = keyActivatedSuccessfullyAction;
             CanBeDismissed = canBeDismissed;
-            InitAndDisplay("Protection de ClassiJeu", errorMessage, "Valider la clé", TryValidate);
+            InitAndDisplay("Protection de ClassiJeu", errorMessage, "Valider la clé", TryValidate, dismissOnButtonClicked: false);
             if (PlatformTool.IsMobile)
             {
                 UiTool.ApplyMobileWhiteButtonColor(helpButton);

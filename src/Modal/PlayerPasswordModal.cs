@@ -36,7 +36,7 @@ namespace Modal
             {
                 Dismiss();
                 DatabaseTool.ShowLicenciesPlayersList(choosePlayerHandler, false, identificationType);
-            }, (Action<string>)TryValidate);
+            }, (Action<string>)TryValidate, dismissOnButtonClicked: false);
         }
 
         protected override ModalWidth ModalWidth => PlatformTool.IsPhone

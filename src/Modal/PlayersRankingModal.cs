@@ -31,7 +31,7 @@ namespace Modal
             Init(players, playerRanks, isTopRanking, askerPlayerId);
             // The button carries the opposite title, so in the top view it reads "Votre
             // classement".
-            InitAndDisplay(GetTitle(isTopRanking), null, GetTitle(!isTopRanking), SwitchPlayersRanking);
+            InitAndDisplay(GetTitle(isTopRanking), null, GetTitle(!isTopRanking), SwitchPlayersRanking, displayCrossToQuit: true);
         }
 
         /// <summary>

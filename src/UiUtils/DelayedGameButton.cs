@@ -84,7 +84,14 @@ namespace UiUtils
             {
                 DisplayInviteButtons(false);
             }
-            DisplayForceAbandonButton(false);
+            if (dgInfo.CanMakeOpponentAbandon(myId))
+            {
+                InitForceAbandonButton(dgInfo.MatchId, dgInfo.Players[dgInfo.TurnIndex], dgInfo.TurnIndex);
+            }
+            else
+            {
+                DisplayForceAbandonButton(false);
+            }
 
             // Clearing first keeps reuse from stacking several open actions on one click.
             button.onClick.RemoveAllListeners();

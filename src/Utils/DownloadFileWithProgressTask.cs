@@ -114,7 +114,7 @@ namespace Utils
 					{
 						if (FileType == DownloadFileType.CLASSIJEU)
 						{
-							Process.Start(DownloadedFilePath);
+							Process.Start(new ProcessStartInfo(DownloadedFilePath) { UseShellExecute = true });
 							PlatformDependant.CloseApp();
 						}
 						SuccessCallback?.Invoke();
@@ -133,10 +133,7 @@ namespace Utils
 				}, CancellationTokenSource);
 			}
 			var downloadedFilePath = DownloadOutputFilePath;
-			if (FileType == DownloadFileType.LICENCIES_FILE)
-			{
-				FileTool.CreateDirectory(Path.GetDirectoryName(downloadedFilePath));
-			}
+			FileTool.CreateDirectory(Path.GetDirectoryName(downloadedFilePath));
 			try
 			{
 				TaskTool.RunTaskAsync(() => Run(downloadedFilePath), "DownloadFileWithProgressTask", delegate (string taskErrorMessage, Pair<string, bool> result)

@@ -24,10 +24,10 @@ namespace Platforms.Mac
 
         public override int BuildNumber => HardcodedBuildNumber;
 
-        public override string BaseAppParentFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Documents");
+        public override string BaseAppParentFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents");
 
         public override string DownloadFileStorageFolderPath =>
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Downloads");
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
 
         public override bool IsSomeInstanceOpenYet => IsSomeDesktopInstanceOpenYet;
 
