@@ -58,7 +58,7 @@ namespace Game.Tests
         [Fact]
         public void WithoutTheWebApiTheMatchStillPlaysAndThePlayersAreToldTheBackupFailed()
         {
-            System.Environment.SetEnvironmentVariable("GAME_API_BASE_URL", "http://127.0.0.1:9/");
+            System.Environment.SetEnvironmentVariable("GAME_API_BASE_URL", TestEnvironment.NoWebApi);
             try
             {
                 using var session = new OnlineSession(player, withWebApi: false);
@@ -71,7 +71,7 @@ namespace Game.Tests
             }
             finally
             {
-                System.Environment.SetEnvironmentVariable("GAME_API_BASE_URL", null);
+                System.Environment.SetEnvironmentVariable("GAME_API_BASE_URL", TestEnvironment.NoWebApi);
             }
         }
 

@@ -11,6 +11,9 @@ namespace Game.Tests
 {
     public static class TestEnvironment
     {
+        /// <summary>Where the web API is when no test started its stand-in: a closed loopback port, never the code's default address.</summary>
+        public const string NoWebApi = "http://127.0.0.1:9/";
+
         /// <summary>Every run keeps its data (PlayerPrefs, databases, logs) in a fresh folder.</summary>
         [ModuleInitializer]
         internal static void Init()
@@ -19,6 +22,7 @@ namespace Game.Tests
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", folder);
             Environment.SetEnvironmentVariable("GAME_SERVER_IP", "127.0.0.1");
+            Environment.SetEnvironmentVariable("GAME_API_BASE_URL", NoWebApi);
             ThreadPool.SetMinThreads(64, 64);
         }
 

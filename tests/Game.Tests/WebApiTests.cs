@@ -42,7 +42,7 @@ namespace Game.Tests
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("GAME_API_BASE_URL", null);
+            Environment.SetEnvironmentVariable("GAME_API_BASE_URL", TestEnvironment.NoWebApi);
             server.Stop();
         }
     }
