@@ -69,7 +69,7 @@ namespace WebApi
 
         /// <summary>
         /// The folder keeps state.json (accounts, licenciés' website passwords, free-game counts,
-        /// testers, ratings, matches, the mails it would send) and the files it publishes:
+        /// ratings, matches, the mails it would send) and the files it publishes:
         /// licencies.db and installers named classijeu_&lt;pt&gt;_&lt;version&gt;_&lt;build&gt;.&lt;ext&gt;.
         /// </summary>
         public Server(string folder)
@@ -165,19 +165,9 @@ namespace WebApi
                 case "/api/classique/classijeu.serveur.php":
                     return Backup(f);
                 case "/api/classique/classijeu.client.php":
-                    return Account(f, baseUrl);
+                    return Account(f);
                 case "/api/mafiche/mdp.verifier.php":
                     return VerifyPassword(f, authorization);
-                case "/api/mafiche/mdp.reinitialiser.php":
-                {
-                    // The link of the reset mail: gives the account a new password, once.
-                    var account = Table("comptes").Properties().FirstOrDefault(p => (string)p.Value["jeton"] == Need(f, "jeton"))
-                                  ?? throw new Refusal("Ce lien de réinitialisation n'est plus valable.");
-                    var password = Convert.ToHexString(RandomNumberGenerator.GetBytes(5)).ToLowerInvariant();
-                    account.Value["mdp"] = Hash(password);
-                    ((JObject)account.Value).Remove("jeton");
-                    return Ok(new JObject { ["identifiant"] = account.Name, ["mdp"] = password });
-                }
                 case "/api/duplitop/versions.php":
                     return Versions(f, baseUrl);
                 case "/api/duplitop/duplimaj.php":
@@ -190,7 +180,7 @@ namespace WebApi
             }
         }
 
-        private JObject Account(NameValueCollection f, string baseUrl)
+        private JObject Account(NameValueCollection f)
         {
             var accounts = Table("comptes");
             var action = Need(f, "action");
@@ -210,7 +200,7 @@ namespace WebApi
                     accounts[login] = new JObject
                     {
                         ["email"] = email, ["mdp"] = Hash(password), ["nom"] = lastName, ["prenom"] = firstName,
-                        ["civilite"] = f["civilite"] ?? "", ["pays"] = country, ["appareils"] = new JArray()
+                        ["civilite"] = f["civilite"] ?? "", ["pays"] = country
                     };
                     MailIdentifier(accounts.Property(login));
                     return Ok();
@@ -221,9 +211,7 @@ namespace WebApi
                 case "reinitialiser_mdp_compte":
                 {
                     var account = AccountByEmail(Need(f, "email")) ?? throw new Refusal("Aucun compte n'est associé à cette adresse email.");
-                    account.Value["jeton"] = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
-                    Mail((string)account.Value["email"], "Réinitialisation de votre mot de passe",
-                        $"Votre identifiant : {account.Name}\nPour réinitialiser votre mot de passe : {baseUrl}api/mafiche/mdp.reinitialiser.php?jeton={account.Value["jeton"]}");
+                    Mail((string)account.Value["email"], "Réinitialisation de votre mot de passe", $"Votre identifiant : {account.Name}");
                     return Ok();
                 }
                 case "connexion":
@@ -232,18 +220,11 @@ namespace WebApi
                     var account = isLicencie ? Table("licencies")[Need(f, "licence")] : accounts[Need(f, "login")];
                     if (account == null) throw new Refusal(isLicencie ? "Aucun mot de passe n'est enregistré pour cette licence." : "Identifiant inconnu.");
                     if ((string)account["mdp"] != Hash(Need(f, "mdp"))) throw new Refusal("Mot de passe incorrect.");
-                    var device = Need(f, "id_appareil");
-                    var devices = (JArray)(account["appareils"] ??= new JArray());
-                    if (!devices.Any(d => (string)d == device)) devices.Add(device);
                     return isLicencie ? Ok() : Ok(new JObject { ["prenom"] = account["prenom"], ["nom"] = account["nom"], ["civilite"] = account["civilite"] });
                 }
                 case "deconnexion":
-                {
-                    var account = accounts[Need(f, "login")] ?? throw new Refusal("Identifiant inconnu.");
-                    var device = Need(f, "id_appareil");
-                    ((JArray)account["appareils"]).Where(d => (string)d == device).ToList().ForEach(d => d.Remove());
+                    _ = accounts[Need(f, "login")] ?? throw new Refusal("Identifiant inconnu.");
                     return Ok();
-                }
                 case "matchs_gratuits":
                 {
                     // The count of a device only rises: a reinstalled app gets no free games back.
@@ -254,14 +235,7 @@ namespace WebApi
                     return Ok(new JObject { ["nb_matchs_joues"] = count.ToString() });
                 }
                 case "testeur":
-                {
-                    // pt "<pt>" enrols the licencié as tester on that platform, "-<pt>" withdraws.
-                    var platform = Need(f, "pt");
-                    var platforms = (JArray)(Table("testeurs")[Need(f, "licence")] ??= new JArray());
-                    platforms.Where(p => (string)p == platform.TrimStart('-')).ToList().ForEach(p => p.Remove());
-                    if (!platform.StartsWith("-")) platforms.Add(platform);
                     return Ok();
-                }
                 default:
                     throw new Refusal($"Action inconnue : {action}.");
             }
