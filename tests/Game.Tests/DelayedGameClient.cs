@@ -10,7 +10,7 @@ using Utils;
 namespace Game.Tests
 {
     /// <summary>
-    /// A TestClient that also notes what the menu's delayed-game, matchmaking and ranking dialogs
+    /// A TestClient that also notes what the menu's delayed-game and matchmaking dialogs
     /// would show.
     /// </summary>
     public class DgClient : TestClient
@@ -61,7 +61,6 @@ namespace Game.Tests
 
         public List<SimpleEloPlayer> FoundPlayers { get; private set; }
         public List<MatchmakingGameSettings> MatchmakingGames { get; private set; }
-        public List<PlayerRank> Ranking { get; set; }
         public ClassicOnlinePlayer ChosenOpponent { get; private set; }
 
         /// <summary>The delayed game of the given state in which this player faces the other.</summary>
@@ -89,8 +88,5 @@ namespace Game.Tests
         protected override void RemindToPlayDgMessageReceivedUiUpdate(ClassicDgSimpleInfo dgInfo) => Tell("reminded of " + dgInfo.MatchId);
         protected override void CanMakeOpponentAbandonDgMessageReceivedUiUpdate(ClassicDgSimpleInfo dgInfo) => Tell("can force forfeit in " + dgInfo.MatchId);
         protected override void DgCanceledMessageReceivedUiUpdate(int matchId) => Tell("dg canceled " + matchId);
-
-        protected override void PlayersRankingMessageReceivedUiUpdate(List<PlayerRank> playerRanks, bool isTopRanking, string askerPlayerId, string errorMessage) =>
-            Ranking = playerRanks;
     }
 }

@@ -1,12 +1,16 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using ClientServer;
 using Game;
+using Managers.MainMenu;
 using Managers.Menus;
 using Managers.UiManager;
+using Modal;
 using Platforms;
 using ServerBackup;
 using Tools;
+using UiUtils;
 using Utils;
 using Xunit;
 using static Game.Tests.OnlineSession;
@@ -188,24 +192,28 @@ namespace Game.Tests
         {
             using var session = new OnlineSession(player);
             var a = DgClient.Connect(session, Camille);
-            var b = DgClient.Connect(session, Hugo);
+            var b = LogInThroughMenu(session, Hugo);
             int id = StartDg(a, b);
+            LeaveGameScreen();
             using var api = DgClient.WebApiLater(session, TimeSpan.FromDays(8));
             // What DgChronicTasksManager runs each hour.
             ServerBackupCleanMatchsTask.Execute(session.Server, DgCleaningType.CAN_FORCE_ABANDON);
-            b.WaitTold("can force forfeit in " + id);
             a.WaitTold("can force forfeit in " + id);
             Assert.False(a.DelayedGamesInfo[id].CanMakeOpponentAbandon(Camille));
-            Assert.True(b.DelayedGamesInfo[id].CanMakeOpponentAbandon(Hugo));
-            b.MakeOpponentAbandonGame(id, Camille, 0);
+            // The game's row in the menu's delayed-games panel offers the forfeit to the player who waits.
+            DelayedGameButton row = null;
+            Assert.True(player.WaitUntil(() => (row = Object.FindObjectsByType<DelayedGameButton>(UnityEngine.FindObjectsSortMode.None)
+                .FirstOrDefault(r => r.forceAbandonButtonLayout.activeSelf)) != null));
+            player.OnMain(() => row.forceAbandonButton.onClick.Invoke());
             Wait(() => DgClient.RecordedState(session, id) == 2, "the forfeit recorded");
 
-            b = DgClient.Reconnect(session, b, a);
+            player.OnMain(() => ConnectorManager.Connector.DisconnectFromOnlineServer());
+            Wait(() => !a.ConnectedPlayers.ContainsKey(Hugo), "the disconnection");
+            b = LogInThroughMenu(session, Hugo);
             Wait(() => b.DelayedGamesInfo.ContainsKey(id), "the list of games");
             Assert.Equal(MatchState.ENDED, b.DelayedGamesInfo[id].State);
             Assert.Equal(GameResultType.WON, b.DelayedGamesInfo[id].GetGameResult(Hugo));
             a.DisconnectFromServer();
-            b.DisconnectFromServer();
         }
 
         [Fact]
@@ -240,15 +248,20 @@ namespace Game.Tests
             var (a, b) = session.StartMatch(new ClassicSettings(true, false, false, 0, false, 0, false, true, false));
             b.TryAbandonGame(Hugo, 1000, false);
             a.WaitTold("game ended");
-            var camille = DgClient.Reconnect(session, a, b);
-            camille.RetrieveRanking(false);
-            Wait(() => camille.Ranking != null, "my ranking");
-            Assert.Equal(new[] { (Camille, 1516, 1), (Hugo, 1484, 2) }, camille.Ranking.Select(r => (r.PlayerId, r.Elo, r.Rank)));
-            camille.Ranking = null;
-            camille.RetrieveRanking(true);
-            Wait(() => camille.Ranking != null, "the top players");
-            Assert.Equal(Camille, camille.Ranking[0].PlayerId);
-            camille.DisconnectFromServer();
+            a.DisconnectFromServer();
+            Wait(() => !b.ConnectedPlayers.ContainsKey(Camille), "the disconnection");
+            LogInThroughMenu(session, Camille);
+            // The menu's "Classement", its switch to the top of the ranking, and Escape to close it.
+            string Shown() => player.OnMain(() => ModalsManager.PlayersRankingModal is { } modal
+                ? modal.titleText.text + ": " + string.Join(", ", modal.content.GetComponentsInChildren<PlayerRankingRow>().Select(r => r.rankText.text + " " + r.playerText.text))
+                : null);
+            player.OnMain(() => Object.FindFirstObjectByType<MainMenuManager>().RankingButtonClicked());
+            Wait(() => Shown() != null, "the ranking");
+            Assert.Matches("^Votre classement: 1 .*Camille Berthier.*, 2 Hugo Marchand$", Shown());
+            player.OnMain(() => ModalsManager.PlayersRankingModal.positiveButton.onClick.Invoke());
+            Wait(() => Regex.IsMatch(Shown() ?? "", "^Haut du classement: 1 .*Camille Berthier"), "the top players");
+            player.OnMain(() => UnityEngine.Input.PressKey(UnityEngine.KeyCode.Escape));
+            Wait(() => Shown() == null, "the ranking closed");
         }
 
         [Fact]
@@ -280,12 +293,10 @@ namespace Game.Tests
             Assert.Equal(room, camille.LiveMatchRoomId);
             camille.TryJoinRoom(room, false);
             Wait(() => camille.GameRoomId == room && camille.CurrentPlayedRoundNum == 2, "the match rejoined");
-            camille.AskAdjournGame();
-            b.WaitTold("adjourn asked by " + Camille);
-            b.AcceptAdjournGame();
-            b.WaitTold("adjourned");
+            // The server adjourns the match when its last player leaves.
             int id = camille.MatchId.Value;
             camille.LeaveGameRoom();
+            Wait(() => b.PersistentGamePlayersInfos[Camille].HasLeftRoom, "the first player gone");
             b.LeaveGameRoom();
             Wait(() => DgClient.RecordedState(session, id) == 1, "the adjourned match recorded");
 

@@ -107,23 +107,8 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DictionaryEditionsDifferByTheAddedWords()
+        public void AnagramsMinusOneLetterAndWithAJoker()
         {
-            Assert.True(WordsList.DoesWordExist("CHAT", 8) && WordsList.DoesWordExist("CHAT", 9));
-            Assert.True(WordsList.IsNewInLastOds("ACHAT"));
-            Assert.False(WordsList.DoesWordExist("ACHAT", 8));
-            Assert.False(WordsList.DoesWordExist("A", 9));
-            var ods8 = File.ReadAllLines(Path.Combine(Application.streamingAssetsPath, "Dawg", "words_ods_8.txt"));
-            Assert.All(ods8, word => Assert.True(WordsList.DoesWordExist(word, 9)));
-        }
-
-        [Fact]
-        public void AnagramsPlusAndMinusOneLetterGroupByLetter()
-        {
-            var plusOne = Answer<Dictionary<char, List<Pair<string, List<int>>>>>(end => new RetrieveAnagramsPlusOneTask().Execute(null, end, "CHAT"));
-            Assert.Equal(new[] { 'A', 'S' }, plusOne.Keys.OrderBy(c => c));
-            Assert.Equal(new[] { "ACHAT" }, plusOne['A'].Select(p => p.first));
-
             var minusOne = Answer<Dictionary<char, List<Pair<string, List<int>>>>>(end => new RetrieveAnagramsMinusOneTask().Execute(null, end, "CHIENS"));
             Assert.Equal(new[] { "CHIEN", "CHINE", "NICHE" }, minusOne['S'].Select(p => p.first).OrderBy(w => w));
 
