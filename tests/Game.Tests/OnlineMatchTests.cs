@@ -1,7 +1,14 @@
+using System;
 using System.Linq;
 using ClientServer;
+using Game.Tile;
+using Managers.Menus;
+using Managers.UiManager;
+using Modal;
+using UnityEngine;
 using Xunit;
 using static Game.Tests.OnlineSession;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -21,38 +28,60 @@ namespace Game.Tests
         {
             using var session = new OnlineSession(player);
             var spectator = session.Connect(Ines);
-            var (a, b) = session.StartMatch(Settings(), spectator);
+            var (me, screen, other) = session.StartMatchOnScreen(Settings(), spectator, new ClassicTimeSettings(5, true));
             Assert.True(spectator.IsSpectating);
-
-            // Whoever starts lays a word the other lets pass; the other's word is contested, then letters are exchanged.
-            var first = a.IsMyTurnToPlay ? a : b;
-            var second = first == a ? b : a;
-            string firstWord = first.PlayFirstWord(2, asValid: true);
-            Wait(() => second.IsMyTurnToPlay && second.CurrentPlayedRoundNum == 2, "round 2");
-            second.EndContestTime(false);
-            second.WaitTold("contest result");
-            second.PlayDownThroughCentre(firstWord[0], asValid: false);
-            Wait(() => first.IsMyTurnToPlay && first.CurrentPlayedRoundNum == 3, "round 3");
-            first.EndContestTime(true);
-            first.WaitTold("contest result");
-            second.WaitTold("contest result");
-            first.SwitchLetters(first.GetCurrentHandLetters(first.PlayerId).GetEnumerableLetters.Take(3).ToList(), 1000);
-            Wait(() => second.IsMyTurnToPlay && second.CurrentPlayedRoundNum == 4, "round 4");
-            second.TriggerAdditionalMinute();
-            first.WaitTold("additional minute of " + second.PlayerId);
-            // Six skips in a row end the game.
-            for (int round = 4; round <= 9; round++)
+            int round = 1;
+            // My turn on the game screen, once it takes a move: its button, then the dialog's.
+            void OnScreen(Func<GameUiManager, UiUtils.ActionButton> button, string dialog = null)
             {
-                var current = round % 2 == 1 ? first : second;
-                Wait(() => current.IsMyTurnToPlay && current.CurrentPlayedRoundNum == round, "round " + round);
-                current.SkipRound(1000);
+                Assert.True(player.WaitUntil(() => me.CurrentPlayedRoundNum == round && me.IsMyTurnToPlay && screen.TrainingManager.State == Board.State.SEARCHING_FOR_WORD
+                                                   && screen.skipButton.button.interactable));
+                player.OnMain(() => button(screen).button.onClick.Invoke());
+                if (dialog != null) session.ClickDialog(dialog);
+            }
+            void Others(Action move)
+            {
+                Wait(() => other.IsMyTurnToPlay && other.CurrentPlayedRoundNum == round, "round " + round);
+                move();
+                round++;
             }
 
-            foreach (var client in new[] { a, b, spectator }) client.WaitTold("game ended");
-            Assert.Equal(new[] { a.GetScore(Camille), a.GetScore(Hugo) }, new[] { b.GetScore(Camille), b.GetScore(Hugo) });
-            Assert.Equal(new[] { a.GetScore(Camille), a.GetScore(Hugo) }, new[] { spectator.GetScore(Camille), spectator.GetScore(Hugo) });
+            // Whoever starts, I pass through the screen's "Passer"; the other lays a word that I contest, then I exchange three letters.
+            if (other.IsMyTurnToPlay) Others(() => other.SkipRound(0));
+            OnScreen(gum => gum.skipButton, "Passer le tour");
+            round++;
+            Others(() => other.PlayFirstWord(2, asValid: false));
+            OnScreen(gum => gum.contestButton);
+            other.WaitTold("contest result");
+            OnScreen(gum => gum.switchLettersButton);
+            player.OnMain(() => Object.FindObjectsByType<SwitchLetterTile>(FindObjectsSortMode.None).Take(3).ToList().ForEach(tile => tile.tileButton.onClick.Invoke()));
+            session.ClickDialog("Échanger");
+            session.ClickDialog("Échanger");
+            Wait(() => other.RoundsResults.TryGetValue(round, out var result) && result.HasLettersBeenSwitched, "the exchange");
+            round++;
+
+            // My clock runs out: the screen takes its extra minute, then tells the time out.
+            Others(() => other.SkipRound(0));
+            other.WaitTold("additional minute of " + Camille, 20);
+            Wait(() => other.RoundsResults.TryGetValue(round, out var result) && result.HasTimeExpired, "my time out", 90);
+            round++;
+            // My later rounds pass by themselves and the other may exchange no more, a round later too; six passes in a row end the game.
+            for (int pass = 0; pass < 2; pass++)
+            {
+                Others(() =>
+                {
+                    Assert.Equal("Vous ne pouvez plus échanger de lettres car le temps de votre adversaire est écoulé.", other.CanSwitchLetters(other.GameSettings));
+                    other.SkipRound(0);
+                });
+                round++;
+            }
+
+            foreach (var client in new[] { other, spectator }) client.WaitTold("game ended");
+            Wait(() => me.IsGameEnded, "the end on the game screen");
+            Assert.Equal(new[] { me.GetScore(Camille), me.GetScore(Hugo) }, new[] { other.GetScore(Camille), other.GetScore(Hugo) });
+            Assert.Equal(new[] { me.GetScore(Camille), me.GetScore(Hugo) }, new[] { spectator.GetScore(Camille), spectator.GetScore(Hugo) });
             // The server backed the match up as it went, through to its end (state 2).
-            Wait(() => a.MatchId != null && (int)session.RecordedMatch(a.MatchId.Value)["etat"] == 2, "the match recorded as ended");
+            Wait(() => me.MatchId != null && (int)session.RecordedMatch(me.MatchId.Value)["etat"] == 2, "the match recorded as ended");
         }
 
         [Fact]
@@ -145,53 +174,61 @@ namespace Game.Tests
             Wait(() => b.GameRoomId == null && !a.GameRoomPlayers.ContainsKey(Hugo), "the player leaving the room");
         }
 
+        /// <summary>An item of the game screen's menu once it offers it, confirmed by its dialog's "Proposer".</summary>
+        private void Propose(OnlineSession session, GameUiManager screen, ContextMenuItem item)
+        {
+            Assert.True(player.WaitUntil(() => ContextMenuItemHelper.IsVisible(screen, item)));
+            player.OnMain(() => screen.GetMoreMenuButtonClickEvent(item)());
+            session.ClickDialog("Proposer");
+        }
+
         [Fact]
         public void CancelAndAdjournAreAskedThenDeclinedOrAccepted()
         {
             using var session = new OnlineSession(player);
-            var (a, b) = session.StartMatch(Settings());
-            a.AskCancelGameFromTheGameScreen();
-            Wait(() => b.Told.Any(told => told.StartsWith("cancel asked by ")), "the cancel request");
-            b.DeclineCancelGame();
-            a.WaitTold("cancel declined by " + Hugo);
+            var (_, screen, other) = session.StartMatchOnScreen(Settings());
+            Propose(session, screen, ContextMenuItem.CANCEL_GAME);
+            Wait(() => other.Told.Any(told => told.StartsWith("cancel asked by ")), "the cancel request");
+            other.DeclineCancelGame();
+            Wait(() => !screen.IsGameInPause, "the game going on");
 
-            a.AskAdjournGame();
-            b.WaitTold("adjourn asked by " + Camille);
-            b.DeclineAdjournGame();
-            a.WaitTold("adjourn declined by " + Hugo);
-            a.AskAdjournGame();
-            Wait(() => b.Told.Count(told => told == "adjourn asked by " + Camille) == 2, "the second adjourn request");
-            b.AcceptAdjournGame();
-            a.WaitTold("adjourned");
-            b.WaitTold("adjourned");
+            Propose(session, screen, ContextMenuItem.ADJOURN_GAME);
+            other.WaitTold("adjourn asked by " + Camille);
+            other.DeclineAdjournGame();
+            Wait(() => !screen.IsGameInPause, "the game going on");
+            Propose(session, screen, ContextMenuItem.ADJOURN_GAME);
+            Wait(() => other.Told.Count(told => told == "adjourn asked by " + Camille) == 2, "the second adjourn request");
+            other.AcceptAdjournGame();
+            other.WaitTold("adjourned");
+            Wait(() => session.MenuShows("La partie est ajournée"), "the adjourned game");
         }
 
         [Fact]
         public void AnAcceptedCancelRestartsTheRoomAnAbandonEndsTheGameAndANewOneIsDeclinedThenAccepted()
         {
             using var session = new OnlineSession(player);
-            var (a, b) = session.StartMatch(Settings());
-            a.AskCancelGameFromTheGameScreen();
-            Wait(() => b.Told.Any(told => told.StartsWith("cancel asked by ")), "the cancel request");
-            b.AcceptCancelGame();
-            a.WaitTold("new game starting");
-            b.WaitTold("new game starting");
-            a.SendReadyToStartGame();
-            b.SendReadyToStartGame();
-            Wait(() => a.Told.Count(told => told == "game started") == 2, "the second game");
+            var (me, screen, other) = session.StartMatchOnScreen(Settings());
+            Propose(session, screen, ContextMenuItem.CANCEL_GAME);
+            Wait(() => other.Told.Any(told => told.StartsWith("cancel asked by ")), "the cancel request");
+            other.AcceptCancelGame();
+            other.WaitTold("new game starting");
+            Assert.True(player.WaitUntil(() => ModalsManager.IsGameStartModalDisplayed));
+            other.SendReadyToStartGame();
+            player.OnMain(() => ModalsManager.GameStartModal.positiveButton.onClick.Invoke());
+            Wait(() => other.Told.Count(told => told == "game started") == 2, "the second game");
 
-            b.TryAbandonGame(Hugo, 1000, false);
-            a.WaitTold("game ended");
-            Assert.True(a.WonByForfeit(Camille));
+            other.TryAbandonGame(Hugo, 1000, false);
+            Wait(() => me.IsGameEnded, "the end");
+            Assert.True(me.WonByForfeit(Camille));
 
-            a.RequestStartNewGame();
-            b.WaitTold("new game asked by " + Camille);
-            b.DeclineNewGame();
-            a.WaitTold("new game declined by " + Hugo);
-            a.RequestStartNewGame();
-            Wait(() => b.Told.Count(told => told == "new game asked by " + Camille) == 2, "the second new game request");
-            b.AcceptNewGame();
-            Wait(() => a.Told.Count(told => told == "new game starting") == 2, "the new game");
+            Propose(session, screen, ContextMenuItem.START_NEW_GAME);
+            other.WaitTold("new game asked by " + Camille);
+            other.DeclineNewGame();
+            Wait(() => !ModalsManager.IsProgressModalDisplayed(), "the declined new game");
+            Propose(session, screen, ContextMenuItem.START_NEW_GAME);
+            Wait(() => other.Told.Count(told => told == "new game asked by " + Camille) == 2, "the second new game request");
+            other.AcceptNewGame();
+            Wait(() => other.Told.Count(told => told == "new game starting") == 2, "the new game");
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using ClientServer;
 using Managers.MainMenu;
 using Managers.UiManager;
+using Modal;
 using Xunit;
 using static Game.Tests.OnlineSession;
 using Object = UnityEngine.Object;
@@ -26,6 +27,8 @@ namespace Game.Tests
         {
             using var session = new OnlineSession(player, throughServerButton: true);
             Assert.Equal(1245, session.Port);
+            // The started server's progress dialog "Création du serveur" is gone.
+            Assert.False(player.OnMain(() => ModalsManager.IsProgressModalDisplayed()));
             session.Connect(Camille);
 
             player.OnMain(() => Object.FindFirstObjectByType<MainMenuManager>().ServerButtonClicked());

@@ -96,6 +96,26 @@ namespace Game.Tests
             return Connector.OnlineClient;
         }
 
+        /// <summary>
+        /// A match in a room the bare client Hugo creates with the given settings (and clock) and the menu's client joins as
+        /// Camille, from the connected players dialog, then starts from the game screen the program opens; a spectator joins first.
+        /// </summary>
+        public (ClassicClient, GameUiManager, TestClient) StartMatchOnScreen(ClassicSettings settings, TestClient spectator = null, ClassicTimeSettings clock = null)
+        {
+            var other = Connect(Hugo);
+            other.AskCreateRoom(null, other.GameSettings, other.IsJokerGame, clock ?? other.TimeSettings, other.ChronoOptions, other.OdsNum, settings, new IOnlinePlayer[0]);
+            Wait(() => other.GameRoomId != null, "room creation");
+            spectator?.TryJoinRoom(other.GameRoomId, true);
+            var me = LogInThroughMenu(Camille);
+            Wait(() => me.IsConnectedAsPlayer && (spectator == null || spectator.GameRoomId != null), "the menu's connection");
+            Player.OnMain(() => CommonUiManager.TryJoinMatch(other.GameRoomId, false));
+            if (!Player.WaitUntil(() => ModalsManager.IsGameStartModalDisplayed && Object.FindFirstObjectByType<GameUiManager>() != null, 20)) throw new TimeoutException("No game screen.");
+            other.SendReadyToStartGame();
+            Player.OnMain(() => ModalsManager.GameStartModal.positiveButton.onClick.Invoke());
+            Wait(() => me.CurrentPlayedRoundNum == 1 && other.CurrentPlayedRoundNum == 1, "start of the game");
+            return (me, Player.OnMain(() => Object.FindFirstObjectByType<GameUiManager>()), other);
+        }
+
         /// <summary>Two connected players in a room created by the first with the given settings, the second joined and both ready.</summary>
         public (TestClient, TestClient) StartMatch(ClassicSettings settings, TestClient spectator = null)
         {
@@ -146,14 +166,14 @@ namespace Game.Tests
         /// <summary>Clicks the button of the open dialog that bears the label.</summary>
         public void ClickDialog(string label)
         {
-            static Button Find(string text) => Object.FindObjectsByType<ButtonsModal>(UnityEngine.FindObjectsSortMode.None)
+            static Button Find(string text) => Object.FindObjectsByType<ButtonsModal>(UnityEngine.FindObjectsSortMode.None).Where(modal => modal.IsDisplayed)
                 .Select(modal => modal.positiveButtonText?.text == text ? modal.positiveButton : modal.negativeButtonText?.text == text ? modal.negativeButton : null)
                 .LastOrDefault(button => button != null);
             if (!Player.WaitUntil(() => Find(label) != null)) throw new TimeoutException("No dialog button " + label + ".");
             Player.OnMain(() => Find(label).onClick.Invoke());
         }
 
-        /// <summary>Whether a dialog of the menu shows the text; a dialog found is closed, as the player would.</summary>
+        /// <summary>Whether a dialog shows the text; a dialog found is closed, as the player would.</summary>
         public bool MenuShows(string text) => Player.OnMain(() =>
         {
             var label = Object.FindObjectsByType<TMP_Text>(UnityEngine.FindObjectsSortMode.None)
@@ -210,21 +230,6 @@ namespace Game.Tests
             return letters;
         }
 
-        /// <summary>Two letters of the hand down the centre column, around the board's letter at the centre.</summary>
-        public void PlayDownThroughCentre(char centreLetter, bool asValid)
-        {
-            var hand = GetCurrentHandLetters(PlayerId).GetEnumerableLetters.Where(c => c != ' ').Take(2).ToArray();
-            string word = new string(new[] { hand[0], centreLetter, hand[1] });
-            var start = new Board.SquareMove(6, 7, Board.Direction.VERTICAL);
-            int points = word.Sum(Board.Points.GetLetterPoints);
-            ValidateWord(new Board.NewWord(word, start, points, new List<int>(), 2, new List<int> { 1 }), 1000,
-                asValid ? new List<string>() : new List<string> { word });
-        }
-
-        /// <summary>AskCancelGame opens the game screen's waiting dialog before it sends; without that screen the same request is sent alone.</summary>
-        public void AskCancelGameFromTheGameScreen() =>
-            AddMessageToQueue(new Message(MessageType.ASK_CANCEL_GAME, PlayerId, new AskCancelAdjournOrNewGamePayload(GameRoomId, CurrentPlayedRoundNum, PlayerId)));
-
         public List<GameRoomTransfer> RoomsList { get; private set; }
         public List<RoomPlayerInfo> RoomPlayerInfos { get; private set; }
 
@@ -247,11 +252,8 @@ namespace Game.Tests
         protected override void InvitationReceivedMessageReceivedUiUpdate(OnlinePlayer player) => Tell("invited by " + player.Id);
         protected override void InvitationDeclinedMessageReceivedUiUpdate(string invitedPlayerName) => Tell("declined by " + invitedPlayerName);
         protected override void AskNewGameMessageReceivedUiUpdate(string playerId) => Tell("new game asked by " + playerId);
-        protected override void DeclineNewGameMessageReceivedUiUpdate(string playerId) => Tell("new game declined by " + playerId);
         protected override void AskCancelGameMessageReceivedUiUpdate(string opponentName) => Tell("cancel asked by " + opponentName);
-        protected override void DeclineCancelGameMessageReceivedUiUpdate(string playerId) => Tell("cancel declined by " + playerId);
         protected override void AskAdjournGameMessageReceivedUiUpdate(string playerId) => Tell("adjourn asked by " + playerId);
-        protected override void DeclineAdjournGameMessageReceivedUiUpdate(string playerId) => Tell("adjourn declined by " + playerId);
         protected override void AdjournGameMessageReceivedUiUpdate() => Tell("adjourned");
         protected override void InvitationFailedMessageReceivedUiUpdate(string invitedPlayerName, string errorMessage) => Tell("invitation failed: " + errorMessage);
         protected override void InvitationCantBeAcceptedMessageReceivedUiUpdate(string inviterPlayerName, string errorMessage) => Tell("cannot accept: " + errorMessage);
