@@ -1,13 +1,18 @@
 // The start: plays the Unity player's part. It registers the scenes with their root managers,
 // loads the boot scene, runs the player loop at about 60 frames a second and reads typed
 // commands on stdin (show, click, type, key, wait, quit), each run on the main thread between
-// two frames. No game logic lives here.
+// two frames. While a dialog is displayed, click and type reach only what is inside the topmost
+// one, as on the screen. No game logic lives here.
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using AdvancedInputFieldPlugin;
+using Modal;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
@@ -99,59 +104,104 @@ namespace Host
                     Application.Quit();
                     break;
                 default:
-                    Console.WriteLine("? commands: show | click <name|Type.Method> | type <name> <text> | key <KeyCode> | wait <seconds> | quit");
+                    Console.WriteLine("? commands: show | click <name[#k]|Type.Method[#k]> | type <name[#k]> <text> | key <KeyCode> | wait <seconds> | quit");
                     break;
             }
         }
 
         private static GameObject[] Active() => Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Select(t => t.gameObject).ToArray();
 
+        /// <summary>The topmost dialog, found as ModalsManager.KeyPressed finds it: the progress dialog, else the newest displayed one.</summary>
+        private static BaseModal TopDialog()
+        {
+            if (ModalsManager.IsProgressModalDisplayed() && ModalsManager.ProgressModal.isActiveAndEnabled) return ModalsManager.ProgressModal;
+            var modals = (List<ButtonsModal>)typeof(ModalsManager).GetProperty("InstantiatedModals", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return modals?.LastOrDefault(m => m.IsDisplayed && m.isActiveAndEnabled);
+        }
+
+        /// <summary>What a displayed dialog covers is out of reach: the answer, or null when the object is within reach.</summary>
+        private static string Covered(Component target)
+        {
+            var top = TopDialog();
+            if (top == null || target.transform.IsChildOf(top.transform)) return null;
+            var title = top is ButtonsModal buttons ? buttons.titleText?.text : ((ProgressModal)top).titleText?.text;
+            return $"! covered by {top.GetType().Name}: " + (string.IsNullOrEmpty(title) ? (top as ButtonsModal)?.contentText?.text : title);
+        }
+
+        /// <summary>`name` is the last active object of that name, `name#k` the k-th in show's order.</summary>
+        private static T Pick<T>(T[] candidates, string name, Func<T, string> nameOf)
+        {
+            var hash = name.LastIndexOf('#');
+            if (hash < 0) return candidates.LastOrDefault(c => nameOf(c) == name);
+            return candidates.Where(c => nameOf(c) == name.Substring(0, hash)).ElementAtOrDefault(int.Parse(name.Substring(hash + 1)) - 1);
+        }
+
         private static void Show()
         {
-            foreach (var go in Active())
+            var active = Active();
+            var counts = active.GroupBy(o => o.name).ToDictionary(g => g.Key, g => g.Count());
+            var ranks = new Dictionary<string, int>();
+            foreach (var go in active)
             {
+                ranks[go.name] = ranks.GetValueOrDefault(go.name) + 1;
                 string kind = null, text = null;
                 if (go.TryGetComponent<Button>(out _)) (kind, text) = ("button", go.GetComponentsInChildren<TMP_Text>().FirstOrDefault()?.text);
                 else if (go.TryGetComponent<Toggle>(out var toggle)) (kind, text) = ("toggle " + (toggle.isOn ? "on" : "off"), go.GetComponentsInChildren<TMP_Text>().FirstOrDefault()?.text);
                 else if (go.TryGetComponent<AdvancedInputField>(out var field)) (kind, text) = ("input", field.Text);
+                else if (go.TryGetComponent<TMP_Dropdown>(out var dropdown)) (kind, text) = ("dropdown", string.Join(" | ", dropdown.options.Select(o => o.text)));
                 else if (go.TryGetComponent<TMP_Text>(out var label) && !string.IsNullOrEmpty(label.text)) (kind, text) = ("text", label.text);
-                if (kind != null) Console.WriteLine($"  {go.name} [{kind}] {text}");
+                if (kind != null) Console.WriteLine($"  {go.name}{(counts[go.name] > 1 ? "#" + ranks[go.name] : "")} [{kind}] {text}");
             }
         }
 
+        /// <summary>A click as a mouse sends it through the EventSystem: pointer down, pointer up, click (a Button's or Toggle's own action).</summary>
         private static void Click(string name)
         {
-            var go = Active().LastOrDefault(o => o.name == name);
+            var go = Pick(Active(), name, o => o.name);
             if (go != null)
             {
-                if (go.TryGetComponent<Button>(out var button))
+                var covered = Covered(go.transform);
+                if (covered != null)
                 {
-                    if (button.interactable) button.onClick.Invoke();
-                    else Console.WriteLine($"! {name} is not interactable");
+                    Console.WriteLine(covered);
+                    return;
                 }
-                else if (go.TryGetComponent<Toggle>(out var toggle)) toggle.isOn = !toggle.isOn;
-                else foreach (var handler in go.GetComponents<UnityEngine.EventSystems.IPointerClickHandler>())
-                {
-                    handler.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
-                }
+                if (go.TryGetComponent<Selectable>(out var selectable) && !selectable.interactable) Console.WriteLine($"! {name} is not interactable");
+                var pointer = new PointerEventData(EventSystem.current);
+                foreach (var handler in go.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(pointer);
+                foreach (var handler in go.GetComponents<IPointerUpHandler>()) handler.OnPointerUp(pointer);
+                foreach (var handler in go.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(pointer);
                 return;
             }
             var dot = name.LastIndexOf('.');
-            var target = dot < 0 ? null : Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None)
-                .FirstOrDefault(b => b.GetType().Name == name.Substring(0, dot) && b.GetType().GetMethod(name.Substring(dot + 1), Type.EmptyTypes) != null);
+            var method = name.Split('#')[0].Substring(dot + 1);
+            var target = dot < 0 ? null : Pick(Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None)
+                .Where(b => b.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes) != null).ToArray(),
+                name.Substring(0, dot) + name.Substring(dot + 1 + method.Length), b => b.GetType().Name);
             if (target == null)
             {
                 Console.WriteLine($"! nothing active named {name}");
                 return;
             }
-            target.GetType().GetMethod(name.Substring(dot + 1), Type.EmptyTypes).Invoke(target, null);
+            var refused = name == "MenuUiManager.PlayFreelyButtonClicked" && TopDialog() is ActivationKeyModal ? null : Covered(target);
+            if (refused != null) Console.WriteLine(refused);
+            else target.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes).Invoke(target, null);
         }
 
+        /// <summary>Types into an input field and leaves it, as a person does, or picks a dropdown's option by its text.</summary>
         private static void TypeText(string name, string text)
         {
-            var go = Active().LastOrDefault(o => o.name == name);
-            if (go != null && go.TryGetComponent<AdvancedInputField>(out var field)) field.Text = text;
-            else Console.WriteLine($"! no input named {name}");
+            var go = Pick(Active(), name, o => o.name);
+            var covered = go == null ? null : Covered(go.transform);
+            if (covered != null) Console.WriteLine(covered);
+            else if (go != null && go.TryGetComponent<AdvancedInputField>(out var field))
+            {
+                field.Select();
+                field.Text = text;
+                field.ManualDeselect(EndEditReason.USER_DESELECT);
+            }
+            else if (go != null && go.TryGetComponent<TMP_Dropdown>(out var dropdown) && dropdown.options.Any(o => o.text == text)) dropdown.value = dropdown.options.FindIndex(o => o.text == text);
+            else Console.WriteLine($"! no input or option named {name} {text}");
         }
     }
 }

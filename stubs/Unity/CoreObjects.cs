@@ -171,7 +171,7 @@ namespace UnityEngine
                     if (required != null && GetComponent(required) == null) AddComponent(required);
                 }
             }
-            if (isPlaceholder) Player.FillPlaceholders(component, new HashSet<Type>());
+            if (isPlaceholder) Player.FillPlaceholders(component, new HashSet<Type> { componentType });
             Player.Refresh(this);
             return component;
         }

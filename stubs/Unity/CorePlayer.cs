@@ -636,6 +636,13 @@ namespace UnityEngine
             suspended++;
             try
             {
+                if (component is UI.Button || component is UI.Toggle)
+                {
+                    // Unity's Button and Toggle come with their label child.
+                    var label = new GameObject(component is UI.Toggle ? "Label" : "Text (TMP)");
+                    label.transform.SetParent(component.transform, false);
+                    label.AddComponent<TMPro.TextMeshProUGUI>();
+                }
                 var fields = SerializedFields(component.GetType()).OrderBy(f => f.FieldType == typeof(GameObject) ? 0 : 1).ToList();
                 foreach (var field in fields)
                 {
@@ -657,9 +664,9 @@ namespace UnityEngine
                         {
                             value = Placeholder(field.Name, component.transform);
                         }
-                        else if (value == null && concrete != null && path.Contains(concrete))
+                        else if (value == null && concrete != null && path.Any(type.IsAssignableFrom))
                         {
-                            // A type already being filled higher up: the field points at that holder.
+                            // A type already being filled higher up (a tile's own BaseTile): the field points at that holder.
                             for (var t = component.transform; t != null && value == null; t = t.parent)
                             {
                                 value = t.gameObject.components.FirstOrDefault(type.IsInstanceOfType);

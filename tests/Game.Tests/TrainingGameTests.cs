@@ -6,6 +6,7 @@ using Board;
 using ClientServer;
 using Dawg;
 using Game;
+using Game.Tile;
 using Managers.MainMenu;
 using Managers.Menus;
 using Managers.UiManager;
@@ -61,18 +62,29 @@ namespace Game.Tests
             ServerBackup.LocalServerBackup.DeleteMatchBackup(1);
         }
 
-        private void ChooseWeakestBot()
+        /// <summary>Clicks through the Host's command, by the name `show` gives the object: its name and its rank among the live objects of that name.</summary>
+        private void ClickThroughHost(Component component) => player.OnMain(() => global::Host.Program.Execute("click", component.name + "#" +
+            (Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Where(t => t.name == component.name).ToList().IndexOf(component.transform) + 1)));
+
+        private void ChooseBot(string name, bool throughHost)
         {
             player.OnMain(() => Object.FindFirstObjectByType<MainMenuManager>().TrainingButtonClicked());
             Assert.True(player.WaitUntil(() => Object.FindObjectsByType<BotButton>(FindObjectsSortMode.None).Any(), 5));
-            player.OnMain(() => Object.FindObjectsByType<BotButton>(FindObjectsSortMode.None)
-                .First(b => b.botNameText.text.StartsWith("Débutant")).button.onClick.Invoke());
+            var button = player.OnMain(() => Object.FindObjectsByType<BotButton>(FindObjectsSortMode.None).First(b => b.botNameText.text.StartsWith(name)).button);
+            if (throughHost)
+            {
+                ClickThroughHost(button);
+            }
+            else
+            {
+                player.OnMain(() => button.onClick.Invoke());
+            }
         }
 
         /// <summary>Creates the room (7 min. each, the bot's instant play), then starts the game from the game screen.</summary>
-        private GameUiManager StartNewGame()
+        private GameUiManager StartNewGame(string bot = "Débutant", bool throughHost = false)
         {
-            ChooseWeakestBot();
+            ChooseBot(bot, throughHost);
             Assert.True(player.WaitUntil(() => Object.FindFirstObjectByType<GameStartModal>() != null, 5));
             player.OnMain(() =>
             {
@@ -292,6 +304,47 @@ namespace Game.Tests
             }
 
             RecordedRound(round);
+            Assert.True(WaitForMyTurn(gum));
+            LeaveRoom(gum, true);
+        }
+
+        [Fact]
+        public void WordLaidThroughTheHostByABoardClickAndTypedLetters()
+        {
+            // A bot other than the weakest, picked by its rank in the chooser, as `show` names it.
+            OpenMenuAsFreePlayer(1);
+            var gum = StartNewGame("Intermédiaire", true);
+            Assert.Contains("locbot2", Client.GameRoomPlayers.Keys);
+            Assert.True(WaitForMyTurn(gum));
+
+            // A word of the rack across the board, without a joker (else a new rack): a click on its first square, then its letters as keys.
+            NewWord HorizontalWord() => player.OnMain(() =>
+            {
+                var board = new Board.Board(gum.Board);
+                board.CleanTemporaryLetters();
+                var solutions = FindWordsHelper.FindWords(board, Client.CurrentPersonalHandLetters, CommonUiManager.StoredGameSettings, Client.OdsNum);
+                return Enumerable.Range(0, solutions.Count).Select(solutions.Get).FirstOrDefault(w => w.StartingSquare.Direction == Direction.HORIZONTAL && w.JokerIndices.Count == 0);
+            });
+            NewWord word;
+            while ((word = HorizontalWord()) == null)
+            {
+                var exchanged = Client.CurrentPlayedRoundNum;
+                player.OnMain(() => gum.SkipRound(Client.CurrentPersonalHandLetters.GetEnumerableLetters.ToList()));
+                RecordedRound(exchanged);
+                Assert.True(WaitForMyTurn(gum) && !Client.IsGameEnded);
+            }
+
+            var round = Client.CurrentPlayedRoundNum;
+            ClickThroughHost(player.OnMain(() => Object.FindObjectsByType<BoardTile>(FindObjectsSortMode.None)
+                .Single(t => t.Square.LineIndex == word.StartingSquare.LineIndex && t.Square.ColIndex == word.StartingSquare.ColIndex).boardTileSelectionHandler));
+            foreach (var letter in word.Word)
+            {
+                player.OnMain(() => global::Host.Program.Execute("key", letter.ToString()));
+            }
+
+            Assert.True(player.WaitUntil(() => gum.TrainingManager.CurrentWord?.Word == word.Word, 5));
+            ClickThroughHost(gum.playButton.button);
+            Assert.Equal(word.Points, RecordedRound(round).WordPoints);
             Assert.True(WaitForMyTurn(gum));
             LeaveRoom(gum, true);
         }
