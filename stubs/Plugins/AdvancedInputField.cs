@@ -48,7 +48,7 @@ namespace AdvancedInputFieldPlugin
         public LineType LineType { get; set; }
         public ReturnKeyType ReturnKeyType { get; set; }
         public AdvancedInputField NextInputField { get; set; }
-        public bool ReadOnly { get; set; }
+        public bool ReadOnly { get; }
         public string PlaceHolderText { get; set; } = string.Empty;
         public bool EmojisAllowed { get; set; }
         public bool KeepKeyboardOpenOnDone { get; set; }

@@ -28,16 +28,7 @@ namespace UnityEngine
         // A list of value entries, so Instantiate (which copies lists item by item) gives the copy its own store.
         private List<KeyValuePair<int, Vector4>> properties = new List<KeyValuePair<int, Vector4>>();
 
-        public Shader shader { get; set; }
-
-        public Material() { }
-
-        public Material(Material source)
-        {
-            shader = source.shader;
-            properties = new List<KeyValuePair<int, Vector4>>(source.properties);
-            name = source.name;
-        }
+        public Shader shader { get; }
 
         public void SetFloat(int nameID, float value) => Set(nameID, new Vector4(value, 0f, 0f, 0f));
         public float GetFloat(int nameID) => Get(nameID).x;
@@ -68,15 +59,12 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public TextureFormat format { get; }
-
         public Texture2D() { }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
         }
 
         /// <summary>No pixels are kept: reading from the active render texture changes nothing.</summary>
@@ -89,15 +77,12 @@ namespace UnityEngine
     {
         public static RenderTexture active { get; set; }
 
-        public RenderTextureFormat format { get; }
-
         public RenderTexture() { }
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             this.width = width;
             this.height = height;
-            this.format = format;
         }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite)

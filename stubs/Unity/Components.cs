@@ -5,7 +5,7 @@ namespace UnityEngine
     {
         public float scaleFactor { get; set; } = 1f;
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
-        public Camera worldCamera { get; set; }
+        public Camera worldCamera { get; }
 
         /// <summary>There is no layout pass to force here.</summary>
         public static void ForceUpdateCanvases() { }
@@ -15,25 +15,18 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool blocksRaycasts { get; set; } = true;
-        public bool interactable { get; set; } = true;
     }
 
     public sealed class CanvasRenderer : Component
     {
-        private Color color = Color.white;
-
-        public Color GetColor() => color;
-        public void SetColor(Color color) => this.color = color;
+        public Color GetColor() => Color.white;
     }
 
     public sealed class Camera : Behaviour { }
 
     public sealed class AudioSource : Behaviour
     {
-        /// <summary>There is no audio device here: the source only records that it was asked to play.</summary>
-        public bool isPlaying { get; private set; }
-
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        /// <summary>There is no audio device here: nothing is played.</summary>
+        public void Play() { }
     }
 }

@@ -27,94 +27,41 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) => routine?.Stop();
 
-        public void StopCoroutine(IEnumerator routine) => Player.StopCoroutines(this, routine);
-
-        public void StopAllCoroutines() => Player.StopCoroutines(this, null);
+        public void StopAllCoroutines() => Player.StopCoroutines(this);
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
 
         public WaitForSeconds(float seconds) => this.seconds = seconds;
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset()
-        {
-        }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
+    public class WaitForSecondsRealtime
     {
         private readonly double until;
 
         public WaitForSecondsRealtime(float time) => until = Time.realtimeSinceStartupAsDouble + time;
 
-        public override bool keepWaiting => Time.realtimeSinceStartupAsDouble < until;
+        public bool keepWaiting => Time.realtimeSinceStartupAsDouble < until;
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
+    public class AsyncOperation
     {
-        private readonly Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate) => this.predicate = predicate;
-
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate) => this.predicate = predicate;
-
-        public override bool keepWaiting => predicate();
-    }
-
-    public class AsyncOperation : YieldInstruction
-    {
-        private Action<AsyncOperation> completedHandlers;
-
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone) value(this);
-                else completedHandlers += value;
-            }
-            remove => completedHandlers -= value;
-        }
 
         internal void Complete()
         {
             progress = 1f;
             isDone = true;
-            completedHandlers?.Invoke(this);
         }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator routine;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingOn;
         internal double resumeAt;
@@ -124,22 +71,20 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            this.routine = routine;
             stack.Push(routine);
         }
 
         internal void Stop() => done = true;
 
         /// <summary>Runs the routine until its next yield that must wait; false once it is over.</summary>
-        internal bool Step(bool endOfFrame)
+        internal bool Step()
         {
             while (!done)
             {
                 switch (waitingOn)
                 {
-                    case WaitForEndOfFrame _ when !endOfFrame:
                     case WaitForSeconds _ when Time.timeAsDouble < resumeAt:
-                    case CustomYieldInstruction custom when custom.keepWaiting:
+                    case WaitForSecondsRealtime realtime when realtime.keepWaiting:
                     case Coroutine inner when !inner.done:
                     case AsyncOperation operation when !operation.isDone:
                         return true;
@@ -166,7 +111,7 @@ namespace UnityEngine
                     continue;
                 }
                 var current = top.Current;
-                if (current is IEnumerator nested && !(current is CustomYieldInstruction))
+                if (current is IEnumerator nested)
                 {
                     stack.Push(nested);
                     continue;
@@ -203,15 +148,13 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float time => (float)timeAsDouble;
         public static double timeAsDouble { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float unscaledTime => (float)unscaledTimeAsDouble;
         public static double unscaledTimeAsDouble { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float timeScale { get; set; } = 1f;
+        public static float timeScale => 1f;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => (float)realtimeSinceStartupAsDouble;
         public static double realtimeSinceStartupAsDouble => Player.Clock.Elapsed.TotalSeconds;
     }
 
@@ -250,14 +193,9 @@ namespace UnityEngine
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         public static RuntimePlatform platform => RuntimePlatform.OSXPlayer;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isFocused { get; internal set; } = true;
         public static string version { get; set; } = "1.0";
-        public static string productName { get; set; } = "Classijeu";
-        public static string companyName { get; set; } = "";
-        public static string identifier { get; set; } = "";
+        public static string productName => "Classijeu";
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static event Func<bool> wantsToQuit;
         public static event Action<bool> focusChanged;
@@ -278,11 +216,7 @@ namespace UnityEngine
             Player.quitRequested = true;
         }
 
-        internal static void RaiseFocusChanged(bool focus)
-        {
-            isFocused = focus;
-            focusChanged?.Invoke(focus);
-        }
+        internal static void RaiseFocusChanged(bool focus) => focusChanged?.Invoke(focus);
 
         internal static void RaiseQuitting() => quitting?.Invoke();
     }
@@ -291,8 +225,6 @@ namespace UnityEngine
     {
         /// <summary>No art ships with this build: every load answers a blank placeholder asset.</summary>
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type type)
         {
@@ -387,9 +319,9 @@ namespace UnityEngine
                 }
             }
             SendToEnabled("Update");
-            StepCoroutines(false);
+            StepCoroutines();
             SendToEnabled("LateUpdate");
-            StepCoroutines(true);
+            StepCoroutines();
             foreach (var pending in PendingDestroys.Where(p => p.at <= Time.timeAsDouble).ToList())
             {
                 PendingDestroys.Remove(pending);
@@ -509,7 +441,7 @@ namespace UnityEngine
                     behaviour.enabledCalled = false;
                     Send(behaviour, "OnDisable");
                 }
-                if (!go.activeInHierarchy) StopCoroutines(behaviour, null);
+                if (!go.activeInHierarchy) StopCoroutines(behaviour);
             }
             foreach (var child in go.transform.children.ToList()) Refresh(child.gameObject);
         }
@@ -525,23 +457,23 @@ namespace UnityEngine
             var coroutine = new Coroutine(owner, routine);
             Coroutines.Add(coroutine);
             coroutine.resumeFrame = Time.frameCount;
-            if (!coroutine.Step(false)) Coroutines.Remove(coroutine);
+            if (!coroutine.Step()) Coroutines.Remove(coroutine);
             return coroutine;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
-            foreach (var coroutine in Coroutines.Where(c => c.owner == (object)owner && (routine == null || c.routine == routine)))
+            foreach (var coroutine in Coroutines.Where(c => c.owner == (object)owner))
             {
                 coroutine.Stop();
             }
         }
 
-        private static void StepCoroutines(bool endOfFrame)
+        private static void StepCoroutines()
         {
             foreach (var coroutine in Coroutines.ToList())
             {
-                if (coroutine.done || coroutine.owner.destroyed || !coroutine.Step(endOfFrame)) Coroutines.Remove(coroutine);
+                if (coroutine.done || coroutine.owner.destroyed || !coroutine.Step()) Coroutines.Remove(coroutine);
             }
         }
 
@@ -586,7 +518,7 @@ namespace UnityEngine
                     behaviour.enabledCalled = false;
                     Send(behaviour, "OnDisable");
                 }
-                StopCoroutines(behaviour, null);
+                StopCoroutines(behaviour);
                 if (behaviour.awoken) Send(behaviour, "OnDestroy");
             }
             component.destroyed = true;
@@ -608,7 +540,7 @@ namespace UnityEngine
             {
                 DestroyNow(go);
             }
-            var scene = new Scene(sceneName, ++sceneCount);
+            var scene = new Scene(++sceneCount);
             SceneForNewObjects = scene;
             ActiveScene = scene;
             suspended++;
@@ -935,24 +867,12 @@ namespace UnityEngine.SceneManagement
 
     public readonly struct Scene : IEquatable<Scene>
     {
-        internal static readonly Scene DontDestroyOnLoadScene = new Scene("DontDestroyOnLoad", -1);
+        internal static readonly Scene DontDestroyOnLoadScene = new Scene(-1);
 
-        internal Scene(string name, int handle)
-        {
-            this.name = name;
-            this.handle = handle;
-        }
+        internal Scene(int handle) => this.handle = handle;
 
-        public string name { get; }
         public int handle { get; }
-        public bool isLoaded => handle != 0;
         public bool IsValid() => handle != 0;
-
-        public GameObject[] GetRootGameObjects()
-        {
-            var self = this;
-            return Player.LiveObjects().Where(o => o.transform.parent == null && o.scene == self).ToArray();
-        }
 
         public bool Equals(Scene other) => handle == other.handle;
         public override bool Equals(object obj) => obj is Scene other && Equals(other);
@@ -965,8 +885,6 @@ namespace UnityEngine.SceneManagement
     {
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
-
-        public static Scene GetActiveScene() => Player.ActiveScene;
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 
@@ -994,7 +912,6 @@ namespace UnityEngine.Device
     public static class Application
     {
         public static string version => UnityEngine.Application.version;
-        public static RuntimePlatform platform => UnityEngine.Application.platform;
         public static void Quit() => UnityEngine.Application.Quit();
         public static void OpenURL(string url) => UnityEngine.Application.OpenURL(url);
     }

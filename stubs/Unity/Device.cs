@@ -8,7 +8,6 @@ namespace UnityEngine.Device
 
         public static int sleepTimeout
         {
-            get => UnityEngine.Screen.sleepTimeout;
             set => UnityEngine.Screen.sleepTimeout = value;
         }
     }

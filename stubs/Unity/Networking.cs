@@ -9,12 +9,10 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         public byte[] data { get; internal set; }
-        public string text => data == null ? null : System.Text.Encoding.UTF8.GetString(data);
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class UnityWebRequest : IDisposable
@@ -33,10 +31,7 @@ namespace UnityEngine.Networking
         private volatile Result outcome = Result.InProgress;
 
         public string url { get; set; }
-        public string method { get; set; } = "GET";
-        public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
-        public long responseCode { get; private set; }
-        public string error { get; private set; }
+        public DownloadHandler downloadHandler { get; } = new DownloadHandler();
         public bool isDone => done;
         public Result result => outcome;
 
@@ -46,16 +41,15 @@ namespace UnityEngine.Networking
         /// the returned operation completes on the main thread (at once when no player runs).</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            var operation = new UnityWebRequestAsyncOperation();
             Task.Run(async () =>
             {
                 try
                 {
                     await Fetch();
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    error = e.Message;
                     outcome = Result.ConnectionError;
                 }
                 done = true;
@@ -73,19 +67,15 @@ namespace UnityEngine.Networking
                 string path = uri.IsAbsoluteUri ? uri.LocalPath : url;
                 if (!File.Exists(path))
                 {
-                    responseCode = 404;
-                    error = "Cannot connect to destination host";
                     outcome = Result.ConnectionError;
                     return;
                 }
                 downloadHandler.data = await File.ReadAllBytesAsync(path);
-                responseCode = 200;
                 outcome = Result.Success;
                 return;
             }
 
             using HttpResponseMessage response = await Client.GetAsync(uri);
-            responseCode = (long)response.StatusCode;
             downloadHandler.data = await response.Content.ReadAsByteArrayAsync();
             if (response.IsSuccessStatusCode)
             {
@@ -93,7 +83,6 @@ namespace UnityEngine.Networking
             }
             else
             {
-                error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
                 outcome = Result.ProtocolError;
             }
         }

@@ -9,21 +9,17 @@ namespace UnityEngine
             Vertical = 1,
         }
 
-        private Vector2 anchorMinValue = new Vector2(0.5f, 0.5f);
-        private Vector2 anchorMaxValue = new Vector2(0.5f, 0.5f);
         private Vector2 pivotValue = new Vector2(0.5f, 0.5f);
         private Vector2 sizeDeltaValue = new Vector2(100f, 100f);
 
         public Vector2 anchorMin
         {
-            get => anchorMinValue;
-            set { anchorMinValue = value; hasChanged = true; }
+            set => hasChanged = true;
         }
 
         public Vector2 anchorMax
         {
-            get => anchorMaxValue;
-            set { anchorMaxValue = value; hasChanged = true; }
+            set => hasChanged = true;
         }
 
         public Vector2 pivot
@@ -47,7 +43,6 @@ namespace UnityEngine
 
         public Vector3 anchoredPosition3D
         {
-            get => localPosition;
             set => localPosition = value;
         }
 

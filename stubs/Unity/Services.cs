@@ -32,20 +32,17 @@ namespace UnityEngine
         public int systemHeight => Screen.height;
     }
 
-    /// <summary>Keys and mouse buttons as the host sets them for the current frame; EndFrame, called by the host after each frame, clears the per-frame states.</summary>
+    /// <summary>Keys as the host sets them for the current frame (no mouse button is ever down); EndFrame, called by the host after each frame, clears the per-frame states.</summary>
     public static class Input
     {
         private static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> Up = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> ReleaseAtEndOfFrame = new HashSet<KeyCode>();
-        private static readonly bool[] MouseButtons = new bool[3];
         private static readonly StringBuilder Typed = new StringBuilder();
 
         public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => Up.Contains(key);
-        public static bool GetMouseButton(int button) => button >= 0 && button < MouseButtons.Length && MouseButtons[button];
+        public static bool GetMouseButton(int button) => false;
         public static int touchCount => 0;
 
         /// <summary>The characters typed this frame (letters, digits, space, backspace as '\b', return as '\n').</summary>
@@ -60,10 +57,7 @@ namespace UnityEngine
         }
 
         /// <summary>Host: the key is released this frame.</summary>
-        public static void SetKeyUp(KeyCode key)
-        {
-            if (Held.Remove(key)) Up.Add(key);
-        }
+        public static void SetKeyUp(KeyCode key) => Held.Remove(key);
 
         /// <summary>Host: a key pressed for one frame; it is released when that frame ends.</summary>
         public static void PressKey(KeyCode key)
@@ -72,13 +66,10 @@ namespace UnityEngine
             ReleaseAtEndOfFrame.Add(key);
         }
 
-        public static void SetMouseButton(int button, bool pressed) => MouseButtons[button] = pressed;
-
         /// <summary>Host: called after each frame.</summary>
         public static void EndFrame()
         {
             Down.Clear();
-            Up.Clear();
             Typed.Clear();
             foreach (KeyCode key in ReleaseAtEndOfFrame) SetKeyUp(key);
             ReleaseAtEndOfFrame.Clear();
@@ -195,16 +186,6 @@ namespace UnityEngine
             lock (Lock) Remove(key);
         }
 
-        public static void DeleteAll()
-        {
-            lock (Lock)
-            {
-                Data.Ints.Clear();
-                Data.Floats.Clear();
-                Data.Strings.Clear();
-            }
-        }
-
         public static void Save()
         {
             lock (Lock)
@@ -289,42 +270,11 @@ namespace UnityEngine
         }
     }
 
-    public struct Keyframe
-    {
-        public float time;
-        public float value;
-
-        public Keyframe(float time, float value)
-        {
-            this.time = time;
-            this.value = value;
-        }
-    }
-
-    /// <summary>Evaluate interpolates linearly between the keys (no tangents).</summary>
+    /// <summary>No code here gives a curve keys, and a curve without keys evaluates to 0.</summary>
     [Serializable]
     public class AnimationCurve
     {
-        public Keyframe[] keys;
-
-        public AnimationCurve(params Keyframe[] keys) => this.keys = keys ?? new Keyframe[0];
-
-        public float Evaluate(float time)
-        {
-            if (keys.Length == 0) return 0f;
-            if (time <= keys[0].time) return keys[0].value;
-            for (int i = 1; i < keys.Length; i++)
-            {
-                if (time <= keys[i].time)
-                {
-                    Keyframe a = keys[i - 1];
-                    Keyframe b = keys[i];
-                    float span = b.time - a.time;
-                    return span <= 0f ? b.value : a.value + (b.value - a.value) * (time - a.time) / span;
-                }
-            }
-            return keys[keys.Length - 1].value;
-        }
+        public float Evaluate(float time) => 0f;
     }
 
     /// <summary>src names it only in a using alias (its random numbers come from System.Random).</summary>
@@ -333,8 +283,5 @@ namespace UnityEngine
     /// <summary>Thrown when code reaches through a destroyed object.</summary>
     public class MissingReferenceException : Exception
     {
-        public MissingReferenceException() { }
-
-        public MissingReferenceException(string message) : base(message) { }
     }
 }

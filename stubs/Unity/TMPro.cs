@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.TextCore;
 using UnityEngine.TextCore.LowLevel;
 using UnityEngine.UI;
 
@@ -177,17 +176,9 @@ namespace TMPro
 
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
-        public TMP_Text captionText
-        {
-            get => UiParts.Part<TMP_Text, TextMeshProUGUI>(this, ref caption, "Label");
-            set => caption = value;
-        }
+        public TMP_Text captionText => UiParts.Part<TMP_Text, TextMeshProUGUI>(this, ref caption, "Label");
 
-        public TMP_Text itemText
-        {
-            get => UiParts.Part<TMP_Text, TextMeshProUGUI>(this, ref item, "Item Label");
-            set => item = value;
-        }
+        public TMP_Text itemText => UiParts.Part<TMP_Text, TextMeshProUGUI>(this, ref item, "Item Label");
 
         public int value
         {

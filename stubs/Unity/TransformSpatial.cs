@@ -6,7 +6,6 @@ namespace UnityEngine
         private Vector3 localPositionValue;
         private Vector3 localScaleValue = Vector3.one;
         private Vector3 localEulerAnglesValue;
-        private Quaternion localRotationValue = Quaternion.identity;
 
         /// <summary>Set whenever a spatial value changes; the caller clears it.</summary>
         public bool hasChanged { get; set; }
@@ -17,11 +16,7 @@ namespace UnityEngine
             set { localPositionValue = value; hasChanged = true; }
         }
 
-        public Vector3 position
-        {
-            get => parent == null ? localPositionValue : parent.position + localPositionValue;
-            set => localPosition = parent == null ? value : value - parent.position;
-        }
+        public Vector3 position => parent == null ? localPositionValue : parent.position + localPositionValue;
 
         public Vector3 localScale
         {
@@ -31,17 +26,14 @@ namespace UnityEngine
 
         public Vector3 localEulerAngles
         {
-            get => localEulerAnglesValue;
             set { localEulerAnglesValue = value; hasChanged = true; }
         }
 
-        /// <summary>Stored apart from localEulerAngles; setting identity also clears the angles.</summary>
+        /// <summary>Setting identity clears the angles.</summary>
         public Quaternion localRotation
         {
-            get => localRotationValue;
             set
             {
-                localRotationValue = value;
                 if (value == Quaternion.identity) localEulerAnglesValue = Vector3.zero;
                 hasChanged = true;
             }

@@ -107,8 +107,6 @@ namespace UnityEngine.UI
 
         public int currentVertCount => vertices.Count;
 
-        public int currentIndexCount => indices.Count;
-
         public void Clear()
         {
             vertices.Clear();
@@ -116,7 +114,7 @@ namespace UnityEngine.UI
         }
 
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0)
-            => vertices.Add(new UIVertex { position = position, color = color, uv0 = uv0 });
+            => vertices.Add(new UIVertex { position = position, color = color });
 
         public void AddTriangle(int idx0, int idx1, int idx2)
         {
@@ -174,7 +172,6 @@ namespace UnityEngine.UI
         public Color pressedColor;
         public Color selectedColor;
         public Color disabledColor;
-        public float colorMultiplier;
         public float fadeDuration;
 
         internal static ColorBlock Default => new ColorBlock
@@ -184,7 +181,6 @@ namespace UnityEngine.UI
             pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
             selectedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
             disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
-            colorMultiplier = 1f,
             fadeDuration = 0.1f
         };
     }
@@ -225,7 +221,7 @@ namespace UnityEngine.UI
         {
         }
 
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
@@ -241,7 +237,7 @@ namespace UnityEngine.UI
 
         private bool on;
 
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        public ToggleEvent onValueChanged { get; } = new ToggleEvent();
 
         /// <summary>Setting a new value raises onValueChanged.</summary>
         public bool isOn
@@ -265,96 +261,64 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public class SliderEvent : UnityEvent<float>
-        {
-        }
-
         private float min, max = 1f, current;
         private bool whole;
         private RectTransform fill;
 
-        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-
-        public RectTransform fillRect
-        {
-            get => UiParts.Part(this, ref fill, "Fill");
-            set => fill = value;
-        }
+        public RectTransform fillRect => UiParts.Part(this, ref fill, "Fill");
 
         public float minValue
         {
-            get => min;
             set
             {
                 min = value;
-                Set(current, true);
+                Set(current);
             }
         }
 
         public float maxValue
         {
-            get => max;
             set
             {
                 max = value;
-                Set(current, true);
+                Set(current);
             }
         }
 
         public bool wholeNumbers
         {
-            get => whole;
             set
             {
                 whole = value;
-                Set(current, true);
+                Set(current);
             }
         }
 
-        /// <summary>Clamped to minValue..maxValue (rounded with wholeNumbers); a change raises onValueChanged.</summary>
+        /// <summary>Clamped to minValue..maxValue (rounded with wholeNumbers).</summary>
         public float value
         {
             get => current;
-            set => Set(value, true);
+            set => Set(value);
         }
 
-        public void SetValueWithoutNotify(float input) => Set(input, false);
-
-        private void Set(float input, bool notify)
+        private void Set(float input)
         {
-            var next = Mathf.Clamp(input, min, max);
-            if (whole) next = Mathf.Round(next);
-            if (next == current) return;
-            current = next;
-            if (notify) onValueChanged.Invoke(next);
+            current = Mathf.Clamp(input, min, max);
+            if (whole) current = Mathf.Round(current);
         }
     }
 
+    /// <summary>Nothing drags it here, so its onValueChanged is never raised.</summary>
     public class Scrollbar : Selectable
     {
         public class ScrollEvent : UnityEvent<float>
         {
         }
 
-        private float current;
+        public ScrollEvent onValueChanged { get; } = new ScrollEvent();
 
-        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
-
-        /// <summary>Clamped to 0..1; a change raises onValueChanged.</summary>
-        public float value
+        public void SetValueWithoutNotify(float input)
         {
-            get => current;
-            set => Set(value, true);
-        }
-
-        public void SetValueWithoutNotify(float input) => Set(input, false);
-
-        private void Set(float input, bool notify)
-        {
-            var next = Mathf.Clamp01(input);
-            if (next == current) return;
-            current = next;
-            if (notify) onValueChanged.Invoke(next);
         }
     }
 
@@ -373,24 +337,16 @@ namespace UnityEngine.UI
         private Vector2 dragStartPointer, dragStartContent;
         private bool dragging;
 
-        public RectTransform content
-        {
-            get => UiParts.Part(this, ref contentRect, "Content");
-            set => contentRect = value;
-        }
+        public RectTransform content => UiParts.Part(this, ref contentRect, "Content");
 
-        public RectTransform viewport
-        {
-            get => UiParts.Part(this, ref viewportRect, "Viewport");
-            set => viewportRect = value;
-        }
+        public RectTransform viewport => UiParts.Part(this, ref viewportRect, "Viewport");
 
         public Scrollbar verticalScrollbar { get; set; }
-        public bool horizontal { get; set; } = true;
+        public bool horizontal { get; } = true;
         public bool vertical { get; set; } = true;
-        public bool inertia { get; set; } = true;
+        public bool inertia { get; } = true;
         public Vector2 velocity { get; set; }
-        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
+        public ScrollRectEvent onValueChanged { get; } = new ScrollRectEvent();
 
         public float verticalNormalizedPosition
         {

@@ -54,17 +54,13 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : EventSystems.UIBehaviour
     {
-        private float scale = 1f;
-
-        /// <summary>Also given to the Canvas on the same object, as the scaler does each frame.</summary>
+        /// <summary>Given to the Canvas on the same object, as the scaler does each frame.</summary>
         public float scaleFactor
         {
-            get => scale;
             set
             {
-                scale = Mathf.Max(0.01f, value);
                 var canvas = GetComponent<Canvas>();
-                if (canvas != null) canvas.scaleFactor = scale;
+                if (canvas != null) canvas.scaleFactor = Mathf.Max(0.01f, value);
             }
         }
     }
