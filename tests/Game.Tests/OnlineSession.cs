@@ -91,6 +91,8 @@ namespace Game.Tests
         {
             // The menu of the moment: a game screen left since the session began brings a new one.
             var menu = Player.OnMain(() => Object.FindFirstObjectByType<MenuUiManager>());
+            // A passed activation check ends the trial (MainMenuManager's protection check), whatever an earlier test left.
+            MenuUiManager.SetNotFreePlayerAnymore();
             if (!Connector.InitClient(menu, Connector.DefaultServerIpAddr, Port, playerId)) throw new InvalidOperationException("No connection.");
             Connector.OnlineClient.SendTryConnectAsPlayer(null, null, false);
             return Connector.OnlineClient;
