@@ -8,7 +8,6 @@ using Managers.UiManager;
 using Microsoft.Data.Sqlite;
 using Modal;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Security;
 using ServerBackup;
 using Tools;
@@ -36,9 +35,6 @@ namespace Game.Tests
 
         /// <summary>Its data folder: state.json, and the files it publishes.</summary>
         public string Folder { get; }
-
-        /// <summary>The last mail it would have sent, as the player would read it.</summary>
-        public string LastMail => (string)JObject.Parse(File.ReadAllText(Path.Combine(Folder, "state.json")))["mails"].Last["texte"];
 
         public void Dispose()
         {
