@@ -145,7 +145,8 @@ namespace Host
             {
                 ranks[go.name] = ranks.GetValueOrDefault(go.name) + 1;
                 string kind = null, text = null;
-                if (go.TryGetComponent<Button>(out _)) (kind, text) = ("button", go.GetComponentsInChildren<TMP_Text>().FirstOrDefault()?.text);
+                if (go.TryGetComponent<Button>(out var button)) (kind, text) = ("button" + (go.GetComponentInParent<CustomPickerButton>() is { } picker && picker.button == button ? (picker.IsChecked ? " on" : " off") : ""),
+                    go.GetComponentsInChildren<TMP_Text>().FirstOrDefault()?.text);
                 else if (go.TryGetComponent<Toggle>(out var toggle)) (kind, text) = ("toggle " + (toggle.isOn ? "on" : "off"), go.GetComponentsInChildren<TMP_Text>().FirstOrDefault()?.text);
                 else if (go.TryGetComponent<AdvancedInputField>(out var field)) (kind, text) = ("input", field.Text);
                 else if (go.TryGetComponent<TMP_Dropdown>(out var dropdown)) (kind, text) = ("dropdown", string.Join(" | ", dropdown.options.Select(o => o.text)));
@@ -166,6 +167,7 @@ namespace Host
                     Console.WriteLine(covered);
                     return;
                 }
+                EndEditElsewhere(go);
                 if (go.TryGetComponent<Selectable>(out var selectable) && !selectable.interactable) Console.WriteLine($"! {name} is not interactable");
                 var pointer = new PointerEventData(EventSystem.current);
                 foreach (var handler in go.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(pointer);
@@ -185,7 +187,18 @@ namespace Host
             }
             var refused = name == "MenuUiManager.PlayFreelyButtonClicked" && TopDialog() is ActivationKeyModal ? null : Covered(target);
             if (refused != null) Console.WriteLine(refused);
-            else target.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes).Invoke(target, null);
+            else
+            {
+                EndEditElsewhere(target.gameObject);
+                target.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes).Invoke(target, null);
+            }
+        }
+
+        /// <summary>A click elsewhere than the input field being typed in ends its edit first, as a focus loss.</summary>
+        private static void EndEditElsewhere(GameObject clicked)
+        {
+            foreach (var field in Object.FindObjectsByType<AdvancedInputField>(FindObjectsSortMode.None).Where(f => f.Selected && f.gameObject != clicked))
+                field.ManualDeselect(EndEditReason.USER_DESELECT);
         }
 
         /// <summary>Types into an input field and leaves it, as a person does, or picks a dropdown's option by its text.</summary>

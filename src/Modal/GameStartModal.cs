@@ -218,7 +218,7 @@ namespace Modal
 
             InitUi();
 
-            InitAndDisplay(title, null, positiveText: OkButtonText, positiveAction: PositiveButtonAction);
+            InitAndDisplay(title, null, positiveText: OkButtonText, positiveAction: PositiveButtonAction, displayCrossToQuit: true);
         }
 
         public void InitAndDisplayForMatchmaking(string title, ClassicClient client,
@@ -228,7 +228,7 @@ namespace Modal
 
             InitUi();
 
-            InitAndDisplay(title, null, positiveText: OkButtonText, positiveAction: PositiveButtonAction);
+            InitAndDisplay(title, null, positiveText: OkButtonText, positiveAction: PositiveButtonAction, displayCrossToQuit: true);
         }
 
         protected override void CrossButtonClicked()
@@ -499,7 +499,7 @@ namespace Modal
                     return new ClassicDgSettings(CurrentCanConsultDictionary, CurrentIsRanked,
                         isMatchmaking: true, isRoomPublic: !IsCurrentRoomPrivate, IsPlayInTeamEnabled);
                 return IsDelayedGame ? new ClassicDgSettings(CurrentCanConsultDictionary, CurrentIsRanked,
-                        isMatchmaking: false, isRoomPublic: !IsCurrentRoomPrivate, IsPlayInTeamEnabled)
+                        isMatchmaking: Client.IsMatchmakingGame, isRoomPublic: !IsCurrentRoomPrivate, IsPlayInTeamEnabled)
                     : new ClassicSettings(!IsCurrentRoomPrivate, IsPlayInTeamEnabled,
                         IsCurrentAdditionalMinuteEnabled, CurrentAdditionalMinutePenaltyPoints, IsCurrentContestManual,
                         CurrentContestPenaltyPoints, CurrentCanConsultDictionary, CurrentIsRanked, CurrentInstantPlay);

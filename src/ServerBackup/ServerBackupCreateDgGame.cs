@@ -44,7 +44,7 @@ namespace ServerBackup
             CreateMatchResponse createMatchResponse = await ServerBackupTool.CreateGame(
                 ServerBackupCreateGame.ACTION, matchSettings, matchGameSettings, matchPlayersInfo, settings.IsRanked,
                 playersOrder[0],
-                playersOrder.Count > 1 ? playersOrder[1] : null, server.EnableRennetoServerBackup);
+                playersOrder.Count > 1 && playersOrder[1] != ClassicOnlinePlayer.VIRTUAL_MATCHMAKING_PLAYER_ID ? playersOrder[1] : null, server.EnableRennetoServerBackup);
 
             ThreadTool.RunOnMainThreadAsynchronously(delegate
                                                      {

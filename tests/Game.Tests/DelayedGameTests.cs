@@ -83,6 +83,11 @@ namespace Game.Tests
             Assert.True(player.WaitUntil(() => Object.FindFirstObjectByType<MenuUiManager>() != null));
         }
 
+        /// <summary>The ranking dialog's title and rows, null while it is closed.</summary>
+        private string RankingShown() => player.OnMain(() => ModalsManager.PlayersRankingModal is { } modal
+            ? modal.titleText.text + ": " + string.Join(", ", modal.content.GetComponentsInChildren<PlayerRankingRow>().Select(r => r.rankText.text + " " + r.playerText.text))
+            : null);
+
         [Fact]
         public void EachPlayerPlaysARoundAndTheGameSurvivesBothReconnecting()
         {
@@ -159,22 +164,27 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MatchmakingFindsNoGameThenTheGameAnotherPlayerCreated()
+        public void MatchmakingFindsNoGameThenTheRankedGameItsCreatorSetIsFoundAndJoined()
         {
             using var session = new OnlineSession(player);
-            var a = DgClient.Connect(session, Camille);
+            var a = LogInThroughMenu(session, Camille);
             var b = DgClient.Connect(session, Hugo);
-            var search = new MatchmakingGameSettings(new ClassicDgSettings(true, false, true), null, false, 9);
-            a.TryFindMatchmakingGame(MatchmakingGameType.ORIGINAL, search);
-            a.WaitTold("no matchmaking game");
+            // "Parties en différé", "Choix automatique", "Trouver un match": none, so the menu offers to create one's own game.
+            player.OnMain(session.Menu.TryShowPlayDgModal);
+            session.ClickDialog("Choix automatique");
+            session.ClickDialog("Trouver un match");
+            Wait(() => session.MenuShows("Aucune partie correspondant à ces paramètres"), "no matchmaking game");
+            session.ClickDialog("Créer le match");
+            Assert.True(player.WaitUntil(() => Object.FindFirstObjectByType<GameUiManager>() != null && ModalsManager.IsGameStartModalDisplayed && a.GameRoomId != null, 20));
 
-            // The menu then offers to create one's own game, which waits for an opponent.
-            a.MatchmakingGameType = MatchmakingGameType.ORIGINAL;
-            a.AskCreateRoom(null, a.GameSettings, a.IsJokerGame, null, null, a.OdsNum, new ClassicDgSettings(true, false, true), new IOnlinePlayer[0], 0, true);
-            Wait(() => a.GameRoomId != null, "the matchmaking game's room");
-            a.SendReadyToStartGame();
-            Wait(() => a.Dg("virtual_mm", MatchState.WAIT_FOR_OPPONENT) != null, "the game waiting for an opponent");
+            // On the game's start dialog its creator turns "Partie classée" on (off first when the stored choice had it on), then "Jouer".
+            var ranked = player.OnMain(() => ModalsManager.GameStartModal.rankedGamePickerLayout.PickerButton);
+            if (player.OnMain(() => ranked.IsOverallChecked)) player.OnMain(() => ranked.button.onClick.Invoke());
+            player.OnMain(() => ranked.button.onClick.Invoke());
+            player.OnMain(() => ModalsManager.GameStartModal.positiveButton.onClick.Invoke());
+            Wait(() => a.DelayedGamesInfo.Values.Any(dg => dg.Players.Contains("virtual_mm") && dg.State == MatchState.WAIT_FOR_OPPONENT), "the game waiting for an opponent");
 
+            var search = new MatchmakingGameSettings(new ClassicDgSettings(a.Settings.CanConsultDictionary, true, true), null, false, 9);
             b.TryFindMatchmakingGame(MatchmakingGameType.ORIGINAL, search);
             Wait(() => b.MatchmakingGames != null, "the list of game types");
             b.TryFindMatchmakingGame(MatchmakingGameType.ORIGINAL, Assert.Single(b.MatchmakingGames));
@@ -182,8 +192,13 @@ namespace Game.Tests
             var game = b.Dg(Camille, MatchState.IN_PROGRESS);
             b.JoinBackupGame(game.MatchId, true);
             Wait(() => b.GameRoomId == a.GameRoomId, "joining the game");
-            Wait(() => a.Dg(Hugo, MatchState.IN_PROGRESS) != null, "the opponent found");
-            a.DisconnectFromServer();
+            Wait(() => a.DelayedGamesInfo.Values.Any(dg => dg.Players.Contains(Hugo) && dg.State == MatchState.IN_PROGRESS), "the opponent found");
+
+            // The ranking lists players only, not the placeholder the game waited with.
+            LeaveGameScreen();
+            player.OnMain(() => Object.FindFirstObjectByType<MainMenuManager>().RankingButtonClicked());
+            Wait(() => RankingShown() != null, "the ranking");
+            Assert.DoesNotContain("virtual_mm", RankingShown());
             b.DisconnectFromServer();
         }
 
@@ -252,16 +267,13 @@ namespace Game.Tests
             Wait(() => !b.ConnectedPlayers.ContainsKey(Camille), "the disconnection");
             LogInThroughMenu(session, Camille);
             // The menu's "Classement", its switch to the top of the ranking, and Escape to close it.
-            string Shown() => player.OnMain(() => ModalsManager.PlayersRankingModal is { } modal
-                ? modal.titleText.text + ": " + string.Join(", ", modal.content.GetComponentsInChildren<PlayerRankingRow>().Select(r => r.rankText.text + " " + r.playerText.text))
-                : null);
             player.OnMain(() => Object.FindFirstObjectByType<MainMenuManager>().RankingButtonClicked());
-            Wait(() => Shown() != null, "the ranking");
-            Assert.Matches("^Votre classement: 1 .*Camille Berthier.*, 2 Hugo Marchand$", Shown());
+            Wait(() => RankingShown() != null, "the ranking");
+            Assert.Matches("^Votre classement: 1 .*Camille Berthier.*, 2 Hugo Marchand$", RankingShown());
             player.OnMain(() => ModalsManager.PlayersRankingModal.positiveButton.onClick.Invoke());
-            Wait(() => Regex.IsMatch(Shown() ?? "", "^Haut du classement: 1 .*Camille Berthier"), "the top players");
+            Wait(() => Regex.IsMatch(RankingShown() ?? "", "^Haut du classement: 1 .*Camille Berthier"), "the top players");
             player.OnMain(() => UnityEngine.Input.PressKey(UnityEngine.KeyCode.Escape));
-            Wait(() => Shown() == null, "the ranking closed");
+            Wait(() => RankingShown() == null, "the ranking closed");
         }
 
         [Fact]

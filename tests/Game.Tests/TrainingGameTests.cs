@@ -353,6 +353,13 @@ namespace Game.Tests
         public void GameLeftInProgressIsOfferedAgainAndResumes()
         {
             OpenMenuAsFreePlayer(1);
+            // The dialog after a bot is chosen closes by its cross, and the local server connection ends with it.
+            ChooseBot("Débutant", false);
+            Assert.True(player.WaitUntil(() => ModalsManager.IsGameStartModalDisplayed && ConnectorManager.Connector.LocalClient != null, 5));
+            player.OnMain(() => ModalsManager.GameStartModal.crossToQuitButton.onClick.Invoke());
+            Assert.True(TestEnvironment.WaitUntil(() => ConnectorManager.Connector.LocalClient == null && ConnectorManager.Connector.LocalServer == null, 5));
+            Assert.False(player.OnMain(() => ModalsManager.IsGameStartModalDisplayed));
+
             var gum = StartNewGame();
             // One word of mine, then my next turn, when the bot has played.
             Assert.True(WaitForMyTurn(gum));
