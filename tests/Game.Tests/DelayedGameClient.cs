@@ -63,9 +63,9 @@ namespace Game.Tests
         public List<MatchmakingGameSettings> MatchmakingGames { get; private set; }
         public ClassicOnlinePlayer ChosenOpponent { get; private set; }
 
-        /// <summary>The delayed game of the given state in which this player faces the other.</summary>
-        public ClassicDgSimpleInfo Dg(string opponentId, MatchState state) =>
-            DelayedGamesInfo.Values.FirstOrDefault(dg => dg.Players.Contains(opponentId) && dg.State == state);
+        /// <summary>The delayed game of the given state in which the client's player faces the other.</summary>
+        public static ClassicDgSimpleInfo Dg(ClassicClient client, string opponentId, MatchState state) =>
+            client.DelayedGamesInfo.Values.FirstOrDefault(dg => dg.Players.Contains(opponentId) && dg.State == state);
 
         /// <summary>The state of the delayed game in this player's list, null while it is not there.</summary>
         public MatchState? StateOf(int matchId) => DelayedGamesInfo.TryGetValue(matchId, out var dg) ? dg.State : null;

@@ -182,17 +182,17 @@ namespace Game.Tests
             if (player.OnMain(() => ranked.IsOverallChecked)) player.OnMain(() => ranked.button.onClick.Invoke());
             player.OnMain(() => ranked.button.onClick.Invoke());
             player.OnMain(() => ModalsManager.GameStartModal.positiveButton.onClick.Invoke());
-            Wait(() => a.DelayedGamesInfo.Values.Any(dg => dg.Players.Contains("virtual_mm") && dg.State == MatchState.WAIT_FOR_OPPONENT), "the game waiting for an opponent");
+            Wait(() => DgClient.Dg(a, "virtual_mm", MatchState.WAIT_FOR_OPPONENT) != null, "the game waiting for an opponent");
 
             var search = new MatchmakingGameSettings(new ClassicDgSettings(a.Settings.CanConsultDictionary, true, true), null, false, 9);
             b.TryFindMatchmakingGame(MatchmakingGameType.ORIGINAL, search);
             Wait(() => b.MatchmakingGames != null, "the list of game types");
             b.TryFindMatchmakingGame(MatchmakingGameType.ORIGINAL, Assert.Single(b.MatchmakingGames));
             b.WaitTold("matchmaking game found");
-            var game = b.Dg(Camille, MatchState.IN_PROGRESS);
+            var game = DgClient.Dg(b, Camille, MatchState.IN_PROGRESS);
             b.JoinBackupGame(game.MatchId, true);
             Wait(() => b.GameRoomId == a.GameRoomId, "joining the game");
-            Wait(() => a.DelayedGamesInfo.Values.Any(dg => dg.Players.Contains(Hugo) && dg.State == MatchState.IN_PROGRESS), "the opponent found");
+            Wait(() => DgClient.Dg(a, Hugo, MatchState.IN_PROGRESS) != null, "the opponent found");
 
             // The ranking lists players only, not the placeholder the game waited with.
             LeaveGameScreen();
