@@ -120,12 +120,10 @@ public sealed class CrossChecks {
     GetCrossCheckValue(HorizontalCrossChecks, lineIndex, colIndex) is not null || GetCrossCheckValue(VerticalCrossChecks, colIndex, lineIndex) is not null;
 
   private               Dictionary<char, int> GetCrossCheckValue(Dictionary<int, Dictionary<char, int>>[] crossChecks, int lineIndex, int colIndex) {
-    Dictionary<int, Dictionary<char, int>> rowCrossCheck = crossChecks[lineIndex];
-    if (!rowCrossCheck.ContainsKey(colIndex)) {
-      return null;
+    lock (CrossChecksLock) {
+      Dictionary<int, Dictionary<char, int>> rowCrossCheck = crossChecks[lineIndex];
+      return rowCrossCheck.TryGetValue(colIndex, out Dictionary<char, int> value) ? value : null;
     }
-
-    return rowCrossCheck[colIndex];
   }
 
   public bool IsAnchor(SquareMove square) => IsAnchor(square.LineIndex, square.ColIndex);
