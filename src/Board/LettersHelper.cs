@@ -144,15 +144,15 @@ namespace Board {
             if (newLettersPullWithoutExcludedLetters.Any()) {
                 int randomIndex;
                 do {
-                    // With no joker allowed, redraws while a joker comes up, but stops when the
-                    // one tile left is a joker, which is then returned anyway.
+                    // With no joker allowed, redraws while a joker comes up, but stops when only
+                    // jokers are left, and a joker is then returned anyway.
                     randomIndex = ThreadSafeRandom.GetInt(newLettersPullWithoutExcludedLetters.Count - 1);
                     randomLetter = newLettersPullWithoutExcludedLetters[randomIndex];
                     if (canPickJoker) {
                         break;
                     }
-                    // Letter can be a joker so picking it again until it's not a joker or unless it's the last joker
-                } while (randomLetter == ' ' && newLettersPullWithoutExcludedLetters.Count != 1);
+                    // Letter can be a joker so picking it again until it's not a joker or unless only jokers are left
+                } while (randomLetter == ' ' && newLettersPullWithoutExcludedLetters.Any(letter => letter != ' '));
 
                 newLettersPull.Remove(randomLetter.Value);
             }
