@@ -266,9 +266,9 @@ namespace Board {
             int result = Word.GetHashCode();
             result = 31 * result + StartingSquare.GetHashCode();
             result = 31 * result + Points;
-            // List hash depends on the instance, not its contents, so two equal words may hash
-            // apart; the hash also includes points and square, which Equals can skip.
-            result = 31 * result + JokerIndices.GetHashCode();
+            // List hash is built from its contents in order; the hash also includes points and
+            // square, which Equals can skip.
+            result = 31 * result + JokerIndices.Aggregate(0, (hash, index) => 31 * hash + index);
             result = 31 * result + UsedFromHandLettersNumber;
             return result;
         }
@@ -385,6 +385,7 @@ namespace Board {
                 if (letters_pull.Contains(Word[jokerReplacementLettersIndex])) {
                     replacedJokerIndices.Add(jokerReplacementLettersIndex);
                     JokerIndices.Remove(jokerReplacementLettersIndex);
+                    letters_pull.Remove(Word[jokerReplacementLettersIndex]);
                 }
             }
             return GetJokerReplacedText(replacedJokerIndices);
