@@ -73,7 +73,7 @@ GameUiManagerLocator.Get()?.HideBoardDirectionPreview();
 /// Screen y grows upward, so -delta.y &gt; offset means a downward swipe, giving a vertical word.
 /// Right wins over down when both pass.
 /// </summary>
-private Board.Direction? GetValidDirection(Vector2 delta,Camera eventCamera){float offset=GetOffsetToUse(eventCamera);bool isValidHorizontalDirection=delta.x>offset&&delta.y*ArrowVisibleAreaAngleFactor<delta.x;bool isValidVerticalDirection=-delta.y>offset&&delta.x*ArrowVisibleAreaAngleFactor>delta.y;if(!isValidHorizontalDirection&&!isValidVerticalDirection){return null;}
+private Board.Direction? GetValidDirection(Vector2 delta,Camera eventCamera){float offset=GetOffsetToUse(eventCamera);bool isValidHorizontalDirection=delta.x>offset&&Mathf.Abs(delta.y)*ArrowVisibleAreaAngleFactor<delta.x;bool isValidVerticalDirection=-delta.y>offset&&Mathf.Abs(delta.x)*ArrowVisibleAreaAngleFactor<-delta.y;if(!isValidHorizontalDirection&&!isValidVerticalDirection){return null;}
 return delta.x>-delta.y?Board.Direction.HORIZONTAL:Board.Direction.VERTICAL;}
 /// <summary>
 /// Corners 0 and 3 are bottom-left and bottom-right, so their distance is the tile's on-screen
