@@ -566,8 +566,8 @@ namespace ClientServer
 
         private void SomePlayerLeftRoom(OnlinePlayer player, string newRoomMasterId)
         {
-            // UpdateGameRoomPlayers keeps the room-master flags already held, so a new master is
-            // known only from this message.
+            // The new master's flag is set from this message at once; the PLAYERS_STATE that
+            // follows carries the same flag from the server.
             bool amINewRoomMaster = !IsRoomMaster && PlayerId.Equals(newRoomMasterId);
             TryRemoveRoomPlayer(player.Id);
             TryResetAndRemoveSpecPlayerInfo(player.Id);
@@ -1052,9 +1052,9 @@ namespace ClientServer
             // Ajout/maj des joueurs de gameRoomInfo.Players
             foreach (var player in players)
             {
-                // The room-master flag from the previous copy is kept over the incoming object.
-                // Only players newly added take the flag from the server.
-                bool? isRoomMaster = GameRoomPlayers.TryGetValue(player.PlayerId, out var playerInfo) ? playerInfo.IsRoomMaster : (bool?)null;
+                // The room-master flag always comes from the incoming server object, for both
+                // tracked and newly added players.
+                bool? isRoomMaster = player.IsRoomMaster;
 
                 // Ajout Ou Maj (écrasement par le serveur : le client doit savoir comment impacter les mises à jour)
                 GameRoomPlayers.AddOrUpdate(player.PlayerId, player, (_, _) => player);
