@@ -738,7 +738,10 @@ namespace ClientServer
 
         protected override void ResumeGameMessageReceivedUiUpdate()
         {
-            ResumeGame();
+            if (IsGameInPause)
+            {
+                ResumeGame();
+            }
         }
 
         protected override void EndContestTimeIfTimeExpired() { }
