@@ -1701,6 +1701,13 @@ namespace ClientServer
 
             BroadcastCancelPreviousRoundMessage(server);
 
+            var matchId = MatchId;
+            // These values are captured when the callback is queued, so they reflect the state
+            // right after the cancel. The round number given is the cancelled round plus one.
+            var roundNum = CurrentPlayedRoundNum + 1;
+            var gameLettersPull = new List<char>(GameLettersPull);
+            var playersHandLetters = PlayersOrder.Select(playerId => new HandLetters(PlayersHandLetters[playerId]))
+                .ToList();
             ServerBackupHandler?.AddCallbackToQueue(() =>
             {
                 if (server.IsLocal)
@@ -1709,13 +1716,6 @@ namespace ClientServer
                     return Task.CompletedTask;
                 }
 
-                var matchId = MatchId;
-                // These values are read when the callback runs, not when it is queued, so they
-                // reflect the state at that later time. The round number given is the cancelled
-                // round plus one.
-                var roundNum = CurrentPlayedRoundNum + 1;
-                var gameLettersPull = new List<char>(GameLettersPull);
-                var playersHandLetters = PlayersOrder.Select(playerId => PlayersHandLetters[playerId]).ToList();
                 return ServerBackupCancelPreviousRound.Run(server, this, matchId, roundNum, playersHandLetters,
                     gameLettersPull);
             });
