@@ -2058,13 +2058,18 @@ namespace ClientServer
                         SqliteConnection lastDateTimeDb =
                             DatabaseTool.OpenDb(Path.Combine(serverDbFilesFolder, "last_connection_timestamp.db"), false);
 
-                        if (DatabaseTool.DoesTableExist(lastDateTimeDb, "last_connection_timestamp"))
+                        try
                         {
-                            var lastTimestamp = SqliteHelper.Find<LastConnectionTimestamp>(lastDateTimeDb, playerId);
-                            return HasPlayerBeenRecentlyConnected(lastTimestamp);
+                            if (DatabaseTool.DoesTableExist(lastDateTimeDb, "last_connection_timestamp"))
+                            {
+                                var lastTimestamp = SqliteHelper.Find<LastConnectionTimestamp>(lastDateTimeDb, playerId);
+                                return HasPlayerBeenRecentlyConnected(lastTimestamp);
+                            }
                         }
-
-                        DatabaseTool.CloseReadOnlyDatabase(lastDateTimeDb);
+                        finally
+                        {
+                            DatabaseTool.CloseReadOnlyDatabase(lastDateTimeDb);
+                        }
                     }
                 }
             }
@@ -2088,13 +2093,18 @@ namespace ClientServer
                         SqliteConnection lastDateTimeDb =
                             DatabaseTool.OpenDb(Path.Combine(serverDbFilesFolder, "last_connection_timestamp.db"), false);
 
-                        if (DatabaseTool.DoesTableExist(lastDateTimeDb, "last_connection_timestamp"))
+                        try
                         {
-                            var lastTimestamp = SqliteHelper.Find<LastConnectionTimestamp>(lastDateTimeDb, playerId);
-                            return new Pair<string, string>(lastTimestamp.FirstName, lastTimestamp.LastName);
+                            if (DatabaseTool.DoesTableExist(lastDateTimeDb, "last_connection_timestamp"))
+                            {
+                                var lastTimestamp = SqliteHelper.Find<LastConnectionTimestamp>(lastDateTimeDb, playerId);
+                                return new Pair<string, string>(lastTimestamp.FirstName, lastTimestamp.LastName);
+                            }
                         }
-
-                        DatabaseTool.CloseReadOnlyDatabase(lastDateTimeDb);
+                        finally
+                        {
+                            DatabaseTool.CloseReadOnlyDatabase(lastDateTimeDb);
+                        }
                     }
                 }
             }
