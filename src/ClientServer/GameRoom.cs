@@ -956,7 +956,7 @@ namespace ClientServer
                     }
                     else
                     {
-                        startState = PlayerState.NOT_READY;
+                        startState = IsGameInProgress ? PlayerState.WAITING_FOR_NEW_GAME : PlayerState.NOT_READY;
                     }
 
                     // The first member of an empty room, or an explicit FIRST_PLAYER, becomes room
