@@ -373,7 +373,15 @@ namespace ClientServer
                     }
                     finally
                     {
-                        MessagesSendingQueue.TryRemove(dstId, out _);
+                        if (MessagesSendingQueue.TryGetValue(dstId, out var currentEntry) &&
+                            currentEntry.first == sendingCts)
+                        {
+                            ((ICollection<KeyValuePair<string, Pair<CancellationTokenSource,
+                                BlockingCollection<MessageToSend>>>>)MessagesSendingQueue).Remove(
+                                new KeyValuePair<string, Pair<CancellationTokenSource,
+                                    BlockingCollection<MessageToSend>>>(dstId, currentEntry));
+                        }
+
                         if (!didAbort && !IsNetworkShutdownRequested)
                         {
                             Logger.Log("CLASSIC | Player's " + dstId + " queue removed");
