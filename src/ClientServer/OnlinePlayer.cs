@@ -101,8 +101,8 @@ namespace ClientServer
         }
 
         /// <summary>
-        /// Compares all six string fields with instance Equals, so a null field on this object
-        /// throws instead of returning false. GetHashCode uses the same fields, keeping the two
+        /// Compares all six string fields with string.Equals, so a null field compares without
+        /// throwing. GetHashCode uses the same fields, keeping the two
         /// consistent.
         /// </summary>
         public override bool Equals(object o)
@@ -119,32 +119,32 @@ namespace ClientServer
 
             OnlinePlayer that = (OnlinePlayer)o;
 
-            if (!(FirstName.Equals(that.FirstName)))
+            if (!(string.Equals(FirstName, that.FirstName)))
             {
                 return false;
             }
 
-            if (!(LastName.Equals(that.LastName)))
+            if (!(string.Equals(LastName, that.LastName)))
             {
                 return false;
             }
 
-            if (!(PlayerId.Equals(that.PlayerId)))
+            if (!(string.Equals(PlayerId, that.PlayerId)))
             {
                 return false;
             }
 
-            if (!(Ranking.Equals(that.Ranking)))
+            if (!(string.Equals(Ranking, that.Ranking)))
             {
                 return false;
             }
 
-            if (!(Category.Equals(that.Category)))
+            if (!(string.Equals(Category, that.Category)))
             {
                 return false;
             }
 
-            if (!(Club.Equals(that.Club)))
+            if (!(string.Equals(Club, that.Club)))
             {
                 return false;
             }
@@ -154,14 +154,14 @@ namespace ClientServer
 
         public override int GetHashCode()
         {
-            int result = FirstName.GetHashCode();
+            int result = FirstName?.GetHashCode() ?? 0;
             // Combines the fields with a 31 multiplier; an int overflow here just wraps, which is
             // harmless for a hash.
-            result = 31 * result + LastName.GetHashCode();
-            result = 31 * result + PlayerId.GetHashCode();
-            result = 31 * result + Ranking.GetHashCode();
-            result = 31 * result + Category.GetHashCode();
-            result = 31 * result + Club.GetHashCode();
+            result = 31 * result + (LastName?.GetHashCode() ?? 0);
+            result = 31 * result + (PlayerId?.GetHashCode() ?? 0);
+            result = 31 * result + (Ranking?.GetHashCode() ?? 0);
+            result = 31 * result + (Category?.GetHashCode() ?? 0);
+            result = 31 * result + (Club?.GetHashCode() ?? 0);
             return result;
         }
 
