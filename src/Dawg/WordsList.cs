@@ -199,6 +199,11 @@ namespace Dawg
                         break;
                     }
                 }
+
+                if (node == -1 || childrenNumber == 0)
+                {
+                    return -1;
+                }
             }
 
             return node;
