@@ -887,7 +887,7 @@ namespace Definitions
                     "Conditionnel présent : FUIRAIS FUIRAIT FUIRIONS FUIRIEZ FUIRAIENT\n" +
                     "Impératif : FUIS FUYONS FUYEZ\n" +
                     "Participe présent : FUYANT\n" +
-                    "Participe passé : FUI FUIS FUIE FUIE\n";
+                    "Participe passé : FUI FUIS FUIE FUIES\n";
 
             return BuildAllConj("fuir", rawConj);
         }
