@@ -917,9 +917,8 @@ namespace Managers.UiManager
         {
             int specCount = Client.SpecsCount;
             SpecsButton.interactable = specCount > 0;
-            // Always writes the phone label, even on tablet where SpecsButton is the tablet
-            // button.
-            mobileSpecsButtonText.text = specCount.ToString();
+            // Writes the label matching the platform's specs button.
+            SpecsButtonText.text = specCount.ToString();
         }
 
         private void UpdateNewGameMobileButtons()
