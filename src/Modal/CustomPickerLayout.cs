@@ -63,7 +63,7 @@ namespace Modal
           if (currentCheckbox != clickedButton)
           {
             if (forceIfLocked)
-              currentCheckbox.UpdateState(false, !clickedButton.IsButtonEnabled);
+              currentCheckbox.UpdateState(false, !currentCheckbox.IsButtonEnabled);
             else
               currentCheckbox.SetChecked(false);
           }
