@@ -184,7 +184,7 @@ namespace Modal
         private static void AskJoinRoomConfirmation(GameRoomTransfer roomTransfer, bool canReconnect, ClassicClient client)
         {
             AssertTool.AssertIsTrue(!roomTransfer.IsGameInProgress || !roomTransfer.IsFullOfSpecs);
-            AssertTool.AssertIsTrue(!roomTransfer.IsFull);
+            AssertTool.AssertIsTrue(canReconnect || !roomTransfer.IsFull);
 
             // A running or player-full room can only be observed, so the join-as-player button is
             // hidden.
