@@ -256,8 +256,8 @@ namespace ServerBackup
         }
 
         /// <summary>
-        /// Reads the stored row. Returns null on success; the out value is also left null when the
-        /// table is missing, so callers that only check the message may get a null table.
+        /// Reads the stored row. Returns null on success; a missing table is reported as an error
+        /// with the out value left null.
         /// </summary>
         private static string LoadMatchTable(int botLevel, out LocalMatchTable localMatchTable)
         {
@@ -279,6 +279,10 @@ namespace ServerBackup
                 localMatchTable = localMatchTables.First();
             }
             DatabaseTool.CloseReadOnlyDatabase(dbConnection);
+            if (localMatchTable == null)
+            {
+                return "Le fichier de sauvegarde '" + filePath + "' ne contient pas de match.";
+            }
 
             return null;
         }
