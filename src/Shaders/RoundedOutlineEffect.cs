@@ -236,7 +236,20 @@ namespace Shaders
                 return;
             }
 
-            Destroy(runtimeMaterial);
+            if (graphic != null && graphic.material == runtimeMaterial)
+            {
+                graphic.material = boundSourceMaterial;
+            }
+
+            if (Application.isPlaying)
+            {
+                Destroy(runtimeMaterial);
+            }
+            else
+            {
+                DestroyImmediate(runtimeMaterial);
+            }
+
             runtimeMaterial = null;
             // Clearing the bound source forces a fresh instance on the next binding.
             boundSourceMaterial = null;
@@ -571,7 +584,7 @@ namespace Shaders
                 return false;
             }
 
-            if (disableScreenSpaceOnMacStandalone)
+            if (disableScreenSpaceOnMacStandalone && Application.platform == RuntimePlatform.OSXPlayer)
             {
                 return false;
             }

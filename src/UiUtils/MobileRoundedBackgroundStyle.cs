@@ -54,8 +54,10 @@ namespace UiUtils
             var outlineEffect = image.GetComponent<RoundedOutlineEffect>();
             if (outlineEffect != null)
             {
-                // Removes any existing outline effect so it does not draw over the rounded sprite.
+                // Removes any existing outline effect and its material so it does not draw over the
+                // rounded sprite.
                 Destroy(outlineEffect);
+                image.material = null;
             }
 
             // A null multiplier clears the sprite instead of applying the rounded shape.
