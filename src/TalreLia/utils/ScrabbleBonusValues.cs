@@ -83,7 +83,7 @@ namespace TalreLia.utils
             var bonusDataKeyValues = new List<int>(Dictionary.Keys);
             bonusDataKeyValues.Sort();
             
-            int kMax = Math.Min(bonusDataKeyValues.Count - 1, maxPlayedLettersNumber - bonusDataKeyValues[0]);
+            int kMax = bonusDataKeyValues.Any() ? Math.Min(bonusDataKeyValues.Count - 1, maxPlayedLettersNumber - bonusDataKeyValues[0]) : -1;
             for (int i = 0; i <= kMax; i++) {
                 int bonusKey = bonusDataKeyValues[i];
                 result += (Dictionary[bonusKey].second ? Dictionary[bonusKey].first.ToString() : "0") + (i < kMax ? "-" : "");
