@@ -11,6 +11,9 @@ public static class NextFrameHelper
     /// </summary>
     static readonly Dictionary<int, Coroutine> RunningByKey = new();
 
+    // Runner and frame of each pending call, so an entry whose coroutine was stopped is not kept.
+    static readonly Dictionary<int, (MonoBehaviour runner, int frame)> PendingOwners = new();
+
     public static void RunOnce(MonoBehaviour runner, object key, Action action) {
         if (runner == null || key == null) {
             return;
@@ -24,12 +27,15 @@ public static class NextFrameHelper
         int keyHash = key.GetHashCode();
         // While a call for this key is pending, further calls are ignored until the next frame
         // runs it.
-        if (RunningByKey.TryGetValue(keyHash, out Coroutine existing) && existing != null) {
+        if (RunningByKey.TryGetValue(keyHash, out Coroutine existing) && existing != null
+            && PendingOwners.TryGetValue(keyHash, out var owner) && owner.runner != null
+            && owner.runner.isActiveAndEnabled && Time.frameCount <= owner.frame + 1) {
             return;
         }
 
         Coroutine c = runner.StartCoroutine(RunOnceCoroutine(keyHash, action));
         RunningByKey[keyHash] = c;
+        PendingOwners[keyHash] = (runner, Time.frameCount);
     }
 
     static IEnumerator RunOnceCoroutine(int hash, Action action) {
@@ -38,6 +44,7 @@ public static class NextFrameHelper
 
         // Cleared before invoking, so the action may schedule itself again for the frame after.
         RunningByKey.Remove(hash);
+        PendingOwners.Remove(hash);
         
         try
         {
