@@ -108,9 +108,9 @@ namespace Tools
         						}
 
         						// SQLite hands back long, double, string or byte arrays, so
-        						// Convert.ChangeType narrows them to the property type; a nullable
-        						// property type or a Guid makes this throw.
-        						object value = Convert.ChangeType(reader.GetValue(ordinal), prop.PropertyType);
+        						// Convert.ChangeType narrows them to the property type (the underlying
+        						// type for a nullable property); a Guid makes this throw.
+        						object value = Convert.ChangeType(reader.GetValue(ordinal), Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
         						prop.SetValue(instance, value);
         					}
 
@@ -170,7 +170,7 @@ namespace Tools
 						if (reader.IsDBNull(ordinal)) continue;
 
 						object dbVal   = reader.GetValue(ordinal);
-						object convert = Convert.ChangeType(dbVal, prop.PropertyType);
+						object convert = Convert.ChangeType(dbVal, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
 						prop.SetValue(instance, convert);
 					}
 
@@ -242,7 +242,7 @@ namespace Tools
                             int ordinal = reader.GetOrdinal(name);
                             if (reader.IsDBNull(ordinal)) continue;
 
-                            object val = Convert.ChangeType(reader.GetValue(ordinal), prop.PropertyType);
+                            object val = Convert.ChangeType(reader.GetValue(ordinal), Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
                             prop.SetValue(instance, val);
                         }
 
@@ -469,7 +469,7 @@ namespace Tools
 						object value = reader.GetValue(ordinal);
 						try
 						{
-							prop.SetValue(instance, Convert.ChangeType(value, prop.PropertyType));
+							prop.SetValue(instance, Convert.ChangeType(value, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType));
 						}
 						catch { /* ignore erreurs de conversion */ }
 					}
