@@ -46,7 +46,7 @@ namespace Tools
                 return;
             }
             // Send blocks the calling thread until the action has finished on the main thread.
-            UnityContext.Send(_ =>
+            UnityContext?.Send(_ =>
             {
                 action?.Invoke();
             }, null);
