@@ -113,6 +113,25 @@ namespace UiUtils
             SizeChangeCoroutine = null;
         }
 
+        void OnDisable()
+        {
+            // Deactivating the object stops the coroutine but disabling the component does not,
+            // so it is stopped here in both cases; OnEnable starts a new one if a change is pending.
+            if (SizeChangeCoroutine != null)
+            {
+                StopCoroutine(SizeChangeCoroutine);
+                SizeChangeCoroutine = null;
+            }
+        }
+
+        void OnEnable()
+        {
+            if (IsSizeChangePending)
+            {
+                PropagateChange();
+            }
+        }
+
 
     }
 
