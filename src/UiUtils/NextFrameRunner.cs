@@ -39,8 +39,9 @@ namespace UiUtils
 
         private void LateUpdate()
         {
-            // Actions queued while draining are run in the same loop, not on the next frame.
-            while (Actions.Count > 0)
+            // Actions queued while draining are left in the queue for the next frame.
+            int count = Actions.Count;
+            while (count-- > 0)
             {
                 Action a = Actions.Dequeue();
                 try
