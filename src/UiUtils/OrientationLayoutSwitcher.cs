@@ -257,6 +257,8 @@ namespace UiUtils
 
                     return;
                 }
+
+                DestroyImmediate(existing);
             }
 
             // Not playing mode or nothing to destroy: add immediately
