@@ -15,10 +15,11 @@ namespace Utils
         {
             startAction?.Invoke();
 
-            CancellationTokenSource = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
+            CancellationTokenSource = cancellationTokenSource;
             TaskTool.RunTask(() => Run(baseWord), $"{nameof(RetrieveAnagramsTask)}", (taskErrorMessage, result) =>
             {
-                if (!IsCancelled)
+                if (CancellationTokenSource == cancellationTokenSource && !IsCancelled)
                 {
                     if (string.IsNullOrWhiteSpace(taskErrorMessage))
                     {
@@ -30,9 +31,12 @@ namespace Utils
                     }
                 }
                 
-                CancellationTokenSource?.Dispose();
-                CancellationTokenSource = null;
-            }, CancellationTokenSource.Token);
+                cancellationTokenSource.Dispose();
+                if (CancellationTokenSource == cancellationTokenSource)
+                {
+                    CancellationTokenSource = null;
+                }
+            }, cancellationTokenSource.Token);
         }
         
         private static List<Pair<string, List<int>>> Run(string baseWord)
