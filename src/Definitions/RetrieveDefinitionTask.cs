@@ -13,14 +13,15 @@ namespace Definitions {
 
         /// <param name="retrievedAction">Peut être <c>null</c>, auquel cas le toast de notification d'erreur ne peut pas se montrer (dans le cas où les mots ne sont pas reconnus)</param>
         public void Execute(string baseWord, Action<string, string> retrievedAction) {
-            CancellationTokenSource = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
+            CancellationTokenSource = cancellationTokenSource;
 
             TaskTool.RunTaskAsync(
                 () => Run(baseWord),
                 nameof(RetrieveDefinitionTask),
                 (taskErrorMessage, result) => {
                     // A cancelled request shows nothing, but the source is still disposed below.
-                    if (!IsCancelled) {
+                    if (CancellationTokenSource == cancellationTokenSource && !IsCancelled) {
                         if (string.IsNullOrWhiteSpace(taskErrorMessage)) {
                             // Item2 is a message for the user and takes priority over the
                             // definition in Item1.
@@ -34,10 +35,12 @@ namespace Definitions {
                         }
                     }
 
-                    CancellationTokenSource?.Dispose();
-                    CancellationTokenSource = null;
+                    cancellationTokenSource.Dispose();
+                    if (CancellationTokenSource == cancellationTokenSource) {
+                        CancellationTokenSource = null;
+                    }
                 },
-                CancellationTokenSource.Token
+                cancellationTokenSource.Token
             );
         }
 

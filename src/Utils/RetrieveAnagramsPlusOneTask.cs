@@ -19,10 +19,11 @@ namespace Utils
         {
             startAction?.Invoke();
 
-            CancellationTokenSource = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
+            CancellationTokenSource = cancellationTokenSource;
             TaskTool.RunTask(() => Run(baseWord), nameof(RetrieveAnagramsPlusOneTask), (taskErrorMessage, result) =>
             {
-                if (!IsCancelled)
+                if (CancellationTokenSource == cancellationTokenSource && !IsCancelled)
                 {
                     if (string.IsNullOrWhiteSpace(taskErrorMessage))
                     {
@@ -34,9 +35,12 @@ namespace Utils
                     }
                 }
 
-                CancellationTokenSource?.Dispose();
-                CancellationTokenSource = null;
-            }, CancellationTokenSource.Token);
+                cancellationTokenSource.Dispose();
+                if (CancellationTokenSource == cancellationTokenSource)
+                {
+                    CancellationTokenSource = null;
+                }
+            }, cancellationTokenSource.Token);
         }
 
         private Dictionary<char, List<Pair<string, List<int>>>> Run(string baseWord)
