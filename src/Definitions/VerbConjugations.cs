@@ -2374,11 +2374,11 @@ namespace Definitions
             AssertTool.AssertIsTrue(
                     infinitive.Length == 1 || infinitive.Length == 2);
             outInfinitive.Add(
-                    infinitive[0].Substring((int)terminationLength));
+                    infinitive[0].Substring(terminationLength));
             if (infinitive.Length == 2)
             {
                 outInfinitive.Add(
-                        infinitive[1].Substring((int)terminationLength));
+                        infinitive[1].Substring(terminationLength));
             }
 
             List<String> outPresent = new List<String>();
@@ -2396,7 +2396,7 @@ namespace Definitions
                         || presentIndicative.Length == 8
                         || presentIndicative.Length == 10);
                 outPresent.Add(
-                        presentIndicative[0].Substring((int)terminationLength));
+                        presentIndicative[0].Substring(terminationLength));
                 // With a five-word present, as in SUIS ES EST ..., the first form is repeated.
                 // "ES" therefore lands in the third slot after two copies of "SUIS". The six-slot
                 // result order is the same as for a six-word present.
@@ -2404,51 +2404,51 @@ namespace Definitions
                         && presentIndicative.Length != 2)
                 {
                     outPresent.Add(
-                            presentIndicative[0].Substring((int)terminationLength));
+                            presentIndicative[0].Substring(terminationLength));
                 }
                 outPresent.Add(
-                        presentIndicative[1].Substring((int)terminationLength));
+                        presentIndicative[1].Substring(terminationLength));
                 if (presentIndicative.Length > 2)
                 {
                     outPresent.Add(
-                            presentIndicative[2].Substring((int)terminationLength));
+                            presentIndicative[2].Substring(terminationLength));
                     outPresent.Add(
-                            presentIndicative[3].Substring((int)terminationLength));
+                            presentIndicative[3].Substring(terminationLength));
                     if (presentIndicative.Length > 4)
                     {
                         outPresent.Add(
-                                presentIndicative[4].Substring((int)terminationLength));
+                                presentIndicative[4].Substring(terminationLength));
                         if (presentIndicative.Length == 6)
                         {
                             outPresent.Add(
-                                    presentIndicative[5].Substring((int)terminationLength));
+                                    presentIndicative[5].Substring(terminationLength));
                         }
                         else if (presentIndicative.Length == 8)
                         {
                             outPresent.Add(
-                                    presentIndicative[5].Substring((int)terminationLength));
+                                    presentIndicative[5].Substring(terminationLength));
                             outPresent.Add(
-                                    presentIndicative[6].Substring((int)terminationLength));
+                                    presentIndicative[6].Substring(terminationLength));
                             outPresent.Add(
-                                    presentIndicative[7].Substring((int)terminationLength));
+                                    presentIndicative[7].Substring(terminationLength));
                         }
                         else if (presentIndicative.Length == 10)
                         {
                             outPresent.Add(
-                                    presentIndicative[5].Substring((int)terminationLength));
+                                    presentIndicative[5].Substring(terminationLength));
                             // The second row's first form is added twice, mirroring the first row.
                             // ASSEOIR's ASSOIS therefore fills two slots, giving twelve slots in
                             // total.
                             outPresent.Add(
-                                    presentIndicative[5].Substring((int)terminationLength));
+                                    presentIndicative[5].Substring(terminationLength));
                             outPresent.Add(
-                                    presentIndicative[6].Substring((int)terminationLength));
+                                    presentIndicative[6].Substring(terminationLength));
                             outPresent.Add(
-                                    presentIndicative[7].Substring((int)terminationLength));
+                                    presentIndicative[7].Substring(terminationLength));
                             outPresent.Add(
-                                    presentIndicative[8].Substring((int)terminationLength));
+                                    presentIndicative[8].Substring(terminationLength));
                             outPresent.Add(
-                                    presentIndicative[9].Substring((int)terminationLength));
+                                    presentIndicative[9].Substring(terminationLength));
                         }
                     }
                 }
@@ -2464,38 +2464,38 @@ namespace Definitions
                         || imperfectIndicative.Length == 5
                         || imperfectIndicative.Length == 10);
                 outImperfect.Add(
-                        imperfectIndicative[0].Substring((int)terminationLength));
+                        imperfectIndicative[0].Substring(terminationLength));
                 if (imperfectIndicative.Length != 4)
                 {
                     outImperfect.Add(
-                            imperfectIndicative[0].Substring((int)terminationLength));
+                            imperfectIndicative[0].Substring(terminationLength));
                 }
                 outImperfect.Add(
-                        imperfectIndicative[1].Substring((int)terminationLength));
+                        imperfectIndicative[1].Substring(terminationLength));
                 outImperfect.Add(
-                        imperfectIndicative[2].Substring((int)terminationLength));
+                        imperfectIndicative[2].Substring(terminationLength));
                 outImperfect.Add(
-                        imperfectIndicative[3].Substring((int)terminationLength));
+                        imperfectIndicative[3].Substring(terminationLength));
                 if (imperfectIndicative.Length > 4)
                 {
                     outImperfect.Add(
-                            imperfectIndicative[4].Substring((int)terminationLength));
+                            imperfectIndicative[4].Substring(terminationLength));
                     if (imperfectIndicative.Length == 10)
                     {
                         outImperfect.Add(
-                                imperfectIndicative[5].Substring((int)terminationLength));
+                                imperfectIndicative[5].Substring(terminationLength));
                         // The second row's first form is repeated, as in FLORISSAIS, which fills
                         // two slots.
                         outImperfect.Add(
-                                imperfectIndicative[5].Substring((int)terminationLength));
+                                imperfectIndicative[5].Substring(terminationLength));
                         outImperfect.Add(
-                                imperfectIndicative[6].Substring((int)terminationLength));
+                                imperfectIndicative[6].Substring(terminationLength));
                         outImperfect.Add(
-                                imperfectIndicative[7].Substring((int)terminationLength));
+                                imperfectIndicative[7].Substring(terminationLength));
                         outImperfect.Add(
-                                imperfectIndicative[8].Substring((int)terminationLength));
+                                imperfectIndicative[8].Substring(terminationLength));
                         outImperfect.Add(
-                                imperfectIndicative[9].Substring((int)terminationLength));
+                                imperfectIndicative[9].Substring(terminationLength));
                     }
                 }
             }
@@ -2510,35 +2510,35 @@ namespace Definitions
                         || presentFutureIndicative.Length == 8
                         || presentFutureIndicative.Length == 12);
                 outPresentFuture.Add(presentFutureIndicative[0]
-                        .Substring((int)terminationLength));
+                        .Substring(terminationLength));
                 outPresentFuture.Add(presentFutureIndicative[1]
-                        .Substring((int)terminationLength));
+                        .Substring(terminationLength));
                 outPresentFuture.Add(presentFutureIndicative[2]
-                        .Substring((int)terminationLength));
+                        .Substring(terminationLength));
                 outPresentFuture.Add(presentFutureIndicative[3]
-                        .Substring((int)terminationLength));
+                        .Substring(terminationLength));
                 if (presentFutureIndicative.Length > 4)
                 {
                     outPresentFuture.Add(presentFutureIndicative[4]
-                            .Substring((int)terminationLength));
+                            .Substring(terminationLength));
                     outPresentFuture.Add(presentFutureIndicative[5]
-                            .Substring((int)terminationLength));
+                            .Substring(terminationLength));
                     if (presentFutureIndicative.Length >= 8)
                     {
                         outPresentFuture.Add(presentFutureIndicative[6]
-                                .Substring((int)terminationLength));
+                                .Substring(terminationLength));
                         outPresentFuture.Add(presentFutureIndicative[7]
-                                .Substring((int)terminationLength));
+                                .Substring(terminationLength));
                         if (presentFutureIndicative.Length == 12)
                         {
                             outPresentFuture.Add(presentFutureIndicative[8]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                             outPresentFuture.Add(presentFutureIndicative[9]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                             outPresentFuture.Add(presentFutureIndicative[10]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                             outPresentFuture.Add(presentFutureIndicative[11]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                         }
                     }
                 }
@@ -2553,7 +2553,7 @@ namespace Definitions
                         || pastSimpleIndicative.Length == 6
                         || pastSimpleIndicative.Length == 10);
                 outPastSimple.Add(
-                        pastSimpleIndicative[0].Substring((int)terminationLength));
+                        pastSimpleIndicative[0].Substring(terminationLength));
                 // Two-word and five-word pasts have their first form repeated in the second slot.
                 // For example, ÉCHUT ÉCHURENT becomes three entries: ÉCHUT, ÉCHUT, ÉCHURENT.
                 // Four-word and six-word pasts are taken as they are.
@@ -2562,44 +2562,44 @@ namespace Definitions
                         && pastSimpleIndicative.Length != 10)
                 {
                     outPastSimple.Add(
-                            pastSimpleIndicative[0].Substring((int)terminationLength));
+                            pastSimpleIndicative[0].Substring(terminationLength));
                 }
                 outPastSimple.Add(
-                        pastSimpleIndicative[1].Substring((int)terminationLength));
+                        pastSimpleIndicative[1].Substring(terminationLength));
                 // A ten-word past holds two rows of five. The resulting order is 0, 1, 0, 2, 3, 4
                 // and then 5, 6, 5, 7, 8, 9, so each row's first form also fills that row's third
                 // slot, giving twelve slots.
                 if (pastSimpleIndicative.Length == 10)
                 {
                     outPastSimple.Add(
-                            pastSimpleIndicative[0].Substring((int)terminationLength));
+                            pastSimpleIndicative[0].Substring(terminationLength));
                 }
                 if (pastSimpleIndicative.Length > 2)
                 {
                     outPastSimple.Add(
-                            pastSimpleIndicative[2].Substring((int)terminationLength));
+                            pastSimpleIndicative[2].Substring(terminationLength));
                     outPastSimple.Add(
-                            pastSimpleIndicative[3].Substring((int)terminationLength));
+                            pastSimpleIndicative[3].Substring(terminationLength));
                     if (pastSimpleIndicative.Length > 4)
                     {
                         outPastSimple.Add(
-                                pastSimpleIndicative[4].Substring((int)terminationLength));
+                                pastSimpleIndicative[4].Substring(terminationLength));
                         if (pastSimpleIndicative.Length >= 6)
                         {
                             outPastSimple.Add(
-                                    pastSimpleIndicative[5].Substring((int)terminationLength));
+                                    pastSimpleIndicative[5].Substring(terminationLength));
                             if (pastSimpleIndicative.Length == 10)
                             {
                                 outPastSimple.Add(
-                                        pastSimpleIndicative[6].Substring((int)terminationLength));
+                                        pastSimpleIndicative[6].Substring(terminationLength));
                                 outPastSimple.Add(
-                                        pastSimpleIndicative[5].Substring((int)terminationLength));
+                                        pastSimpleIndicative[5].Substring(terminationLength));
                                 outPastSimple.Add(
-                                        pastSimpleIndicative[7].Substring((int)terminationLength));
+                                        pastSimpleIndicative[7].Substring(terminationLength));
                                 outPastSimple.Add(
-                                        pastSimpleIndicative[8].Substring((int)terminationLength));
+                                        pastSimpleIndicative[8].Substring(terminationLength));
                                 outPastSimple.Add(
-                                        pastSimpleIndicative[9].Substring((int)terminationLength));
+                                        pastSimpleIndicative[9].Substring(terminationLength));
                             }
                         }
                     }
@@ -2616,9 +2616,9 @@ namespace Definitions
                         || presentSubjonctive.Length == 8
                         || presentSubjonctive.Length == 10);
                 outPresentSubjonctive.Add(presentSubjonctive[0]
-                        .Substring((int)terminationLength));
+                        .Substring(terminationLength));
                 outPresentSubjonctive.Add(presentSubjonctive[1]
-                        .Substring((int)terminationLength));
+                        .Substring(terminationLength));
                 // In the subjunctive the repeated first form goes in the third slot, not the
                 // second. AIME AIMES AIMIONS ... therefore gives AIME, AIMES, AIME, AIMIONS, and
                 // so on. A two-word row also gains this copy, so ÉCHOIE ÉCHOIENT becomes ÉCHOIE,
@@ -2626,46 +2626,46 @@ namespace Definitions
                 if (presentSubjonctive.Length != 6 && presentSubjonctive.Length != 4)
                 {
                     outPresentSubjonctive.Add(presentSubjonctive[0]
-                            .Substring((int)terminationLength));
+                            .Substring(terminationLength));
                 }
                 if (presentSubjonctive.Length > 2)
                 {
                     outPresentSubjonctive.Add(presentSubjonctive[2]
-                            .Substring((int)terminationLength));
+                            .Substring(terminationLength));
                     outPresentSubjonctive.Add(presentSubjonctive[3]
-                            .Substring((int)terminationLength));
+                            .Substring(terminationLength));
                     if (presentSubjonctive.Length > 4)
                     {
                         outPresentSubjonctive.Add(presentSubjonctive[4]
-                                .Substring((int)terminationLength));
+                                .Substring(terminationLength));
                         if (presentSubjonctive.Length == 6)
                         {
                             outPresentSubjonctive.Add(presentSubjonctive[5]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                         }
                         else if (presentSubjonctive.Length == 8)
                         {
                             outPresentSubjonctive.Add(presentSubjonctive[5]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                             outPresentSubjonctive.Add(presentSubjonctive[6]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                             outPresentSubjonctive.Add(presentSubjonctive[7]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                         }
                         else if (presentSubjonctive.Length == 10)
                         {
                             outPresentSubjonctive.Add(presentSubjonctive[5]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                             outPresentSubjonctive.Add(presentSubjonctive[6]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                             outPresentSubjonctive.Add(presentSubjonctive[5]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                             outPresentSubjonctive.Add(presentSubjonctive[7]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                             outPresentSubjonctive.Add(presentSubjonctive[8]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                             outPresentSubjonctive.Add(presentSubjonctive[9]
-                                    .Substring((int)terminationLength));
+                                    .Substring(terminationLength));
                         }
                     }
                 }
@@ -2681,23 +2681,23 @@ namespace Definitions
                         || imperfectSubjonctive.Length == 4
                         || imperfectSubjonctive.Length == 6);
                 outImperfectSubjonctive.Add(
-                        imperfectSubjonctive[0].Substring((int)terminationLength));
+                        imperfectSubjonctive[0].Substring(terminationLength));
                 if (imperfectSubjonctive.Length > 1)
                 {
                     outImperfectSubjonctive.Add(
-                            imperfectSubjonctive[1].Substring((int)terminationLength));
+                            imperfectSubjonctive[1].Substring(terminationLength));
                     if (imperfectSubjonctive.Length > 2)
                     {
                         outImperfectSubjonctive.Add(
-                                imperfectSubjonctive[2].Substring((int)terminationLength));
+                                imperfectSubjonctive[2].Substring(terminationLength));
                         outImperfectSubjonctive.Add(
-                                imperfectSubjonctive[3].Substring((int)terminationLength));
+                                imperfectSubjonctive[3].Substring(terminationLength));
                         if (imperfectSubjonctive.Length > 4)
                         {
                             outImperfectSubjonctive.Add(
-                                    imperfectSubjonctive[4].Substring((int)terminationLength));
+                                    imperfectSubjonctive[4].Substring(terminationLength));
                             outImperfectSubjonctive.Add(
-                                    imperfectSubjonctive[5].Substring((int)terminationLength));
+                                    imperfectSubjonctive[5].Substring(terminationLength));
                         }
                     }
                 }
@@ -2711,46 +2711,46 @@ namespace Definitions
                         || presentConditional.Length == 8
                         || presentConditional.Length == 10);
                 outPresentConditional.Add(
-                        presentConditional[0].Substring((int)terminationLength));
+                        presentConditional[0].Substring(terminationLength));
                 // A five-word conditional has its first form doubled, giving six slots. Four-word
                 // and eight-word rows are taken as they are.
                 if (presentConditional.Length != 8 && presentConditional.Length != 4)
                 {
                     outPresentConditional.Add(
-                            presentConditional[0].Substring((int)terminationLength));
+                            presentConditional[0].Substring(terminationLength));
                 }
                 outPresentConditional.Add(
-                        presentConditional[1].Substring((int)terminationLength));
+                        presentConditional[1].Substring(terminationLength));
                 outPresentConditional.Add(
-                        presentConditional[2].Substring((int)terminationLength));
+                        presentConditional[2].Substring(terminationLength));
                 outPresentConditional.Add(
-                        presentConditional[3].Substring((int)terminationLength));
+                        presentConditional[3].Substring(terminationLength));
                 if (presentConditional.Length > 4)
                 {
                     outPresentConditional.Add(
-                            presentConditional[4].Substring((int)terminationLength));
+                            presentConditional[4].Substring(terminationLength));
                     if (presentConditional.Length >= 8)
                     {
                         outPresentConditional.Add(
-                                presentConditional[5].Substring((int)terminationLength));
+                                presentConditional[5].Substring(terminationLength));
                         // A ten-word conditional has the first form of its second row doubled as
                         // well, giving twelve slots in the order 0, 0, 1, 2, 3, 4, 5, 5, 6, 7, 8,
                         // 9.
                         if (presentConditional.Length != 8)
                         {
                             outPresentConditional.Add(
-                                    presentConditional[5].Substring((int)terminationLength));
+                                    presentConditional[5].Substring(terminationLength));
                         }
                         outPresentConditional.Add(
-                                presentConditional[6].Substring((int)terminationLength));
+                                presentConditional[6].Substring(terminationLength));
                         outPresentConditional.Add(
-                                presentConditional[7].Substring((int)terminationLength));
+                                presentConditional[7].Substring(terminationLength));
                         if (presentConditional.Length == 10)
                         {
                             outPresentConditional.Add(
-                                    presentConditional[8].Substring((int)terminationLength));
+                                    presentConditional[8].Substring(terminationLength));
                             outPresentConditional.Add(
-                                    presentConditional[9].Substring((int)terminationLength));
+                                    presentConditional[9].Substring(terminationLength));
                         }
                     }
                 }
@@ -2766,31 +2766,31 @@ namespace Definitions
                         || conditionalPast.Length == 4
                         || conditionalPast.Length == 6);
                 outConditionalPast.Add(
-                        conditionalPast[0].Substring((int)terminationLength));
+                        conditionalPast[0].Substring(terminationLength));
                 if (conditionalPast.Length > 1)
                 {
                     outConditionalPast.Add(
-                            conditionalPast[1].Substring((int)terminationLength));
+                            conditionalPast[1].Substring(terminationLength));
                     if (conditionalPast.Length > 2)
                     {
                         outConditionalPast.Add(
-                                conditionalPast[2].Substring((int)terminationLength));
+                                conditionalPast[2].Substring(terminationLength));
                         // A four-word imperative, as in RESSAIE RESSAYE RESSAYONS RESSAYEZ, gets
                         // its fourth word inserted at index 1. The resulting order is RESSAIE,
                         // RESSAYEZ, RESSAYE, RESSAYONS.
                         if (conditionalPast.Length == 4)
                         {
                             outConditionalPast.Insert(1,
-                                    conditionalPast[3].Substring((int)terminationLength));
+                                    conditionalPast[3].Substring(terminationLength));
                         }
                         else if (conditionalPast.Length == 6)
                         {
                             outConditionalPast.Add(
-                                    conditionalPast[3].Substring((int)terminationLength));
+                                    conditionalPast[3].Substring(terminationLength));
                             outConditionalPast
-                                    .Add(conditionalPast[4].Substring((int)terminationLength));
+                                    .Add(conditionalPast[4].Substring(terminationLength));
                             outConditionalPast
-                                    .Add(conditionalPast[5].Substring((int)terminationLength));
+                                    .Add(conditionalPast[5].Substring(terminationLength));
                         }
                     }
                 }
@@ -2802,11 +2802,11 @@ namespace Definitions
                 AssertTool.AssertIsTrue(
                         presentParticiple.Length == 1 || presentParticiple.Length == 2);
                 outPresentParticiple
-                        .Add(presentParticiple[0].Substring((int)terminationLength));
+                        .Add(presentParticiple[0].Substring(terminationLength));
                 if (presentParticiple.Length == 2)
                 {
                     outPresentParticiple
-                            .Add(presentParticiple[1].Substring((int)terminationLength));
+                            .Add(presentParticiple[1].Substring(terminationLength));
                 }
             }
 
@@ -2824,37 +2824,37 @@ namespace Definitions
                         || pastParticiple.Length == 8
                         || pastParticiple.Length == 9);
                 outPastParticiple.Add(
-                        pastParticiple[0].Substring((int)terminationLength));
+                        pastParticiple[0].Substring(terminationLength));
                 if (pastParticiple.Length > 1)
                 {
                     outPastParticiple.Add(
-                            pastParticiple[1].Substring((int)terminationLength));
+                            pastParticiple[1].Substring(terminationLength));
                     if (pastParticiple.Length > 2)
                     {
                         outPastParticiple.Add(
-                                pastParticiple[2].Substring((int)terminationLength));
+                                pastParticiple[2].Substring(terminationLength));
                         if (pastParticiple.Length > 3)
                         {
                             outPastParticiple.Add(
-                                    pastParticiple[3].Substring((int)terminationLength));
+                                    pastParticiple[3].Substring(terminationLength));
                             if (pastParticiple.Length > 4)
                             {
                                 outPastParticiple.Add(
-                                        pastParticiple[4].Substring((int)terminationLength));
+                                        pastParticiple[4].Substring(terminationLength));
                                 if (pastParticiple.Length >= 7)
                                 {
                                     outPastParticiple.Add(
-                                            pastParticiple[5].Substring((int)terminationLength));
+                                            pastParticiple[5].Substring(terminationLength));
                                     outPastParticiple.Add(
-                                            pastParticiple[6].Substring((int)terminationLength));
+                                            pastParticiple[6].Substring(terminationLength));
                                     if (pastParticiple.Length >= 8)
                                     {
                                         outPastParticiple.Add(
-                                                pastParticiple[7].Substring((int)terminationLength));
+                                                pastParticiple[7].Substring(terminationLength));
                                         if (pastParticiple.Length >= 9)
                                         {
                                             outPastParticiple.Add(pastParticiple[8]
-                                                    .Substring((int)terminationLength));
+                                                    .Substring(terminationLength));
                                         }
                                     }
                                 }
@@ -2872,14 +2872,14 @@ namespace Definitions
                 // with the stem.
                 foreach (String b in defective)
                 {
-                    outDefective.Add(b.Substring((int)terminationLength));
+                    outDefective.Add(b.Substring(terminationLength));
                 }
             }
 
             // All ending lists are handed over together with the stem length. A section that was
             // absent from the text arrives as an empty list, not as null.
             return new VerbConjugation(baseWord,
-                    (int)terminationLength, outInfinitive, outPresent, outImperfect,
+                    terminationLength, outInfinitive, outPresent, outImperfect,
                     outPresentFuture, outPastSimple, outPresentSubjonctive,
                     outImperfectSubjonctive, outPresentConditional, outConditionalPast,
                     outPresentParticiple, outPastParticiple, outDefective);
@@ -2908,7 +2908,7 @@ namespace Definitions
                     String normalizedS = TextTool.RemoveAccentuation(s);
                     for (int i = 0; i < terminationLength; i++)
                     {
-                        if (baseWord[(int)i] != normalizedS[(int)i])
+                        if (baseWord[i] != normalizedS[i])
                         {
                             // Math.Min is redundant here because i is already below
                             // terminationLength, but it keeps the value from ever growing.
