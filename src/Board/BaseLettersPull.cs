@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Tools;
+using Utils;
 
 namespace Board
 {
@@ -15,59 +16,59 @@ namespace Board
         static BaseLettersPull()
         {
             LettersPull = new List<char>();
-            for (var i = 0; i < 2; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_JOKER_NUMBER; i++)
                 LettersPull.Add(' ');
-            for (var i = 0; i < 9; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_A_NUMBER; i++)
                 LettersPull.Add('A');
-            for (var i = 0; i < 15; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_E_NUMBER; i++)
                 LettersPull.Add('E');
-            for (var i = 0; i < 8; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_I_NUMBER; i++)
                 LettersPull.Add('I');
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_N_NUMBER; i++)
                 LettersPull.Add('N');
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_O_NUMBER; i++)
                 LettersPull.Add('O');
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_R_NUMBER; i++)
                 LettersPull.Add('R');
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_S_NUMBER; i++)
                 LettersPull.Add('S');
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_T_NUMBER; i++)
                 LettersPull.Add('T');
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_U_NUMBER; i++)
                 LettersPull.Add('U');
-            for (var i = 0; i < 5; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_L_NUMBER; i++)
                 LettersPull.Add('L');
-            for (var i = 0; i < 3; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_D_NUMBER; i++)
                 LettersPull.Add('D');
-            for (var i = 0; i < 3; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_M_NUMBER; i++)
                 LettersPull.Add('M');
-            for (var i = 0; i < 2; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_G_NUMBER; i++)
                 LettersPull.Add('G');
-            for (var i = 0; i < 2; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_B_NUMBER; i++)
                 LettersPull.Add('B');
-            for (var i = 0; i < 2; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_C_NUMBER; i++)
                 LettersPull.Add('C');
-            for (var i = 0; i < 2; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_P_NUMBER; i++)
                 LettersPull.Add('P');
-            for (var i = 0; i < 2; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_F_NUMBER; i++)
                 LettersPull.Add('F');
-            for (var i = 0; i < 2; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_H_NUMBER; i++)
                 LettersPull.Add('H');
-            for (var i = 0; i < 2; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_V_NUMBER; i++)
                 LettersPull.Add('V');
-            for (var i = 0; i < 1; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_J_NUMBER; i++)
                 LettersPull.Add('J');
-            for (var i = 0; i < 1; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_Q_NUMBER; i++)
                 LettersPull.Add('Q');
-            for (var i = 0; i < 1; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_K_NUMBER; i++)
                 LettersPull.Add('K');
-            for (var i = 0; i < 1; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_W_NUMBER; i++)
                 LettersPull.Add('W');
-            for (var i = 0; i < 1; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_X_NUMBER; i++)
                 LettersPull.Add('X');
-            for (var i = 0; i < 1; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_Y_NUMBER; i++)
                 LettersPull.Add('Y');
-            for (var i = 0; i < 1; i++)
+            for (var i = 0; i < Constants.LETTERS_PULL_Z_NUMBER; i++)
                 LettersPull.Add('Z');
         }
 
@@ -85,59 +86,59 @@ namespace Board
             switch (letter)
             {
                 case ' ':
-                    return 2;
+                    return Constants.LETTERS_PULL_JOKER_NUMBER;
                 case 'A':
-                    return 9;
+                    return Constants.LETTERS_PULL_A_NUMBER;
                 case 'B':
-                    return 2;
+                    return Constants.LETTERS_PULL_B_NUMBER;
                 case 'C':
-                    return 2;
+                    return Constants.LETTERS_PULL_C_NUMBER;
                 case 'D':
-                    return 3;
+                    return Constants.LETTERS_PULL_D_NUMBER;
                 case 'E':
-                    return 15;
+                    return Constants.LETTERS_PULL_E_NUMBER;
                 case 'F':
-                    return 2;
+                    return Constants.LETTERS_PULL_F_NUMBER;
                 case 'G':
-                    return 2;
+                    return Constants.LETTERS_PULL_G_NUMBER;
                 case 'H':
-                    return 2;
+                    return Constants.LETTERS_PULL_H_NUMBER;
                 case 'I':
-                    return 8;
+                    return Constants.LETTERS_PULL_I_NUMBER;
                 case 'J':
-                    return 1;
+                    return Constants.LETTERS_PULL_J_NUMBER;
                 case 'K':
-                    return 1;
+                    return Constants.LETTERS_PULL_K_NUMBER;
                 case 'L':
-                    return 5;
+                    return Constants.LETTERS_PULL_L_NUMBER;
                 case 'M':
-                    return 3;
+                    return Constants.LETTERS_PULL_M_NUMBER;
                 case 'N':
-                    return 6;
+                    return Constants.LETTERS_PULL_N_NUMBER;
                 case 'O':
-                    return 6;
+                    return Constants.LETTERS_PULL_O_NUMBER;
                 case 'P':
-                    return 2;
+                    return Constants.LETTERS_PULL_P_NUMBER;
                 case 'Q':
-                    return 1;
+                    return Constants.LETTERS_PULL_Q_NUMBER;
                 case 'R':
-                    return 6;
+                    return Constants.LETTERS_PULL_R_NUMBER;
                 case 'S':
-                    return 6;
+                    return Constants.LETTERS_PULL_S_NUMBER;
                 case 'T':
-                    return 6;
+                    return Constants.LETTERS_PULL_T_NUMBER;
                 case 'U':
-                    return 6;
+                    return Constants.LETTERS_PULL_U_NUMBER;
                 case 'V':
-                    return 2;
+                    return Constants.LETTERS_PULL_V_NUMBER;
                 case 'W':
-                    return 1;
+                    return Constants.LETTERS_PULL_W_NUMBER;
                 case 'X':
-                    return 1;
+                    return Constants.LETTERS_PULL_X_NUMBER;
                 case 'Y':
-                    return 1;
+                    return Constants.LETTERS_PULL_Y_NUMBER;
                 case 'Z':
-                    return 1;
+                    return Constants.LETTERS_PULL_Z_NUMBER;
             }
 
             AssertTool.ShouldNotBeCalled();
