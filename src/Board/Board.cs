@@ -122,9 +122,9 @@ namespace Board
             get
             {
                 var strToPrint = $"----  CROSS CHECKS ----\n";
-                for (var l = 0; l < 15; ++l) // Line
+                for (var l = 0; l < Consts.BOARD_UNIT_LENGTH; ++l) // Line
                 {
-                    for (var c = 0; c < 15; ++c) // Col
+                    for (var c = 0; c < Consts.BOARD_UNIT_LENGTH; ++c) // Col
                     {
                         var isAnchor = CrossChecks.IsAnchor(l, c);
                         if (isAnchor)

@@ -12,11 +12,11 @@ public sealed class CrossChecks {
   /// <summary>
   /// Indexed by line; the inner key is the column, so entries run along a row.
   /// </summary>
-  private Dictionary<int, Dictionary<char, int>>[] HorizontalCrossChecks { get; } = new Dictionary<int, Dictionary<char, int>>[15];
+  private Dictionary<int, Dictionary<char, int>>[] HorizontalCrossChecks { get; } = new Dictionary<int, Dictionary<char, int>>[Consts.BOARD_UNIT_LENGTH];
   /// <summary>
   /// Indexed by column; the inner key is the line, the transpose of the horizontal layout.
   /// </summary>
-  private Dictionary<int, Dictionary<char, int>>[] VerticalCrossChecks { get; }   = new Dictionary<int, Dictionary<char, int>>[15];
+  private Dictionary<int, Dictionary<char, int>>[] VerticalCrossChecks { get; }   = new Dictionary<int, Dictionary<char, int>>[Consts.BOARD_UNIT_LENGTH];
 
   public CrossChecks() {
     Clear();
@@ -31,7 +31,7 @@ public sealed class CrossChecks {
     // Locks the source so it cannot be cleared or edited while its lines are copied.
     lock (crossChecks.CrossChecksLock) {
       Logger.TryLogLockInfo("CrossChecksLock 1", false);
-      for (int lineColIndex = 0; lineColIndex < 15; lineColIndex++) {
+      for (int lineColIndex = 0; lineColIndex < Consts.BOARD_UNIT_LENGTH; lineColIndex++) {
         HorizontalCrossChecks[lineColIndex] = crossChecks.HorizontalCrossChecks[lineColIndex].ToDictionary(entry => entry.Key, entry => entry.Value);
         VerticalCrossChecks[lineColIndex]   = crossChecks.VerticalCrossChecks[lineColIndex].ToDictionary(entry => entry.Key, entry => entry.Value);
       }
@@ -45,8 +45,8 @@ public sealed class CrossChecks {
   private int Numbers {
     get {
       int numbers = 0;
-      for (int lineIndex = 0; lineIndex < 15; lineIndex++) {
-        for (int colIndex = 0; colIndex < 15; colIndex++) {
+      for (int lineIndex = 0; lineIndex < Consts.BOARD_UNIT_LENGTH; lineIndex++) {
+        for (int colIndex = 0; colIndex < Consts.BOARD_UNIT_LENGTH; colIndex++) {
           if (IsAnchor(lineIndex, colIndex)) {
             numbers++;
           }
@@ -60,7 +60,7 @@ public sealed class CrossChecks {
     Logger.TryLogLockInfo("CrossChecksLock 2", true);
     lock (CrossChecksLock) {
       Logger.TryLogLockInfo("CrossChecksLock 2", false);
-      for (int lineColIndex = 0; lineColIndex < 15; lineColIndex++) {
+      for (int lineColIndex = 0; lineColIndex < Consts.BOARD_UNIT_LENGTH; lineColIndex++) {
         HorizontalCrossChecks[lineColIndex] = new Dictionary<int, Dictionary<char, int>>();
         VerticalCrossChecks[lineColIndex]   = new Dictionary<int, Dictionary<char, int>>();
       }
@@ -143,7 +143,7 @@ public sealed class CrossChecks {
   public List<int> GetSortedAnchors(int lineColIndex, Direction direction) {
     var anchors = new List<int>();
 
-    for (int wordColIndex = 0; wordColIndex < 15; wordColIndex++) {
+    for (int wordColIndex = 0; wordColIndex < Consts.BOARD_UNIT_LENGTH; wordColIndex++) {
       // Horizontal scans a fixed line across columns; vertical scans a fixed column down lines.
       if (IsAnchor(direction == Direction.HORIZONTAL ? lineColIndex : wordColIndex, direction == Direction.VERTICAL ? lineColIndex : wordColIndex)) {
         anchors.Add(wordColIndex);

@@ -14,7 +14,7 @@ namespace Board
         [JsonProperty("line_index")] public int LineIndex { get; set; }
         [JsonProperty("col_index")] public int ColIndex { get; set; }
 
-        [JsonIgnore] public bool IsValid => LineIndex >= 0 && LineIndex < 15 && ColIndex >= 0 && ColIndex < 15;
+        [JsonIgnore] public bool IsValid => LineIndex >= 0 && LineIndex < Consts.BOARD_UNIT_LENGTH && ColIndex >= 0 && ColIndex < Consts.BOARD_UNIT_LENGTH;
         [JsonIgnore] public bool IsBoardCenter => (LineIndex == 7) && (ColIndex == 7);
 
         public Square(int lineIndex, int colIndex)

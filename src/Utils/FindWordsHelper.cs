@@ -51,7 +51,7 @@ namespace Utils
                 // The inner break only leaves the anchor loop of the current line.
                 for (var directionNum = 0; directionNum < 2 && (!breakWhenWordFound || !anchorWordFound); directionNum++)
                 {
-                    for (var i = 0; i < 15 && (!breakWhenWordFound || !anchorWordFound); i++)
+                    for (var i = 0; i < Consts.BOARD_UNIT_LENGTH && (!breakWhenWordFound || !anchorWordFound); i++)
                     {
                         var lastCol = -1;
                         foreach (var col in board.GetSortedAnchors(i, direction))

@@ -46,9 +46,9 @@ namespace Board.BoardLayers
             float tileSide = boardLayout.CurrentTileSide;
 
             // Ensure the desired fit let some orientation space to animator
-            int fitColIndex = Math.Min(colIndex, 15 - (wordDirection == Direction.HORIZONTAL ? 2 : 1));
+            int fitColIndex = Math.Min(colIndex, Consts.BOARD_UNIT_LENGTH - (wordDirection == Direction.HORIZONTAL ? 2 : 1));
             fitColIndex = Math.Max(fitColIndex, wordDirection == Direction.VERTICAL ? 1 : 0);
-            int fitLineIndex = Math.Min(lineIndex, 15 - (wordDirection == Direction.VERTICAL ? 2 : 1));
+            int fitLineIndex = Math.Min(lineIndex, Consts.BOARD_UNIT_LENGTH - (wordDirection == Direction.VERTICAL ? 2 : 1));
             fitLineIndex = Math.Max(fitLineIndex, wordDirection == Direction.HORIZONTAL ? 1 : 0);
 
             // Calculate size and position
