@@ -850,7 +850,7 @@ namespace ClientServer
                 // All() also holds when the bot is the only player listed, so the bot then counts
                 // as leading by far.
                 return PersistentGamePlayersInfos.Values.All(playerInfo =>
-                    playerInfo.Id == Id || GetMyScore >= GetScore(playerInfo.Id) + 40f);
+                    playerInfo.Id == Id || GetMyScore >= GetScore(playerInfo.Id) + Classic.utils.ClassicConstants.SCORE_DIFFERENCE_LIMIT);
             }
         }
 
@@ -859,7 +859,7 @@ namespace ClientServer
             get
             {
                 return PersistentGamePlayersInfos.Values.Any(playerInfo =>
-                    playerInfo.Id != Id && GetMyScore <= GetScore(playerInfo.Id) - 40f);
+                    playerInfo.Id != Id && GetMyScore <= GetScore(playerInfo.Id) - Classic.utils.ClassicConstants.SCORE_DIFFERENCE_LIMIT);
             }
         }
 

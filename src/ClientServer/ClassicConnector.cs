@@ -28,11 +28,11 @@ namespace ClientServer
 		public override int DefaultServerPort => ClassicConstants.DefaultServerPort;
 		public override int TestServerPort => ClassicConstants.TestServerPort;
 
-		public override int MinPlayersNumber => 2;
+		public override int MinPlayersNumber => ClassicConstants.CLASSIC_MIN_PLAYERS_NUMBER;
 
-		public override int MaxPlayersNumber => 2;
+		public override int MaxPlayersNumber => ClassicConstants.GAME_ROOM_MAX_PLAYERS_NUMBER;
 
-		public override int MaxSpecsNumber => 8;
+		public override int MaxSpecsNumber => ClassicConstants.GAME_ROOM_MAX_SPECS_NUMBER;
 
 		public override int MaxTeamsNumber => 2;
 

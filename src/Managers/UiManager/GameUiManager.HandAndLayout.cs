@@ -727,7 +727,7 @@ namespace Managers.UiManager {
 			string date;
 			// The deadline is computed on this device's local clock as now plus 72 hours, for
 			// display only.
-			date = (DateTime.Now + TimeSpan.FromHours(72)).ToString("dd/MM à HH'h'mm");
+			date = (DateTime.Now + TimeSpan.FromHours(Classic.utils.ClassicConstants.ADJOURN_TIME_HOURS)).ToString("dd/MM à HH'h'mm");
 			if (CurrentClient.IsSpectatingOrWaitingForNewGame) {
 				msg =
 					$@"La partie a été ajournée, elle pourra donc être reprise sous 72h, soit jusqu'au {date}.";

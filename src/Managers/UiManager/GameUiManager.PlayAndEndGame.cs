@@ -1115,7 +1115,7 @@ namespace Managers.UiManager
         {
             var spectating = CurrentClient.IsSpectating;
             // Only spectators get a button to leave while waiting for reconnection.
-            ModalsManager.ProgressModal.InitAndDisplay("Déconnexion", GetWaitForReconnectModalTimeText(90), spectating ? "Retourner au menu" : null, spectating ? new Action(ClosePage) : null);
+            ModalsManager.ProgressModal.InitAndDisplay("Déconnexion", GetWaitForReconnectModalTimeText(ClientServer.Connector.TimeToReconnectSeconds), spectating ? "Retourner au menu" : null, spectating ? new Action(ClosePage) : null);
         }
 
         #endregion
