@@ -1314,32 +1314,32 @@ namespace Board
                 ? newWord.StartingSquare.LineIndex
                 : newWord.StartingSquare.ColIndex;
 
-            int canInterestingTipNotBonus = 0;
+            int freeTipSquaresCount = 0;
             int alternativeLineColIndex = isFrontExtension ? 0 : 14;
             // A word on the middle line 7 gets no tip squares counted, only the flat 40.
             if (startLetterLineColIndex < 7)
             {
                 if (board.IsFree(direction == Direction.HORIZONTAL ? 0 : alternativeLineColIndex,
                     direction == Direction.HORIZONTAL ? alternativeLineColIndex : 0))
-                    canInterestingTipNotBonus++;
+                    freeTipSquaresCount++;
                 if (board.IsFree(direction == Direction.HORIZONTAL ? 7 : alternativeLineColIndex,
                     direction == Direction.HORIZONTAL ? alternativeLineColIndex : 7))
-                    canInterestingTipNotBonus++;
+                    freeTipSquaresCount++;
             }
             else if (startLetterLineColIndex > 7)
             {
                 if (board.IsFree(direction == Direction.HORIZONTAL ? 14 : alternativeLineColIndex,
                     direction == Direction.HORIZONTAL ? alternativeLineColIndex : 14))
-                    canInterestingTipNotBonus++;
+                    freeTipSquaresCount++;
                 if (board.IsFree(direction == Direction.HORIZONTAL ? 7 : alternativeLineColIndex,
                     direction == Direction.HORIZONTAL ? alternativeLineColIndex : 7))
-                    canInterestingTipNotBonus++;
+                    freeTipSquaresCount++;
             }
 
             // Example: two free tip squares with 2 extensions over 1 letter give 40 + 25 × 2 × 2 ×
             // 1 = 140.
             return 40 +
-                   25 * canInterestingTipNotBonus *
+                   25 * freeTipSquaresCount *
                    Math.Min(4, _1LengthExtensionsNumber) * _1LengthExtensionsVariety;
         }
 

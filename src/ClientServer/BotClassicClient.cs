@@ -809,7 +809,7 @@ namespace ClientServer
                 }
                 else
                 {
-                    if (IsBotLeadedByFar)
+                    if (IsBotTrailingByFar)
                     {
                         newWord = newWords.First();
                     }
@@ -854,7 +854,7 @@ namespace ClientServer
             }
         }
 
-        private bool IsBotLeadedByFar
+        private bool IsBotTrailingByFar
         {
             get
             {

@@ -76,12 +76,12 @@ namespace Definitions
                 WordDefinition.addWord(outAllWords, baseTerm        +en          );
 
             foreach (var en in present) {
-                var noun = baseTerm + en;
+                var form = baseTerm + en;
 
                 // A present form of one character or less is not added as a word, which covers an
                 // empty stem with a one-letter ending.
-                if (noun.Length > 1)
-                    WordDefinition.addWord(outAllWords, noun);
+                if (form.Length > 1)
+                    WordDefinition.addWord(outAllWords, form);
             }
 
             foreach (var en in imparfait)
