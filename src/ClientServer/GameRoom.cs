@@ -862,7 +862,7 @@ namespace ClientServer
 
         private void SendGameSettings(IServer server, IEnumerable<string> playerIds)
         {
-            Gsp settingsPayload = CreateGameSettingsPayload() as Gsp;
+            Gsp settingsPayload = CreateGameSettingsPayload();
             Message message = new Message(MessageType.GAME_SETTINGS, server.Id, settingsPayload);
             server.TrySendMessage(message, playerIds);
         }

@@ -48,7 +48,7 @@ namespace Managers
                             if (letterAlreadyAdded != ' ')
                             {
                                 // On ajoute un séparateur seulement si on a déjà une voyelle dans la chaîne
-                                displayableVowels += letterAlreadyAdded != consonant ? "   " : (string)default;
+                                displayableVowels += letterAlreadyAdded != consonant ? "   " : default;
                             }
                             displayableVowels += consonant;
                             letterAlreadyAdded = consonant;
@@ -62,7 +62,7 @@ namespace Managers
                             if (letterAlreadyAdded != ' ')
                             {
                                 // On ajoute un séparateur seulement si on a déjà une consonne dans la chaîne
-                                displayableConsonants += letterAlreadyAdded != consonant ? "   " : (string)default;
+                                displayableConsonants += letterAlreadyAdded != consonant ? "   " : default;
                             }
                             displayableConsonants += consonant;
                             letterAlreadyAdded = consonant;

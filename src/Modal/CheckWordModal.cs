@@ -449,11 +449,11 @@ namespace Modal
                     if (baseWord.Length > 1)
                     {
                         RetrieveAnagramsTask = new RetrieveAnagramsTask();
-                        RetrieveAnagramsTask.Execute((Action) RetrieveAnagramsStarted, UpdateAnagramsLayout, baseWord1);
+                        RetrieveAnagramsTask.Execute(RetrieveAnagramsStarted, UpdateAnagramsLayout, baseWord1);
                     }
 
                     RetrieveAnagramsPlusOneTask = new RetrieveAnagramsPlusOneTask();
-                    RetrieveAnagramsPlusOneTask.Execute((Action) RetrieveAnagramsPlusOneStarted, 
+                    RetrieveAnagramsPlusOneTask.Execute(RetrieveAnagramsPlusOneStarted, 
                         anagramsPlusOneMap => UpdateAnagramsPlusOneLayout(anagramsPlusOneMap), 
                         baseWord1);
 
@@ -461,7 +461,7 @@ namespace Modal
                     if (jokersNumber == 0 && baseWord.Length > 2)
                     {
                         RetrieveAnagramsMinusOneTask = new RetrieveAnagramsMinusOneTask();
-                        RetrieveAnagramsMinusOneTask.Execute((Action)RetrieveAnagramsMinusOneStarted, 
+                        RetrieveAnagramsMinusOneTask.Execute(RetrieveAnagramsMinusOneStarted, 
                             anagramsMinusOneMap => UpdateAnagramsMinusOneLayout(anagramsMinusOneMap), 
                             baseWord);
                     }
@@ -469,12 +469,12 @@ namespace Modal
                     if (jokersNumber == 0)
                     {
                         RetrieveFrontExtensionsTask = new RetrieveExtensionsTask();
-                        RetrieveFrontExtensionsTask.Execute((Action)RetrieveFrontExtensionsStarted, 
+                        RetrieveFrontExtensionsTask.Execute(RetrieveFrontExtensionsStarted, 
                             extensions => UpdateExtensionsLayout(true, extensions), 
                             baseWord, true);
                         
                         RetrieveBackExtensionsTask = new RetrieveExtensionsTask();
-                        RetrieveBackExtensionsTask.Execute((Action)RetrieveBackExtensionsStarted, 
+                        RetrieveBackExtensionsTask.Execute(RetrieveBackExtensionsStarted, 
                             extensions => UpdateExtensionsLayout(false, extensions), 
                             baseWord, false);
                     }

@@ -66,7 +66,7 @@ namespace Board.BoardLayers
         private IEnumerator FadeAlphaRoutine(float from, float to, uint durationMs)
         {
             canvasGroup.alpha = from;
-            float duration = (float)durationMs * 0.001f;
+            float duration = durationMs * 0.001f;
 
             float currentTime = 0f;
             while (currentTime < duration)
