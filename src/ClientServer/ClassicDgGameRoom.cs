@@ -54,6 +54,18 @@ namespace ClientServer
             }
         }
 
+        /// <summary>
+        /// Only another player of the match may force the forfeit of the player to play, once the match allows it.
+        /// </summary>
+        public bool CanMakeOpponentAbandon(string senderId, string forfeiterPlayerId)
+        {
+            lock (Players)
+            {
+                return ReminderState == MatchState.CAN_FORCE_OPP_ABANDON && PlayersOrder[PlayerTurnIndex].Equals(forfeiterPlayerId) &&
+                       !forfeiterPlayerId.Equals(senderId) && PersistentGamePlayerIds.Contains(senderId);
+            }
+        }
+
         private ClassicOnlinePlayer PlayerToInvite { get; set; }
 
         protected override MessageType GetSettingsMessageType()

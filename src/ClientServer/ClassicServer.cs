@@ -622,7 +622,7 @@ namespace ClientServer
                 case MessageType.NOTIFICATION_TOKEN:
                     throw new Exception("Bad NotificationTokenPayload");
                 case MessageType.MAKE_OPPONENT_ABANDON_DG when message.Payload is MatchIdPlayerIdAndIndexPayload payload:
-                    MakePlayerAbandonDg(payload.MatchId, payload.PlayerId, payload.PlayerIndex);
+                    MakePlayerAbandonDg(message.SenderId, payload.MatchId, payload.PlayerId, payload.PlayerIndex);
                     break;
                 case MessageType.MAKE_OPPONENT_ABANDON_DG:
                     throw new Exception("Bad MatchIdPlayerIdAndIndexPayload");
@@ -647,17 +647,29 @@ namespace ClientServer
             TrySendMessage(senderId, sendPlayersListResponseMessage); // Client has to wait for a response
         }
 
-        private void MakePlayerAbandonDg(int matchId, string playerId, int playerIndex)
+        private void MakePlayerAbandonDg(string senderId, int matchId, string playerId, int playerIndex)
         {
             IClassicBaseGameRoom delayedGameRoom = GetDgRoomFromMatchId(matchId);
             if (delayedGameRoom != null)
             {
                 ClassicDgGameRoom dgRoom = delayedGameRoom as ClassicDgGameRoom;
-                dgRoom.TryAbandonGame(this, playerId, dgRoom.CurrentPlayedRoundNum, 0, true);
+                if (dgRoom.CanMakeOpponentAbandon(senderId, playerId))
+                {
+                    dgRoom.TryAbandonGame(this, playerId, dgRoom.CurrentPlayedRoundNum, 0, true);
+                }
             }
             else
             {
-                ServerBackupForfeit.Run(this, null, matchId, playerIndex, null);
+                Task.Run(async () =>
+                {
+                    // As in the room: only another player of the match, once it allows it, and only against the player to play.
+                    IRetrievedBaseClassicMatchInfo match = (await ServerBackupRetrieveDgMatchTask.Retrieve(this, matchId)).second;
+                    if (match?.State == MatchState.CAN_FORCE_OPP_ABANDON && match.GameContext?.PlayerIndex == playerIndex &&
+                        match.Players[playerIndex]?.Id == playerId && playerId != senderId && match.Players.Any(player => player?.Id == senderId))
+                    {
+                        await ServerBackupForfeit.Run(this, null, matchId, playerIndex, null);
+                    }
+                });
             }
         }
 

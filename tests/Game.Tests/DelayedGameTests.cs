@@ -215,6 +215,11 @@ namespace Game.Tests
             ServerBackupCleanMatchsTask.Execute(session.Server, DgCleaningType.CAN_FORCE_ABANDON);
             a.WaitTold("can force forfeit in " + id);
             Assert.False(a.DelayedGamesInfo[id].CanMakeOpponentAbandon(Camille));
+            // A player outside the game cannot force it, here on the player who waits; the list request after it is answered once it has been handled.
+            var ines = DgClient.Connect(session, Ines);
+            ines.MakeOpponentAbandonGame(id, Hugo, 1);
+            ines.SendPlayersListRequest("a");
+            Wait(() => ines.FoundPlayers != null, "the list of players");
             // The game's row in the menu's delayed-games panel offers the forfeit to the player who waits.
             DelayedGameButton row = null;
             Assert.True(player.WaitUntil(() => (row = Object.FindObjectsByType<DelayedGameButton>(UnityEngine.FindObjectsSortMode.None)
