@@ -85,11 +85,11 @@ namespace Board
         
 
         /// <summary>
-        /// Tests for a null entry, unlike BoardLetter.IsEmpty, which tests for a blank letter.
+        /// A null entry, left by JSON deserialization, counts as empty, as does a blank letter (BoardLetter.IsEmpty).
         /// </summary>
         public bool IsEmpty(SquareMove square)
         {
-            return BoardLettersDoubleArray[square.LineIndex, square.ColIndex] == null;
+            return BoardLettersDoubleArray[square.LineIndex, square.ColIndex]?.IsEmpty != false;
         }
 
         public void CleanTemporaryLetters()
