@@ -323,8 +323,8 @@ namespace Managers
                     return;
                 }
 
-                // On tablet during replay, the first press closes the chat; only when chat is shut
-                // does a later press open the top words.
+                // On tablet during replay the top words show whenever the chat is shut, so a press
+                // switches between the chat and the top words.
                 if (PlatformTool.IsTablet && IsInReplay)
                 {
                     if (IsTchatExpanded)
@@ -396,9 +396,9 @@ namespace Managers
                 // Reset des derniers mots trouvés
                 if (!isLeavingReplay)
                 {
-                    // Going to another round and back clears words the user previewed; from round
-                    // 1 or lower it goes back first then forward, otherwise forward then back.
-                    bool goPrevious = this.ReplayRoundNumber <= 1;
+                    // Going to another round and back clears words the user previewed; above round 1
+                    // it goes back first then forward, from round 1 forward then back.
+                    bool goPrevious = this.ReplayRoundNumber > 1;
                     this.GoToReplayRoundNumber(goPrevious, false, false);
                     this.GoToReplayRoundNumber(!goPrevious, true, false);
                 }
