@@ -911,7 +911,7 @@ namespace ClientServer
         protected int? WaitReconnectionSpentTimeMs =>
             (int?)(StopwatchUtils.CurrentTickTimeMillis() - WaitReconnectionStartTimeMs);
 
-        private bool IsTurnToPlay(string playerId)
+        protected bool IsTurnToPlay(string playerId)
         {
             return PlayersOrder[PlayerTurnIndex].Equals(playerId);
         }

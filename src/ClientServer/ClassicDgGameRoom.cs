@@ -61,7 +61,7 @@ namespace ClientServer
         {
             lock (Players)
             {
-                return ReminderState == MatchState.CAN_FORCE_OPP_ABANDON && PlayersOrder[PlayerTurnIndex].Equals(forfeiterPlayerId) &&
+                return ReminderState == MatchState.CAN_FORCE_OPP_ABANDON && IsTurnToPlay(forfeiterPlayerId) &&
                        !forfeiterPlayerId.Equals(senderId) && PersistentGamePlayerIds.Contains(senderId);
             }
         }

@@ -662,10 +662,11 @@ namespace ClientServer
             {
                 Task.Run(async () =>
                 {
-                    // As in the room: only another player of the match, once it allows it, and only against the player to play.
+                    // As in the room, by the rule of the players' own list: another player of the match, against the player to play.
                     IRetrievedBaseClassicMatchInfo match = (await ServerBackupRetrieveDgMatchTask.Retrieve(this, matchId)).second;
-                    if (match?.State == MatchState.CAN_FORCE_OPP_ABANDON && match.GameContext?.PlayerIndex == playerIndex &&
-                        match.Players[playerIndex]?.Id == playerId && playerId != senderId && match.Players.Any(player => player?.Id == senderId))
+                    ClassicDgSimpleInfo dgInfo = match != null ? new ClassicDgSimpleInfo(match) : null;
+                    if (dgInfo != null && dgInfo.Players.Contains(senderId) && dgInfo.CanMakeOpponentAbandon(senderId) &&
+                        dgInfo.IsMyTurn(playerId) && dgInfo.GetPlayerTurnIndex(playerId) == playerIndex)
                     {
                         await ServerBackupForfeit.Run(this, null, matchId, playerIndex, null);
                     }
